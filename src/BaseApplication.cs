@@ -12,7 +12,8 @@ public abstract class BaseApplication : MonoBehaviour
 {
 	public enum Template
 	{
-        Jalrobex
+        Jalrobex,
+        Terrain3DVue
 	}
 	public Template currentTemplate;
 	protected static BaseApplication mInstance;

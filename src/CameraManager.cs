@@ -700,7 +700,7 @@ public class CameraManager : MonoBehaviour
         transform.rotation = saveRotTrackBegining;
         // The camera is moved to the follow pose, which is read, and then the saved pose is
         // restored. The 1-second _GoTo then animates from the saved pose to that follow pose.
-        StartCoroutine(_GoTo(lFinalPos, lFinalRot, 1.0f, CamMode.None, slerp:false));
+        StartCoroutine(_GoTo(lFinalPos, lFinalRot, 1.0f, CamMode.None, pSlerp:false));
         var lTemplate = BaseApplication.GetInstance().currentTemplate;
 
         if (lTemplate == BaseApplication.Template.Terrain3DVue)

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
 using System.IO;
-using CustomeLogger;
 
 /// <summary>
 /// Applies keys from a Styles.Style onto Unity UI elements, materials and the menu prefabs loaded
@@ -24,7 +23,7 @@ public class ContentStyle
     /// Returns early, leaving the text untouched, when either argument is null. Later keys override
     /// earlier ones, so "fg-color" wins over the title or text color when both are set.
     /// </summary>
-    public static void ApplyOnText(Styles.Style lStyle, ref Text txt, bool isTitle)
+    public static void ApplyOnText(Style lStyle, ref Text txt, bool isTitle = false)
     {
         if (txt == null)
         {
@@ -131,7 +130,7 @@ public class ContentStyle
     /// Unlike ApplyOnText, there is no null check. The box must carry an Image, and its sprite is
     /// always replaced, even when "background" is absent.
     /// </summary>
-    public static void ApplyOnBox(Styles.Style lStyle, ref RectTransform box)
+    public static void ApplyOnBox(Style lStyle, ref RectTransform box)
     {
         if (lStyle.InfoExist("height"))
         {
@@ -144,7 +143,7 @@ public class ContentStyle
     /// Order matters: the title or text keys run after "color" and override it. "image" runs after
     /// "bg_text" and overrides that sprite. A shadow is then added through ApplyOnPhoto.
     /// </summary>
-    public static void ApplyOnImg(Styles.Style lStyle, ref Image img, bool isTitle = false)
+    public static void ApplyOnImg(Style lStyle, ref Image img, bool isTitle = false)
     {
 
         if (lStyle.InfoExist("color"))
@@ -186,7 +185,7 @@ public class ContentStyle
     /// Each call adds another Shadow component. GetComponent then returns the first one, so
     /// applying twice to the same object stacks shadows, and later settings go only to the first.
     /// </summary>
-    public static void ApplyOnPhoto(Styles.Style lStyle, ref Image img)
+    public static void ApplyOnPhoto(Style lStyle, ref Image img)
     {
         if (lStyle.InfoExist("shadow"))
         {
@@ -219,7 +218,7 @@ public class ContentStyle
     /// A language-specific key such as "img-" plus the current language takes precedence over the
     /// generic "img".
     /// </summary>
-    public static void ApplyOnMat(Styles.Style lStyle, ref Material mat)
+    public static void ApplyOnMat(Style lStyle, ref Material mat)
     {
         if (mat == null)
         {
@@ -263,15 +262,15 @@ public class ContentStyle
         try
         {
             string lName = "";
-            Styles.Style lStyle;
+            Style lStyle;
             GameObject lGO;
 
             lName = "Accueil";
-            lStyle = Styles.Style.GetStyle(lName);
+            lStyle = Style.GetStyle(lName);
 
             // Simple MenuItem
             lName = "SimpleMenuItem";
-            lStyle = Styles.Style.GetStyle(lName);
+            lStyle = Style.GetStyle(lName);
             lGO = Resources.Load<GameObject>(lName);
             AllPrefabs.Add(lName, lGO);
             lGO.transform.GetComponent<Image>().sprite = lStyle.GetSprite("bg-img", true);
@@ -279,7 +278,7 @@ public class ContentStyle
 
             // Icon MenuItem
             lName = "IconMenuItem";
-            lStyle = Styles.Style.GetStyle(lName);
+            lStyle = Style.GetStyle(lName);
             lGO = Resources.Load<GameObject>(lName);
             AllPrefabs.Add(lName, lGO);
             lGO.transform.GetComponent<Image>().sprite = lStyle.GetSprite("bg-img", true);
@@ -287,7 +286,7 @@ public class ContentStyle
 
             // Icon MenuItem Ville
             lName = "CityMenuItem";
-            lStyle = Styles.Style.GetStyle(lName);
+            lStyle = Style.GetStyle(lName);
             lGO = Resources.Load<GameObject>(lName);
             AllPrefabs.Add(lName, lGO);
             Image lMainVille = lGO.transform.GetComponent<Image>();
@@ -297,7 +296,7 @@ public class ContentStyle
 
             // Icon MenuItem Rando
             lName = "RandoMenuItem";
-            lStyle = Styles.Style.GetStyle(lName);
+            lStyle = Style.GetStyle(lName);
             lGO = Resources.Load<GameObject>(lName);
             AllPrefabs.Add(lName, lGO);
             Image lMain = lGO.transform.GetComponent<Image>();
@@ -307,7 +306,7 @@ public class ContentStyle
             lGO.transform.Find("Background").GetComponent<Image>().sprite = lStyle.GetSprite("triangleMenu", true);
 
             lName = "ProfilElevation";
-            lStyle = Styles.Style.GetStyle(lName);
+            lStyle = Style.GetStyle(lName);
             lGO = Resources.Load<GameObject>(lName);
             AllPrefabs.Add(lName, lGO);
 
@@ -337,7 +336,7 @@ public class ContentStyle
             //
             // Difficult Bloc
             //
-            lStyle = Styles.Style.GetStyle("Default_Rando");
+            lStyle = Style.GetStyle("Default_Rando");
             lGO = Resources.Load<GameObject>("DifficultyBloc");
             Image lDifficultyBlockImage = lGO.transform.Find("Items").GetComponent<Image>();
             lDifficultyBlockImage.sprite = lStyle.GetSprite("notation_icon", true);
@@ -345,18 +344,18 @@ public class ContentStyle
             // Fiche de base
 
             lName = "FicheServiceBase";
-            lStyle = Styles.Style.GetStyle(lName);
+            lStyle = Style.GetStyle(lName);
             lGO = Resources.Load<GameObject>(lName);
             AllPrefabs.Add(lName, lGO);
 
             Image lFicheBaseMainQR = lGO.transform.Find("QRCodeCompanion/BackQR/White").GetComponent<Image>();
             // The QR backdrop and arrow take their tint from the global "main" style but their
             // sprites from this template's own style.
-            lFicheBaseMainQR.color = Styles.Style.GetStyle("main").GetColor("main-color", true);
+            lFicheBaseMainQR.color = Style.GetStyle("main").GetColor("main-color", true);
             lFicheBaseMainQR.sprite = lStyle.GetSprite("bg-img", true);
 
             Image lFicheBaseArrow = lGO.transform.Find("QRCodeCompanion/Arrow").GetComponent<Image>();
-            lFicheBaseArrow.color = Styles.Style.GetStyle("main").GetColor("main-color", true);
+            lFicheBaseArrow.color = Style.GetStyle("main").GetColor("main-color", true);
             lFicheBaseArrow.sprite = lStyle.GetSprite("puce", true);
 
         }

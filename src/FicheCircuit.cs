@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SimpleJSON;
-using CustomeLogger;
 
 /// <summary>
 /// Detail page for a route: header, media, first-line info blocks, route figures, description,
@@ -98,7 +97,7 @@ public class FicheCircuit : MonoBehaviour, IMenu
             }
             else //Style color
             {
-                Styles.Style lColorStyle = Styles.Style.GetStyle(lStyleColor);
+                Style lColorStyle = Style.GetStyle(lStyleColor);
                 if (lColorStyle != null)
                 {
                     if (lColorStyle.InfoExist("color_balisage"))
@@ -140,7 +139,7 @@ public class FicheCircuit : MonoBehaviour, IMenu
 
         ImageAndTextBloc lDefaultTypo = lFirstLine.Find("TypeTrajet_ImageAndTextEntry").GetComponent<ImageAndTextBloc>();
 
-        Styles.Style defaultTypo = Styles.Style.GetStyle("typeTrajet");
+        Style defaultTypo = Style.GetStyle("typeTrajet");
         if (CurrentData.ContentNode["type_trajet"] != null)
         {
             Sprite lSprite = null;
@@ -199,7 +198,7 @@ public class FicheCircuit : MonoBehaviour, IMenu
         // absent. Its text always comes from "info-fr", whatever the current language.
         if (CurrentData.ContentNode["type_info"] != null)
         {
-            Styles.Style lStyle = Styles.Style.GetStyle(CurrentData.ContentNode["type_info"].Value);
+            Style lStyle = Style.GetStyle(CurrentData.ContentNode["type_info"].Value);
             if(lStyle != null)
             {
                 Sprite lSprite = lStyle.GetSprite("icon", true);
@@ -291,7 +290,7 @@ public class FicheCircuit : MonoBehaviour, IMenu
         JSONNode tagsList = CurrentData.ContentNode["labels"];
         for (int i = 0; i < tagsList.Count; i++)
         {
-            Styles.Style lTypeStyle = Styles.Style.GetStyle(tagsList[i]);
+            Style lTypeStyle = Style.GetStyle(tagsList[i]);
             if (lTypeStyle != null && lTypeStyle.InfoExist("icon") && lTypeStyle.InfoExist("text"))
             {
                 string lText = lTypeStyle.GetString("text");

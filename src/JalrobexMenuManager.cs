@@ -1,8 +1,6 @@
-using welvaza.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ThreeDISevenZeroR.UnityGifDecoder;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -1197,7 +1195,7 @@ public class JalrobexMenuManager : MenuManager
             {
                 if (lClickedLayer != null)
                 {
-                    DataNode[] lZone = lZoneMgr.GetHorizontallyNearestZoneFromWorldPoint(lStartingPoint, lClickedLayer.name);
+                    DataNode[] lZone = lZoneMgr.GetHorizontallyNearestZoneFromWorldPoint(lStartingPoint, lClickedLayer.name, 0f);
                     if (lZone.Length != 0)
                     {
                         BaseApplication.GetInstance().MenuMgr.NavigateTo(lZone[0].Url);

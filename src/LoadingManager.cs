@@ -58,9 +58,9 @@ public class LoadingManager : MonoBehaviour
         mInstance.MainBar.gameObject.SetActive(active);
         mInstance.MainBarCompletion.fillAmount = percent;
     }
-    public static void SetSecondCompletion(float percent, bool active = true)
+    public static void SetSecondCompletion(float percent = 0f, bool pAdd = true)
     {
-        mInstance.SecondBar.gameObject.SetActive(active);
+        mInstance.SecondBar.gameObject.SetActive(pAdd);
         mInstance.SecondBarCompletion.fillAmount = percent;
     }
     public static void Close()

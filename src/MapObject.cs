@@ -132,6 +132,9 @@ public abstract class MapObject
 
     public abstract void SetMode(int mode);
 
+    // The modes passed to SetMode.
+    public static class eMODE { public const int NORMAL = 0, SELECTED = 1; }
+
     /// <summary>
     /// Show this map object
     /// </summary>

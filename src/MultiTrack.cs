@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SimpleJSON;
-using ProceduralToolkit;
 using System.Linq;
 
 public class MultiTrack : Track

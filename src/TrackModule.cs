@@ -85,7 +85,7 @@ public class TrackModule : AMapModule
 	{
 		if (mAllTracks.ContainsKey(pNode))
 		{
-			FunctionNode functionNode = pNode.FunctionNode;
+			SimpleJSON.JSONNode functionNode = pNode.FunctionNode;
 			// Nodes flagged always_display stay visible, and Hide reports false for them.
 			if (functionNode["always_display"] == null || !functionNode["always_display"].AsBool)
 			{

@@ -3,16 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using System;
-using SeldeRia.Misc.Cache.Collections;
-using SeldeRia.Misc.Comparator;
-using SeldeRia.Misc.I;
-using SeldeRia.Misc.Core;
-using Algorithms;
-using DalnoVel.UnityComputShader;
-using SpatialPartitioning;
-using SeldeRia.Misc.IO;
-using IO.Models;
-using IO.Models.map;
 
 public class ZoneModule : AMapModule, INodeUpdateListener
 {
@@ -321,7 +311,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
             }
             // Idents are handed out 0..n-1 in the order of the node dictionary, not from the data
             // id. They are ushort, so more than 65535 zones wrap.
-            int key = zones[z].Data.Id;
+            string key = zones[z].Data.Id;
             allZonesIdents[z] = zoneidentNumber;
 
             float zmin = float.MaxValue;

@@ -1,0 +1,6 @@
+using UnityEngine.UI;
+
+// The grid of the sheets' info blocks; the sheets set its constraintCount (columns).
+public class CustomGridLayout : GridLayoutGroup
+{
+}

@@ -1,0 +1,70 @@
+// Plane geometry in the horizontal XZ plane (y is ignored unless said otherwise), for zone outlines and the camera's area limits.
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class Geometry
+{
+    // True when segment a1-a2 crosses segment b1-b2: a1 and a2 lie on different sides of the line
+    // b1-b2, where a point on that line counts as on its left (the inner side of the
+    // counterclockwise sides A-B, B-C, C-D, D-A of a tile, whose border points are inside), and
+    // the crossing lies on b1-b2, its ends included. So a zone outline that touches or runs along
+    // a tile side does not cross it, and GetIntersectionVector3 is defined whenever this is true.
+    public static bool Intersects(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
+    {
+        if ((Cross(b2 - b1, a1 - b1) >= 0f) == (Cross(b2 - b1, a2 - b1) >= 0f))
+            return false;
+        float u = Cross(b1 - a1, a2 - a1) / Cross(a2 - a1, b2 - b1);
+        return u >= 0f && u <= 1f;
+    }
+
+    // Where the line through a1, a2 meets the line through b1, b2 (lines, not segments). The point
+    // is taken on the second line, y included, so a cut on a tile side lies exactly on that side.
+    public static Vector3 GetIntersectionVector3(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
+    {
+        float u = Cross(b1 - a1, a2 - a1) / Cross(a2 - a1, b2 - b1);
+        return b1 + (b2 - b1) * u;
+    }
+
+    // True when the ray from p towards +x crosses segment a-b. The segment covers z in a half-open
+    // range (an end at p's height counts as below), so a ray through a vertex shared by two edges
+    // counts once if the outline passes through and zero or two times if it turns back, and a
+    // horizontal edge never counts: an odd count over closed outlines means p is inside.
+    public static bool HorizRightIntersects(Vector3 p, Vector3 a, Vector3 b, bool debug = false)
+    {
+        if (debug)
+            Debug.Log("HorizRightIntersects p=" + p + " a=" + a + " b=" + b);
+        if ((a.z > p.z) == (b.z > p.z))
+            return false;
+        float lCrossX = a.x + (p.z - a.z) * (b.x - a.x) / (b.z - a.z);
+        return lCrossX > p.x;
+    }
+
+    // Inside the box, borders included. Note the order: minX, maxX, maxZ, minZ.
+    public static bool InsideAABB(Vector3 p, float minX, float maxX, float maxZ, float minZ)
+    {
+        return p.x >= minX && p.x <= maxX && p.z >= minZ && p.z <= maxZ;
+    }
+
+    // [0] is the mean of the points (y included), [1] = (r, 0, 0) where r is the largest
+    // horizontal distance from that centroid to a point.
+    public static Vector3[] GetCentroidAndMaxRadius(List<Vector3> points)
+    {
+        Vector3 lCentroid = Vector3.zero;
+        for (int i = 0; i < points.Count; i++)
+            lCentroid += points[i];
+        lCentroid /= points.Count;
+
+        float lMaxRadius = 0f;
+        for (int i = 0; i < points.Count; i++)
+        {
+            Vector3 d = points[i] - lCentroid;
+            lMaxRadius = Mathf.Max(lMaxRadius, Mathf.Sqrt(d.x * d.x + d.z * d.z));
+        }
+        return new Vector3[2] { lCentroid, new Vector3(lMaxRadius, 0f, 0f) };
+    }
+
+    private static float Cross(Vector3 v, Vector3 w)
+    {
+        return v.x * w.z - v.z * w.x;
+    }
+}

@@ -1,0 +1,103 @@
+// Map object for GeoJSON Polygon and MultiPolygon geometry: an area that the terrain shader draws from ZoneModule's buffers.
+using System.Collections.Generic;
+using SimpleJSON;
+using UnityEngine;
+
+public class Zone : MapObject
+{
+    // Every ring of the geometry (the rings of a MultiPolygon's polygons one after the other) in
+    // world coordinates, kept as given: GeoJSON rings repeat their first point at the end.
+    public List<List<Vector3>> PointsList { get; set; }
+
+    // Colour of the zone in the terrain shader; ZoneModule sets it from the style's "colorIndex".
+    public int colorIndex;
+
+    public override bool JSONNodeIsValidToCreateInstance(JSONNode pRoot)
+    {
+        return pRoot[cTypeTag].Value == "Polygon" || pRoot[cTypeTag].Value == "MultiPolygon";
+    }
+
+    // Coordinates are read as [x, z] with altitude 0, then converted to world space.
+    public override void LoadObject(JSONNode pRoot)
+    {
+        PointsList = new List<List<Vector3>>();
+        JSONNode lCoordinates = pRoot[cCoordinatesTag];
+        if (pRoot[cTypeTag].Value == "Polygon")
+        {
+            AddRings(lCoordinates);
+        }
+        else
+        {
+            for (int i = 0; i < lCoordinates.Count; i++)
+            {
+                AddRings(lCoordinates[i]);
+            }
+        }
+    }
+
+    private void AddRings(JSONNode pRings)
+    {
+        ICoordinatesSystem lCoordSys = BaseApplication.GetInstance().CoordSystem;
+        for (int i = 0; i < pRings.Count; i++)
+        {
+            Vector3[] lRing = new Vector3[pRings[i].Count];
+            for (int j = 0; j < lRing.Length; j++)
+            {
+                lRing[j] = new Vector3(pRings[i][j][0].AsFloat, 0, pRings[i][j][1].AsFloat);
+            }
+            PointsList.Add(new List<Vector3>(lCoordSys.GPSToWorld(lRing)));
+        }
+    }
+
+    // The zone has nothing of its own to draw: the object is an empty holder, made once.
+    public override GameObject CreateGameObject(AMapModule pModule)
+    {
+        if (mGO == null)
+        {
+            RefModule = pModule;
+            mGO = new GameObject("Zone_" + Data.Id);
+        }
+        return mGO;
+    }
+
+    // Mode 1 adds the zone to ZoneModule's selection, every other mode takes it out. Does nothing
+    // before CreateGameObject has set the module.
+    public override void SetMode(int mode)
+    {
+        ZoneModule lModule = RefModule as ZoneModule;
+        if (lModule == null)
+            return;
+        if (mode == 1)
+            lModule.AddZoneSelected(Data);
+        else
+            lModule.RemoveZoneSelected(Data);
+    }
+
+    // A non-empty URL with a known point of view takes priority; otherwise the camera frames every
+    // point of the zone.
+    public override Vector3 GetCamPositionToViewObject(string url)
+    {
+        if (url != "")
+        {
+            POVModule lPOVModule;
+            BaseApplication.GetModule<POVModule>(out lPOVModule);
+
+            Vector3 lCenteringPOV;
+            if (lPOVModule.GetPosForURL(url, out lCenteringPOV))
+            {
+                return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(lCenteringPOV, ConfigurationManager.GetPOVDist());
+            }
+        }
+        return GetCamPositionToViewObject();
+    }
+
+    public override Vector3 GetCamPositionToViewObject()
+    {
+        List<Vector3> lAllPoints = new List<Vector3>();
+        foreach (List<Vector3> lRing in PointsList)
+        {
+            lAllPoints.AddRange(lRing);
+        }
+        return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(lAllPoints);
+    }
+}

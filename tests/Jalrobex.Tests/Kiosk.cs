@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Boots the kiosk once for all tests, as the start program does, in a copy of Assets/ and Media/,
+// so nothing is written into the repository. The project's singletons are static: every test class
+// joins the "kiosk" collection.
+public sealed class Kiosk : IDisposable
+{
+    public static readonly StringBuilder Log = new StringBuilder();
+    public readonly string Root = Path.Combine(Path.GetTempPath(), "jalrobex-tests-" + Guid.NewGuid().ToString("N"));
+
+    public Kiosk()
+    {
+        string repo = RepoRoot();
+        CopyDir(Path.Combine(repo, "Assets"), Path.Combine(Root, "Assets"));
+        CopyDir(Path.Combine(repo, "Media"), Path.Combine(Root, "Media"));
+        Directory.SetCurrentDirectory(Root);
+        Console.SetOut(new StringWriter(Log));
+        Program.BuildScene();
+        for (int i = 0; i < 3000 && BaseApplication.GetInstance().GetModules().Count < 15; i++)
+            Player.RunFrame();
+        Wait(2);
+    }
+
+    public static void Wait(float seconds) => Player.Execute("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+    // Runs a player command and returns what it printed (the log lines added meanwhile).
+    public static string Run(string command)
+    {
+        int start = Log.Length;
+        Player.Execute(command);
+        return Log.ToString(start, Log.Length - start);
+    }
+
+    static string RepoRoot([CallerFilePath] string path = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
+
+    static void CopyDir(string from, string to)
+    {
+        foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+            Directory.CreateDirectory(dir.Replace(from, to));
+        Directory.CreateDirectory(to);
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+            File.Copy(file, file.Replace(from, to));
+    }
+
+    public void Dispose()
+    {
+        Directory.SetCurrentDirectory(Path.GetTempPath());
+        try { Directory.Delete(Root, true); } catch (IOException) { }
+    }
+}
+
+[CollectionDefinition("kiosk")]
+public class KioskCollection : ICollectionFixture<Kiosk> { }
