@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -8,6 +9,9 @@ public static class Program
 {
     public static void BuildScene()
     {
+        // The kiosk's machine runs in French: the code parses decimals with the current culture
+        // (ConfigurationManager.GetFarPlane swaps '.' for ',').
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
         new GameObject("EventSystem").AddComponent<EventSystem>();
         new GameObject("Application").AddComponent<JalrobexApp>();
     }

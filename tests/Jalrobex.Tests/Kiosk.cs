@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
@@ -21,6 +22,7 @@ public sealed class Kiosk : IDisposable
         CopyDir(Path.Combine(repo, "Assets"), Path.Combine(Root, "Assets"));
         CopyDir(Path.Combine(repo, "Media"), Path.Combine(Root, "Media"));
         Directory.SetCurrentDirectory(Root);
+        Serve(repo);
         Console.SetOut(new StringWriter(Log));
         Program.BuildScene();
         for (int i = 0; i < 3000 && BaseApplication.GetInstance().GetModules().Count < 15; i++)
@@ -38,6 +40,32 @@ public sealed class Kiosk : IDisposable
         return Log.ToString(start, Log.Length - start);
     }
 
+    // The servers that config.json names on this machine (http://127.0.0.1:8765/...): the repository's files.
+    readonly HttpListener server = new HttpListener();
+
+    void Serve(string folder)
+    {
+        server.Prefixes.Add("http://127.0.0.1:8765/");
+        server.Start();
+        new System.Threading.Thread(() =>
+        {
+            while (server.IsListening)
+            {
+                try
+                {
+                    HttpListenerContext context = server.GetContext();
+                    string file = Path.Combine(folder, Uri.UnescapeDataString(context.Request.Url.AbsolutePath).TrimStart('/'));
+                    if (File.Exists(file))
+                        context.Response.OutputStream.Write(File.ReadAllBytes(file));
+                    else
+                        context.Response.StatusCode = 404;
+                    context.Response.Close();
+                }
+                catch (HttpListenerException) { }
+            }
+        }) { IsBackground = true }.Start();
+    }
+
     static string RepoRoot([CallerFilePath] string path = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
 
     static void CopyDir(string from, string to)
@@ -51,6 +79,7 @@ public sealed class Kiosk : IDisposable
 
     public void Dispose()
     {
+        server.Stop();
         Directory.SetCurrentDirectory(Path.GetTempPath());
         try { Directory.Delete(Root, true); } catch (IOException) { }
     }

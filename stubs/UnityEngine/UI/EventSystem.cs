@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.EventSystems: the event system finds no UI under a pointer (there are no UI pixels here).
+using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
 
@@ -73,14 +74,36 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        [System.Serializable]
+        [Serializable]
         public class Entry
         {
             public EventTriggerType eventID = EventTriggerType.PointerDown;
             public TriggerEvent callback = new TriggerEvent();
         }
 
-        public List<Entry> triggers { get; set; } = new List<Entry>();
+        // The entries sit in an event-typed holder so that Instantiate, which copies events with their
+        // listeners' targets remapped, gives a copy its own entries, as Unity's serialization does.
+        private class EntryList : UnityEventBase
+        {
+            public List<Entry> entries = new List<Entry>();
+
+            internal override UnityEventBase CloneForInstantiate(Func<Object, Object> remap)
+            {
+                EntryList lCopy = new EntryList();
+                foreach (Entry lEntry in entries)
+                {
+                    lCopy.entries.Add(new Entry { eventID = lEntry.eventID, callback = (TriggerEvent)lEntry.callback.CloneForInstantiate(remap) });
+                }
+                return lCopy;
+            }
+        }
+
+        private EntryList mTriggers = new EntryList();
+
+        public List<Entry> triggers
+        {
+            get { return mTriggers.entries; }
+        }
 
         private void Execute(EventTriggerType id, BaseEventData eventData)
         {

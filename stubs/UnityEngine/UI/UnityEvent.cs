@@ -32,7 +32,7 @@ namespace UnityEngine.Events
             mPersistent.Add(new PersistentCall { target = target, method = method, args = fixedArgs });
         }
 
-        internal UnityEventBase CloneForInstantiate(Func<Object, Object> remap)
+        internal virtual UnityEventBase CloneForInstantiate(Func<Object, Object> remap)
         {
             UnityEventBase lCopy = (UnityEventBase)Activator.CreateInstance(GetType());
             foreach (PersistentCall lCall in mPersistent)
