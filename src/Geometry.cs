@@ -7,22 +7,32 @@ public static class Geometry
     // True when segment a1-a2 crosses segment b1-b2: a1 and a2 lie on different sides of the line
     // b1-b2, where a point on that line counts as on its left (the inner side of the
     // counterclockwise sides A-B, B-C, C-D, D-A of a tile, whose border points are inside), and
-    // the crossing lies on b1-b2, its ends included. So a zone outline that touches or runs along
-    // a tile side does not cross it, and GetIntersectionVector3 is defined whenever this is true.
+    // the crossing lies on b1-b2. A crossing exactly at b2 counts only when the outer end of a1-a2
+    // is not beyond b2 along b1-b2, so a tile corner is counted by one side only. A zone outline
+    // that touches or runs along a tile side thus does not cross it, and GetIntersectionVector3 is
+    // defined whenever this is true. Computed in double, so points on tile borders are exact.
     public static bool Intersects(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
     {
-        if ((Cross(b2 - b1, a1 - b1) >= 0f) == (Cross(b2 - b1, a2 - b1) >= 0f))
+        double bx = (double)b2.x - b1.x;
+        double bz = (double)b2.z - b1.z;
+        bool lA1Left = Cross(bx, bz, (double)a1.x - b1.x, (double)a1.z - b1.z) >= 0;
+        bool lA2Left = Cross(bx, bz, (double)a2.x - b1.x, (double)a2.z - b1.z) >= 0;
+        if (lA1Left == lA2Left)
             return false;
-        float u = Cross(b1 - a1, a2 - a1) / Cross(a2 - a1, b2 - b1);
-        return u >= 0f && u <= 1f;
+        double u = PositionOnSecond(a1, a2, b1, b2);
+        if (u < 0 || u > 1)
+            return false;
+        Vector3 lOuter = lA1Left ? a2 : a1;
+        return u < 1 || ((double)lOuter.x - b2.x) * bx + ((double)lOuter.z - b2.z) * bz <= 0;
     }
 
     // Where the line through a1, a2 meets the line through b1, b2 (lines, not segments). The point
     // is taken on the second line, y included, so a cut on a tile side lies exactly on that side.
     public static Vector3 GetIntersectionVector3(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
     {
-        float u = Cross(b1 - a1, a2 - a1) / Cross(a2 - a1, b2 - b1);
-        return b1 + (b2 - b1) * u;
+        double u = PositionOnSecond(a1, a2, b1, b2);
+        return new Vector3((float)(b1.x + ((double)b2.x - b1.x) * u), (float)(b1.y + ((double)b2.y - b1.y) * u),
+            (float)(b1.z + ((double)b2.z - b1.z) * u));
     }
 
     // True when the ray from p towards +x crosses segment a-b. The segment covers z in a half-open
@@ -63,8 +73,16 @@ public static class Geometry
         return new Vector3[2] { lCentroid, new Vector3(lMaxRadius, 0f, 0f) };
     }
 
-    private static float Cross(Vector3 v, Vector3 w)
+    // Position of the crossing along b1-b2: 0 at b1, 1 at b2.
+    private static double PositionOnSecond(Vector3 a1, Vector3 a2, Vector3 b1, Vector3 b2)
     {
-        return v.x * w.z - v.z * w.x;
+        double ax = (double)a2.x - a1.x;
+        double az = (double)a2.z - a1.z;
+        return Cross((double)b1.x - a1.x, (double)b1.z - a1.z, ax, az) / Cross(ax, az, (double)b2.x - b1.x, (double)b2.z - b1.z);
+    }
+
+    private static double Cross(double vx, double vz, double wx, double wz)
+    {
+        return vx * wz - vz * wx;
     }
 }
