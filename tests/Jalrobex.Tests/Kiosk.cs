@@ -14,7 +14,8 @@ using Xunit;
 public sealed class Kiosk : IDisposable
 {
     public static readonly StringBuilder Log = new StringBuilder();
-    public readonly string Root = Path.Combine(Path.GetTempPath(), "jalrobex-tests-" + Guid.NewGuid().ToString("N"));
+    // The working directory is a sub-folder: the app writes ../pov/pov.txt beside it.
+    public readonly string Root = Path.Combine(Path.GetTempPath(), "jalrobex-tests-" + Guid.NewGuid().ToString("N"), "kiosk");
 
     public Kiosk()
     {
@@ -46,7 +47,8 @@ public sealed class Kiosk : IDisposable
     void Serve(string folder)
     {
         server.Prefixes.Add("http://127.0.0.1:8765/");
-        server.Start();
+        try { server.Start(); }
+        catch (HttpListenerException) { return; } // another run serves the same files there
         new System.Threading.Thread(() =>
         {
             while (server.IsListening)
@@ -79,9 +81,9 @@ public sealed class Kiosk : IDisposable
 
     public void Dispose()
     {
-        server.Stop();
+        if (server.IsListening) server.Stop();
         Directory.SetCurrentDirectory(Path.GetTempPath());
-        try { Directory.Delete(Root, true); } catch (IOException) { }
+        try { Directory.Delete(Path.GetDirectoryName(Root), true); } catch (IOException) { }
     }
 }
 
