@@ -6,6 +6,10 @@ using Xunit;
 [Collection("kiosk")]
 public class BootTests
 {
+    readonly Kiosk kiosk;
+
+    public BootTests(Kiosk kiosk) => this.kiosk = kiosk;
+
     [Fact]
     public void BootRegistersEveryModuleAndShowsTheHomeScreen()
     {
@@ -14,11 +18,11 @@ public class BootTests
             "POVModule", "StatisticModule", "OpenCloseModule", "YouAreHerePOI", "CompassModule", "CamRotatorModule",
             "WebcamModule", "DownloadModule" }.OrderBy(n => n), modules.OrderBy(n => n));
         Assert.True(BaseApplication.GetInstance().WorldMng.IsReady());
-        Assert.Null(GameObject.Find("LoadingCanvas(Clone)"));
-        Assert.NotNull(GameObject.Find("Demarrer"));
-        Assert.DoesNotContain("EXCEPTION", Kiosk.Log.ToString());
-        string screen = Kiosk.Run("screen");
-        Assert.Contains("Logo", screen);
-        Assert.Contains("Pratiquer", screen);
+        Assert.Contains("DlModule done in", kiosk.BootLog);
+        Assert.DoesNotContain("EXCEPTION", kiosk.BootLog);
+        Assert.DoesNotContain("LoadingCanvas", kiosk.BootScreen);
+        Assert.Contains("ui     Logo", kiosk.BootScreen);
+        Assert.Contains("ui     Demarrer", kiosk.BootScreen);
+        Assert.Contains("Pratiquer", kiosk.BootScreen);
     }
 }

@@ -26,10 +26,15 @@ public sealed class Kiosk : IDisposable
         Serve(repo);
         Console.SetOut(new StringWriter(Log));
         Program.BuildScene();
-        for (int i = 0; i < 3000 && BaseApplication.GetInstance().GetModules().Count < 15; i++)
+        for (int i = 0; i < 3000 && !BaseApplication.GetModule(out DownloadModule _); i++)
             Player.RunFrame();
         Wait(2);
+        BootScreen = Run("screen");
+        BootLog = Log.ToString();
     }
+
+    // What the boot printed, and the screen it ended on.
+    public readonly string BootLog, BootScreen;
 
     public static void Wait(float seconds) => Player.Execute("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
