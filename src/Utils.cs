@@ -195,8 +195,8 @@ public class Utils
     }
 
     /// <summary>
-    /// A bare integer is taken as minutes. "2h30" gives 150 and "45min" gives 45. Day values are
-    /// multiplied by 3600 as written, and any other text throws.
+    /// A bare integer is taken as minutes. "2h30" gives 150 and "45min" gives 45. A day is
+    /// 1440 minutes ("2 jours" gives 2880), and any other text throws.
     /// </summary>
     public static int StrDurationToMinutes(string value)
     {
@@ -221,7 +221,7 @@ public class Utils
         }
         else if (value.Contains("jour") || value.Contains("jours")) // In Days
         {
-            duration = int.Parse(value.Replace("jours", "").Replace("jour", "")) * 3600;
+            duration = int.Parse(value.Replace("jours", "").Replace("jour", "")) * 1440;
         }
         else
         {
