@@ -227,7 +227,7 @@ public class DownloadModule : MonoBehaviour, IModule {
         if (BaseApplication.GetModule<StatisticModule>(out lStats)) {
             // The statistic is recorded when the send starts, whether or not the mail then
             // succeeds.
-            lStats.RegisterSimulation(mCurrentNode.Url);
+            lStats.SendInfo(mCurrentNode.Url);
         }
         yield return null;
     }

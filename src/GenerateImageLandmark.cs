@@ -152,7 +152,7 @@ public class GenerateImageLandmark : MonoBehaviour {
             lSW.Close();
             // Apply pushes the SetPixel writes to the texture before it is encoded.
             lNi.Apply();
-            File.WriteAllBytes(lFolder + item.Key + ".png", lNi.EncodeToPNG());
+            File.WriteAllBytes(lFolder + "landmarkNames_" + item.Key + ".png", lNi.EncodeToPNG());
             yield return null;
         }
         

@@ -195,7 +195,7 @@ public class JalrobexApp : BaseApplication
         lDLModuleObj.transform.localScale = Vector3.one * lCoeff;
 
         DownloadModule lDLModuleObj2 = lDLModuleObj.GetComponent<DownloadModule>();
-        lDLModuleObj2.Setup(null);
+        StartCoroutine(lDLModuleObj2.Setup(null));
         // Starts hidden but registered, so it is included in mAllModules.
         lDLModuleObj2.Deactivate();
         mAllModules.Add(lDLModuleObj2);

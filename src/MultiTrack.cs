@@ -143,9 +143,9 @@ public class MultiTrack : Track
                     idTrack = i;
                 }
             }
-            // A gap over 200 scaled units marks the track as not continuous, and the raw segments
-            // are then drawn one by one.
-            if(lMinDist > 200 * BaseApplication.GetInstance().CoordSystem.Scale)
+            // A gap over 200 m marks the track as not continuous, and the raw segments are then
+            // drawn one by one.
+            if(lMinDist > 200)
             {
                 // Dead curve
                 Simulable = false;
@@ -161,8 +161,8 @@ public class MultiTrack : Track
         {
             List<Vector3> tmpList = new List<Vector3>();
             int totalPoints = lPoints.Length;
-            float minDist = 1 * lCoordsSystem.Scale;
-            float maxDist = 1000 * lCoordsSystem.Scale;
+            float minDist = 1;
+            float maxDist = 1000;
             for (int i = 0; i < lPoints.Length; ++i)
             {
                 if (i == 0)

@@ -223,6 +223,7 @@ public class SimulationModule : MonoBehaviour, IModule {
 
 		CoroutineObject.GetInstance().StartCoroutine(cam.SetViewportRect(new Rect(0, 0, 1, 1)));
 		firstPlay = true;
+		waitForCam = false;
 
 		if (walker != null && walker.gameObject != null)
 			Destroy(walker.gameObject);
@@ -257,6 +258,8 @@ public class SimulationModule : MonoBehaviour, IModule {
 
 		mProfil = instance.GetComponent<ProfilElevationScript>();
 		cam = BaseApplication.GetInstance().CameraMgr;
+		// Before Setup, which hides the profile (children lookups skip inactive objects).
+		txt_speed = mProfil.SpeedButton.GetComponentInChildren<Text>();
 		mProfil.Setup();
 		sliderScript = mProfil.sliderScript;
 
@@ -269,7 +272,6 @@ public class SimulationModule : MonoBehaviour, IModule {
 		animationFrac = 0f * coordSystem.Scale;
 
 		//----Speed button------------
-		txt_speed = mProfil.SpeedButton.GetComponentInChildren<Text>();
 		mProfil.SpeedButton.onClick.AddListener(delegate() { SpeedButtonClick(); });
 
 		yield return null;

@@ -108,8 +108,8 @@ public class Track : MapObject
 
 		List<Vector3> lSimplifiedPoints = new List<Vector3>();
 
-		float lMinAcceptDist = 1.0f * lCoordSys.Scale;
-		float lMinWarnDist = 1000.0f * lCoordSys.Scale;
+		float lMinAcceptDist = 1.0f;
+		float lMinWarnDist = 1000.0f;
 
 		for (int i = 0; i < vCoordinates.Length; i++)
         {

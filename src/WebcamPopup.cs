@@ -61,15 +61,15 @@ public class WebcamPopup : MonoBehaviour, IMenu
             gameObject.SetActive(true);
             GetComponentInChildren<Text>().text = pName;
             mIsFullScreen = false;
-            // A near-zero duration snaps the layout to windowed size instead of animating it.
-            StartCoroutine(SwitchSize(0.00001f));
-
             StartCoroutine(SettingPano(pFilePath));
         }
     }
 
     private IEnumerator SettingPano(string pFilepath)
     {
+        // A near-zero duration snaps the layout to windowed size instead of animating it. The snap
+        // ends before the image sets the width, which it would otherwise reset with the old ratio.
+        yield return StartCoroutine(SwitchSize(0.00001f));
         yield return StartCoroutine(SpriteFromFile_Coroutine(pFilepath, PanoImg));
         PanoImg.enabled = true;
         mIsLoading = false;

@@ -74,7 +74,7 @@ public class YouAreHerePOI : MonoBehaviour, IModule {
 	
 	public void UpdateLanguage() {
 		Style lStyle = Style.GetStyle ("YouAreHere");
-        Material lMat = transform.GetComponent<MeshRenderer>().material;
+        Material lMat = transform.GetComponentInChildren<MeshRenderer>().material;
 		ContentStyle.ApplyOnMat (lStyle, ref lMat);
 	}
 

@@ -86,6 +86,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
         {
             Debug.LogError(e.Message + " : "+pNode.Url);
         }
+        BaseApplication.GetInstance().WorldMng.ForceUpdateTile();
         return true;
     }
 
@@ -94,6 +95,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
         selectedZone = null;
         activeZonesIdents.Clear();
         mZoneSelected.Clear();
+        BaseApplication.GetInstance().WorldMng.ForceUpdateTile();
         return true;
     }
 
@@ -114,6 +116,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
            
             Debug.LogError(e.Message + " : "+pNode.Url);
         }
+        BaseApplication.GetInstance().WorldMng.ForceUpdateTile();
         return true;
     }
 

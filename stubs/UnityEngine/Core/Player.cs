@@ -1,10 +1,12 @@
 // Stand-in for the Unity player: the frame loop, and the host's commands that play the input device and the screen.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using UnityEngine.UI;
 
 namespace UnityEngine
@@ -22,6 +24,8 @@ namespace UnityEngine
         // then the deferred Destroy calls; then Time.time moves on by 1/30 s.
         public static void RunFrame()
         {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
             MonoBehaviour[] list = s_Behaviours.ToArray();
             foreach (MonoBehaviour b in list)
             {
@@ -36,6 +40,7 @@ namespace UnityEngine
             }
             Send(list, MonoBehaviour.kUpdate);
             Coroutine.Resume(false);
+            s_Context.RunPosted();
             Send(list, MonoBehaviour.kLateUpdate);
             Coroutine.Resume(true);
             while (s_PendingDestroy.Count > 0)
@@ -53,7 +58,27 @@ namespace UnityEngine
             s_Behaviours.RemoveAll(b => b.m_Destroyed);
             GameObject.s_Scene.RemoveAll(g => g.m_Destroyed);
             s_Frame++;
+            SynchronizationContext.SetSynchronizationContext(previous);
         }
+
+        // Unity's UnitySynchronizationContext: work posted from other threads (e.g. an async completion
+        // event) runs on the main thread in the next frame, after the coroutines.
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly ConcurrentQueue<(SendOrPostCallback, object)> m_Posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) => m_Posted.Enqueue((d, state));
+
+            internal void RunPosted()
+            {
+                while (m_Posted.TryDequeue(out var work))
+                {
+                    work.Item1(work.Item2);
+                }
+            }
+        }
+
+        static readonly MainThreadContext s_Context = new MainThreadContext();
 
         static bool Ready(MonoBehaviour b) => !b.m_Destroyed && b.m_Awoken && b.m_Enabled && b.gameObject.activeInHierarchy;
 
@@ -102,6 +127,9 @@ namespace UnityEngine
         {
             string[] a = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             float F(int i) => float.Parse(a[i], CultureInfo.InvariantCulture);
+            // The events a command raises (a click) run on the main thread too.
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(s_Context);
             switch (a.Length == 0 ? "" : a[0])
             {
                 case "":
@@ -148,6 +176,7 @@ namespace UnityEngine
                     Debug.LogError("Unknown command: " + line);
                     break;
             }
+            SynchronizationContext.SetSynchronizationContext(previous);
         }
 
         // One frame with one finger (id 0) and mouse button 0 at the same place.

@@ -84,13 +84,21 @@ namespace UnityEngine
             set { FitToMesh(); m_Size = value; }
         }
 
+        // A direction in t's local space, without the precision lost by differencing two far points.
+        static Vector3 LocalVector(Transform t, Vector3 v)
+        {
+            v = Quaternion.Inverse(t.localRotation) * (t.parent == null ? v : LocalVector(t.parent, v));
+            Vector3 s = t.localScale;
+            return new Vector3(s.x == 0f ? 0f : v.x / s.x, s.y == 0f ? 0f : v.y / s.y, s.z == 0f ? 0f : v.z / s.z);
+        }
+
         // Slab test in the collider's local space; the transform is affine, so the ray parameter stays the world distance.
         internal bool Intersect(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = new RaycastHit();
             Transform t = transform;
             Vector3 o = t.InverseTransformPoint(ray.origin);
-            Vector3 d = t.InverseTransformPoint(ray.origin + ray.direction) - o;
+            Vector3 d = LocalVector(t, ray.direction);
             Vector3 c = center, h = size * 0.5f;
             float[] po = { o.x - c.x, o.y - c.y, o.z - c.z };
             float[] pd = { d.x, d.y, d.z };

@@ -32,12 +32,13 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
 
-        // The request finishes on a frame after the one that sent it, once its data is there.
+        // The request finishes on the frame after the one that sent it, with its data: that frame waits
+        // for the transfer, so a run does not depend on how fast the frames go by.
         public bool isDone
         {
             get
             {
-                if (!mDone && mTask != null && mTask.IsCompleted && Time.time > mSentAt)
+                if (!mDone && mTask != null && Time.time > mSentAt)
                 {
                     Response lResponse = mTask.Result;
                     downloadHandler.data = lResponse.data;
@@ -98,7 +99,8 @@ namespace UnityEngine.Networking
 
         private static async Task<Response> Fetch(string pUrl, int pTimeout)
         {
-            using CancellationTokenSource lCancel = pTimeout > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(pTimeout)) : new CancellationTokenSource();
+            // int.MaxValue (DataManager's "wait indefinitely") is beyond what a CancellationTokenSource takes: no timeout.
+            using CancellationTokenSource lCancel = pTimeout > 0 && pTimeout < int.MaxValue ? new CancellationTokenSource(TimeSpan.FromSeconds(pTimeout)) : new CancellationTokenSource();
             try
             {
                 using HttpResponseMessage lMsg = await sClient.GetAsync(pUrl, lCancel.Token).ConfigureAwait(false);

@@ -1,0 +1,218 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+
+// The menus as a visitor uses them: home screen, season, tabs, lists, lift statuses, breadcrumbs, idle timeout.
+[Collection("kiosk")]
+public class MenuTests
+{
+    const string C = "JalrobexCanvas(Clone)/";
+    static JalrobexMenuManager Mgr => (JalrobexMenuManager)BaseApplication.GetInstance().MenuMgr;
+    static Transform At(string path) => Mgr.transform.Find(path);
+
+    static string Click(string path) => Kiosk.Run("click " + C + path) + Kiosk.Run("wait 2");
+
+    // A stay page opened from the home screen leaves CurrentUrl at "/", where Home does nothing: open a practice page first.
+    static void Home()
+    {
+        if (Mgr.CurrentUrl == "/" && !At("Accueil").gameObject.activeSelf)
+            Open("/ete/pratiquer_ete/");
+        Click("BoutonsNavigation/HomeButton");
+    }
+
+    static void Open(string url)
+    {
+        Mgr.NavigateTo(url);
+        Kiosk.Wait(2);
+    }
+
+    // The texts on the screen in order, joined by "|".
+    static string Texts() => string.Join("|", Regex.Matches(Kiosk.Run("screen"), "\"(.*)\"").Select(m => m.Groups[1].Value));
+
+    static Color Rgb(float r, float g, float b) => new Color(r / 255f, g / 255f, b / 255f);
+
+    [Fact]
+    public void HomeScreenShowsTheMainStyleAndPartenairesTogglesTheCredits()
+    {
+        Home();
+        string screen = Kiosk.Run("screen");
+        Assert.Contains("Logo []", screen);
+        Assert.Contains("VIP []", screen);
+        Assert.DoesNotContain("Credits", screen);
+        Assert.Equal(Rgb(230, 120, 0), At("Accueil/Demarrer").GetComponent<Image>().color);
+        Assert.Equal(Rgb(0, 90, 160), At("Accueil/Partenaires").GetComponent<Image>().color);
+        Assert.Equal(Color.white, At("Accueil/Partenaires/Text").GetComponent<Text>().color);
+        Assert.NotNull(At("BoutonsNavigation/HomeButton/Image").GetComponent<Image>().sprite);
+        Assert.NotNull(At("BoutonsNavigation/BackButton/Image").GetComponent<Image>().sprite);
+        Assert.Contains("Pratiquer|Séjourner", Texts());
+
+        Click("Accueil/Partenaires");
+        Assert.Contains("Credits []", Kiosk.Run("screen"));
+        Click("Accueil/Partenaires");
+        Assert.DoesNotContain("Credits", Kiosk.Run("screen"));
+    }
+
+    [Fact]
+    public void StartOpensThePracticeListAndEachTabKeepsItsOwnPanel()
+    {
+        Home();
+        Click("Accueil/Demarrer");
+        Assert.False(At("Accueil").gameObject.activeSelf);
+        Assert.Contains("Randonnées|Circuits|À DÉCOUVRIR|Espaces protégés", Texts());
+        Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/IconMenuItem(Clone)");
+        Assert.Contains("Sentier de la cascade", Texts());
+
+        Click("Onglets/Sejourner");
+        Assert.False(At("DynamicZone").gameObject.activeSelf);
+        Assert.Contains("Hébergements|Services", Texts());
+        Click("DynamicZone_Sejourner/ScrollView/SimpleListMenu(Clone)/IconMenuItem(Clone)");
+        Assert.Contains("Gîte du Puy|Saint-Exemple|Hôtel du Lac", Texts());
+
+        Click("Onglets/Pratiquer");
+        Assert.False(At("DynamicZone_Sejourner").gameObject.activeSelf);
+        Assert.Equal("/ete/pratiquer_ete/randonnees", Mgr.CurrentUrl);
+        Assert.Contains("Sentier de la cascade", Texts());
+
+        Click("Onglets/Sejourner");
+        Assert.Contains("Gîte du Puy", Texts());
+        Home();
+    }
+
+    [Fact]
+    public void SeasonToggleSwitchesToWinterAndStartThenOpensTheWinterList()
+    {
+        Home();
+        Click("Accueil/SeasonToggle");
+        try
+        {
+            Assert.Equal(SeasonEnum.WINTER, Season.saison);
+            Assert.Equal(Rgb(99, 108, 118), At("Accueil/SeasonToggle/Hiver").GetComponent<Text>().color);
+            Assert.Equal(Color.white, At("Accueil/SeasonToggle/Ete").GetComponent<Text>().color);
+            Click("Accueil/Demarrer");
+            Assert.Equal("/hiver/pratiquer_hiver/", Mgr.CurrentUrl);
+            Assert.Contains("Remontées", Texts());
+        }
+        finally
+        {
+            Home();
+            Click("Accueil/SeasonToggle");
+        }
+        Assert.Equal(SeasonEnum.SUMMER, Season.saison);
+    }
+
+    [Fact]
+    public void ListsSortAndGroupTheirItemsWithEveryItemTemplate()
+    {
+        Home();
+        Open("/ete/pratiquer_ete/randonnees");
+        Assert.Contains("Jusqu'à 2h|Sentier de la cascade|1h15|Entre 2h et 4h|Tour du Puy|2 h 30|Plusieurs jours|Crêtes en VTT|2 jours", Texts());
+        Open("/ete/pratiquer_ete/circuits");
+        Assert.Contains("Facile|Circuit des lacs|Saint-Exemple|Sportif|Boucle des bois|sportif", Texts());
+        Open("/ete/pratiquer_ete/decouvertes");
+        Assert.Contains("Parking du col|Patrimoine|Nature|Belvédère du Puy|Sources|Accès|Route d'accès", Texts());
+        string screen = Kiosk.Run("screen");
+        foreach (string item in new[] { "TitleItem(Clone)\nui           Icon []", "ImageMenuItem(Clone)\nui           Image []", "VideoMenuItem(Clone)" })
+            Assert.Contains(item, screen);
+        Assert.EndsWith("moulin.mp4", At("DynamicZone/ScrollView/SimpleListMenu(Clone)/VideoMenuItem(Clone)/Video").GetComponent<VideoPlayer>().url);
+        Home();
+    }
+
+    [Fact]
+    public void ALeafWithoutItsOwnScreenIsSelectedInItsList()
+    {
+        Home();
+        Open("/ete/pratiquer_ete/decouvertes");
+        Vector3 camera = BaseApplication.GetInstance().CameraMgr.transform.position;
+        Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/SimpleMenuItem(Clone)");
+        Assert.Equal("/ete/pratiquer_ete/decouvertes/parking_col", Mgr.CurrentUrl);
+        Assert.Equal(Rgb(255, 220, 150), At("DynamicZone/ScrollView/SimpleListMenu(Clone)/SimpleMenuItem(Clone)").GetComponent<Button>().colors.normalColor);
+        Assert.NotEqual(camera, BaseApplication.GetInstance().CameraMgr.transform.position);
+        Assert.Contains("Parking du col|Patrimoine", Texts());
+        Home();
+    }
+
+    [Fact]
+    public void LiftListShowsTheStatusesOfTheLiftServerAndFiltersTheOpenOnes()
+    {
+        Home();
+        Click("Accueil/SeasonToggle");
+        try
+        {
+            Click("Accueil/Demarrer");
+            Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/IconMenuItem(Clone)");
+            string screen = Kiosk.Run("screen");
+            Assert.Matches("Télésiège du Sommet\"\nui +OpenClose\n(ui +OpenCloseIndicator\\(Clone\\) \\[Open\\]\n)+ui +SkiMenuItem", screen);
+            Assert.Matches("Téléski de la Combe\"\nui +OpenClose\n(ui +OpenCloseIndicator\\(Clone\\) \\[Closed\\]\n)+ui +SkiMenuItem", screen);
+            Assert.Matches("Tapis des débutants\"\nui +[A-Z]", screen);
+            Assert.Equal(Color.green, At("DynamicZone/ScrollView/OpenCloseListMenu(Clone)/SkiMenuItem(Clone)/OpenClose").GetComponent<Image>().color);
+
+            Click("BreadcrumbZone/OpenAllButton_Breadcrumb(Clone)/Toggle");
+            string open = Texts();
+            Assert.Contains("Télésiège du Sommet", open);
+            Assert.DoesNotContain("Téléski de la Combe", open);
+            Assert.DoesNotContain("Tapis des débutants", open);
+            Click("BreadcrumbZone/OpenAllButton_Breadcrumb(Clone)/Toggle");
+            Assert.Contains("Télésiège du Sommet|Téléski de la Combe|Tapis des débutants", Texts());
+        }
+        finally
+        {
+            Home();
+            Click("Accueil/SeasonToggle");
+        }
+        Assert.Null(At("BreadcrumbZone/OpenAllButton_Breadcrumb(Clone)"));
+    }
+
+    [Fact]
+    public void BreadcrumbsBackAndHomeLeadBackUpTheTree()
+    {
+        Home();
+        Open("/ete/pratiquer_ete/randonnees");
+        Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/RandoMenuItem(Clone)");
+        Assert.Equal("/ete/pratiquer_ete/randonnees/rando_cascade", Mgr.CurrentUrl);
+        Assert.NotNull(At("DynamicZone/ScrollView/FicheRando(Clone)"));
+        Assert.Equal("Randonnées", At("BreadcrumbZone/SimpleBreadcrumb(Clone)/Title").GetComponent<Text>().text);
+        Click("BoutonsNavigation/BackButton");
+        Assert.Equal("/ete/pratiquer_ete/randonnees/", Mgr.CurrentUrl);
+        Assert.Null(At("DynamicZone/ScrollView/FicheRando(Clone)"));
+
+        Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/RandoMenuItem(Clone)");
+        Click("BreadcrumbZone/SimpleBreadcrumb(Clone)");
+        Assert.Equal("/ete/pratiquer_ete/randonnees", Mgr.CurrentUrl);
+        Assert.Null(At("DynamicZone/ScrollView/FicheRando(Clone)"));
+
+        Click("BoutonsNavigation/HomeButton");
+        Assert.True(At("Accueil").gameObject.activeSelf);
+        Assert.Null(At("DynamicZone/ScrollView/SimpleListMenu(Clone)"));
+
+        Open("/ete/pratiquer_ete/circuits");
+        Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/CityMenuItem(Clone)");
+        Assert.NotNull(At("DynamicZone/ScrollView/FicheCircuit(Clone)"));
+        Assert.Contains("IconBreadcrumb(Clone)\nui       Title \"Circuits\"\nui       Icon []", Kiosk.Run("screen"));
+        Click("BreadcrumbZone/IconBreadcrumb(Clone)");
+        Assert.Equal("/ete/pratiquer_ete/circuits", Mgr.CurrentUrl);
+        Assert.Null(At("DynamicZone/ScrollView/FicheCircuit(Clone)"));
+
+        // Back from a list drops the last part of the address; from the season's first list it goes home.
+        Click("BoutonsNavigation/BackButton");
+        Assert.Equal("/ete/pratiquer_ete/", Mgr.CurrentUrl);
+        Assert.Contains("Randonnées|Circuits", Texts());
+        Click("BoutonsNavigation/BackButton");
+        Assert.Equal("/", Mgr.CurrentUrl);
+        Assert.True(At("Accueil").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void IdleKioskReturnsHomeAfterTheConfiguredTimeout()
+    {
+        Home();
+        Click("Accueil/Demarrer");
+        Kiosk.Wait(ConfigurationManager.Timeout - 3);
+        Assert.False(At("Accueil").gameObject.activeSelf);
+        Kiosk.Wait(2);
+        Assert.Equal("/", Mgr.CurrentUrl);
+        Assert.True(At("Accueil").gameObject.activeSelf);
+    }
+}

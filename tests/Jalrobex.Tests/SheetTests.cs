@@ -1,0 +1,204 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+using ZXing.QrCode;
+
+// The sheets (hike, circuit, service), the image, video and webcam popups, and the download panel.
+[Collection("kiosk")]
+public class SheetTests
+{
+    const string Canvas = "JalrobexCanvas(Clone)";
+
+    // Home, then Start (or the Séjourner tab) as the visitor does, then to the node by its url.
+    static string Open(string url, string tab = null)
+    {
+        BaseApplication.GetInstance().MenuMgr.NavigateTo("/");
+        Kiosk.Wait(2);
+        Kiosk.Run("click " + Canvas + "/Accueil/Demarrer");
+        Kiosk.Wait(2);
+        if (tab != null)
+        {
+            Kiosk.Run("click " + Canvas + "/Onglets/" + tab);
+            Kiosk.Wait(2);
+        }
+        BaseApplication.GetInstance().MenuMgr.NavigateTo(url);
+        Kiosk.Wait(2);
+        return Kiosk.Run("screen");
+    }
+
+    static T Find<T>(string path) where T : Component => GameObject.Find(Canvas).transform.Find(path).GetComponent<T>();
+
+    // What a phone reads from a QR sprite.
+    static string ReadQR(Sprite sprite)
+    {
+        Color[] pixels = sprite.texture.GetPixels();
+        byte[] luminance = pixels.Select(c => (byte)((c.r + c.g + c.b) * 85)).ToArray();
+        var bitmap = new BinaryBitmap(new HybridBinarizer(new RGBLuminanceSource(luminance, sprite.texture.width, sprite.texture.height, RGBLuminanceSource.BitmapFormat.Gray8)));
+        return new QRCodeReader().decode(bitmap, new Dictionary<DecodeHintType, object> { { DecodeHintType.PURE_BARCODE, true } }).Text;
+    }
+
+    // A marker on the map: hidden ones are scaled to nothing.
+    static bool Shown(string id) => DataManager.GetInstance().GetNode(id).MapObject.gameObject.transform.localScale.x > 0;
+
+    [Fact]
+    public void HikeSheetShowsItsBlocsGalleryProfileAndDownloadPanel()
+    {
+        int logStart = Kiosk.Log.Length;
+        string screen = Open("/ete/pratiquer_ete/randonnees/rando_puy");
+        foreach (string line in new[] { "Title \"Tour du Puy\"", "BalisageText \"200 m\"", "CompleteText \"Balisage jaune\"",
+            "Text \"Moyenne\"", "Text \"Boucle\"", "DistanceContent \"2,2<size=40>km</size>\"", "TimeContent \"2 h 30\"",
+            "DescriptionText \"Boucle autour du puy.\"", "Text \"Parking du col\"", "Text \"Saint-Exemple\"", "Text \"Topo 12\"",
+            "Text \"Famille\"", "Text \"Panorama\"", "ProfilElevation(Clone)", "Text \"Démarrer\"", "MailButton" })
+        {
+            Assert.Contains(line, screen);
+        }
+        Assert.DoesNotContain("TypeCyclo_ImageAndTextEntry", screen);
+        const string sheet = "DynamicZone/ScrollView/FicheRando(Clone)/";
+        Image[] notes = GameObject.Find("FicheRando(Clone)").transform.Find("FirstLine/DifficultyBloc/Items").GetComponentsInChildren<Image>().Skip(1).ToArray();
+        Assert.Equal(4, notes.Length);
+        Assert.True(notes[0].sprite == notes[1].sprite && notes[1].sprite != notes[2].sprite && notes[2].sprite == notes[3].sprite);
+        Assert.Equal(6, Find<RawImage>(sheet + "ImageViewer/Image").texture.height);
+        Kiosk.Run("click " + Canvas + "/" + sheet + "ImageViewer/Next");
+        Kiosk.Run("click " + Canvas + "/" + sheet + "ImageViewer/Next");
+        Assert.EndsWith("puy.mp4", Find<UIVideoPlayer>(sheet + "ImageViewer/Video").Player.url);
+        Assert.False(Find<RawImage>(sheet + "Photo").gameObject.activeSelf);
+
+        // One photo, no simulation, no links: the photo alone, no profile, no download panel.
+        screen = Open("/ete/pratiquer_ete/randonnees/rando_cascade");
+        Assert.Contains("Text \"Idéal en famille\"", screen);
+        Assert.Contains("TimeContent \"1h15\"", screen);
+        Assert.DoesNotContain("ImageViewer", screen);
+        Assert.DoesNotContain("ProfilElevation(Clone)", screen);
+        Assert.DoesNotContain("DownloadModule(Clone)", screen);
+        Assert.Equal(500, Find<LayoutElement>("DynamicZone/ScrollView/FicheRando(Clone)/Photo").preferredWidth);
+        Assert.DoesNotContain("EXCEPTION", Kiosk.Log.ToString(logStart, Kiosk.Log.Length - logStart));
+    }
+
+    [Fact]
+    public void CircuitSheetListsItsPointsWhichOpenAsPopups()
+    {
+        string screen = Open("/ete/pratiquer_ete/circuits/circuit_lacs");
+        Assert.Contains("Title \"Circuit des lacs\"", screen);
+        Assert.Contains("Title \"Terrain dominant\"", screen);
+        Assert.Contains("Text \"Chemin\"", screen);
+        Assert.Contains("ItemName \"Lac du Haut\"", screen);
+        Assert.Contains("VideoMenuItem(Clone)", screen);
+        Assert.True(Shown("poi_lac_haut") && Shown("poi_moulin"));
+
+        Kiosk.Run("click " + Canvas + "/DynamicZone/ScrollView/FicheCircuit(Clone)/POIContent/SimpleMenuItem(Clone)");
+        Kiosk.Wait(1);
+        screen = Kiosk.Run("screen");
+        Assert.Contains("ImageAndTextPopup(Clone)", screen);
+        Assert.Contains("Title \"Lac du Haut\"", screen);
+        Assert.Contains("Text \"Lac de montagne.\"", screen);
+        Assert.Equal(8, Find<Image>("ImageAndTextPopup(Clone)/Background/Image").sprite.texture.width);
+        Assert.Equal(600, Find<RectTransform>("ImageAndTextPopup(Clone)/Background").sizeDelta.y, 0);
+        Kiosk.Run("click " + Canvas + "/ImageAndTextPopup(Clone)/HiddenCloseButton");
+        Kiosk.Wait(1);
+        Assert.DoesNotContain("ImageAndTextPopup", Kiosk.Run("screen"));
+        Assert.Contains("FicheCircuit(Clone)", Kiosk.Run("screen"));
+    }
+
+    [Fact]
+    public void VideoPopupPlaysTheVideoUntilClosed()
+    {
+        Open("/ete/pratiquer_ete/circuits/circuit_lacs");
+        BaseApplication.GetInstance().MenuMgr.NavigateTo("/ete/pratiquer_ete/circuits/circuit_lacs/poi_moulin");
+        Kiosk.Wait(1);
+        VideoPlayer player = Find<UIVideoPlayer>("VideoPopup(Clone)/Player").Player;
+        Assert.EndsWith("moulin.mp4", player.url);
+        Assert.True(player.isPlaying);
+        Assert.NotNull(Find<RawImage>("VideoPopup(Clone)/Player").texture);
+        Kiosk.Run("click " + Canvas + "/VideoPopup(Clone)/HiddenCloseButton");
+        Kiosk.Wait(1);
+        Assert.DoesNotContain("VideoPopup", Kiosk.Run("screen"));
+    }
+
+    [Fact]
+    public void ServiceSheetShowsContactLanguagesPaymentsBlocsLabelsAndQRCode()
+    {
+        string screen = Open("/ete/sejourner_ete/hebergements/hotel_lac", "Sejourner");
+        foreach (string line in new[] { "nom \"Hôtel du Lac\"", "type \"Hôtel **\"", "Text \"1 rue du Lac, 15000 Saint-Exemple\"",
+            "Text \"contact@hotel.example\"", "Text \"04 00 00 00 01\"", "francais [langue_francais]", "anglais [langue_anglais]",
+            "payment \"● Carte bancaire\"", "Text \"Toute l'année\"", "Text \"Dès 80 €\"", "Text \"Parking gratuit\"",
+            "Text \"● Wifi\"", "Text \"● Petit-déjeuner\"", "Text \"Qualité Tourisme\"", "Text \"Accueil Vélo\"" })
+        {
+            Assert.Contains(line, screen);
+        }
+        const string sheet = "DynamicZone_Sejourner/ScrollView/FicheServiceBase(Clone)/";
+        Assert.Equal(2, GameObject.Find("FicheServiceBase(Clone)").transform.Find("TitleLine/typeLine/notation").childCount);
+        Assert.Equal("HOT-0001", ReadQR(Find<Image>(sheet + "QRCodeCompanion/BackQR/QR").sprite));
+
+        // Few data: the empty blocs and the QR code are hidden.
+        screen = Open("/ete/sejourner_ete/hebergements/gite_puy", "Sejourner");
+        Assert.Contains("Text \"04 00 00 00 02\"", screen);
+        foreach (string hidden in new[] { "QRCodeCompanion", "AddressLine", "LanguesBloc", "Ouverture_", "Equipment_", "ImageAndTextGridBloc" })
+        {
+            Assert.DoesNotContain(hidden, screen);
+        }
+    }
+
+    [Fact]
+    public void WebcamsButtonShowsTheMarkersAndAWebcamOpensFullScreen()
+    {
+        Open("/ete/pratiquer_ete");
+        Assert.False(Shown("cam_col"));
+        Kiosk.Run("click " + Canvas + "/Webcams");
+        Kiosk.Wait(1);
+        Assert.True(Shown("cam_col"));
+        Assert.Equal("BackgroundWebcam_on", Find<Image>("Webcams").sprite.name);
+
+        BaseApplication.GetInstance().MenuMgr.NavigateTo("/legend/webcams/cam_col");
+        Kiosk.Wait(2);
+        string screen = Kiosk.Run("screen");
+        Assert.Contains("Title \"Webcam du col\"", screen);
+        Assert.Contains("Pano [webcam_col]", screen);
+        Assert.Equal(new Vector2(1024, 576), Find<RectTransform>("WebcamPopup(Clone)/Frame").sizeDelta);
+        Assert.Equal(576 * 4, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").sizeDelta.x, 1);
+        Kiosk.Run("click " + Canvas + "/WebcamPopup(Clone)/Frame/FullScreen");
+        Kiosk.Wait(1);
+        Assert.Equal(new Vector2(1920, 1080), Find<RectTransform>("WebcamPopup(Clone)/Frame").sizeDelta);
+        Assert.Equal(1080 * 4, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").sizeDelta.x, 1);
+        Kiosk.Run("click " + Canvas + "/WebcamPopup(Clone)");
+        Kiosk.Wait(1);
+        Assert.DoesNotContain("WebcamPopup", Kiosk.Run("screen"));
+
+        Kiosk.Run("click " + Canvas + "/Webcams");
+        Kiosk.Wait(1);
+        Assert.False(Shown("cam_col"));
+    }
+
+    [Fact]
+    public void DownloadPanelShowsTheLinksQRCodesAndTheMailFailure()
+    {
+        const string panel = Canvas + "/DownloadModule(Clone)/";
+        Open("/ete/pratiquer_ete/randonnees/rando_puy");
+        Kiosk.Run("click " + panel + "MailButton");
+        Assert.Equal("http://127.0.0.1:8765/pdf/R001.pdf", ReadQR(Find<Image>("DownloadModule(Clone)/QRCodeAndButton_Window/PDFBloc/QR").sprite));
+        Assert.Equal("http://127.0.0.1:8765/gpx/R001.gpx", ReadQR(Find<Image>("DownloadModule(Clone)/QRCodeAndButton_Window/GPXBloc/QR").sprite));
+        Kiosk.Run("click " + panel + "QRCodeAndButton_Window/FirstValidation");
+        Assert.Contains("ValidateText \"Envoyer les liens à l'office ?\"", Kiosk.Run("screen"));
+        Kiosk.Run("click " + panel + "ValidateSend_Window/ValidateButton");
+        // The mail server's name doesn't resolve here: the send fails at once (bounded in real time).
+        GameObject final = Find<RectTransform>("DownloadModule(Clone)/Final_Window").gameObject;
+        for (var watch = System.Diagnostics.Stopwatch.StartNew(); !final.activeSelf && watch.Elapsed.TotalSeconds < 20; )
+        {
+            System.Threading.Thread.Sleep(100);
+            Kiosk.Wait(0.1f);
+        }
+        string screen = Kiosk.Run("screen");
+        Assert.Contains("Text \"Échec\"", screen);
+        Assert.DoesNotContain("Envoyé", screen);
+        // The send counts as a mail in the statistics, whatever its result.
+        Assert.EndsWith(";/ete/pratiquer_ete/randonnees/rando_puy;mail;Tour du Puy",
+            System.IO.File.ReadAllLines("Stats/stats_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt").Last());
+        Kiosk.Run("click " + panel + "Final_Window/FinishButton");
+        Kiosk.Run("click " + panel + "QRCodeAndButton_Window/BackButton");
+        Assert.DoesNotContain("QRCodeAndButton_Window", Kiosk.Run("screen"));
+    }
+}
