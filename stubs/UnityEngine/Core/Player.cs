@@ -201,7 +201,7 @@ namespace UnityEngine
             int slash = path.IndexOf('/');
             string rootName = slash < 0 ? path : path.Substring(0, slash);
             GameObject root = Roots.Where(g => g.name == rootName).OrderBy(g => g.activeInHierarchy ? 0 : 1).FirstOrDefault();
-            Transform t = root == null ? null : slash < 0 ? root.transform : root.transform.Find(path.Substring(slash + 1));
+            Transform t = root == null ? null : slash < 0 ? root.transform : FindPath(root.transform, path.Substring(slash + 1));
             Selectable s = t == null ? null : (Selectable)t.GetComponent<Button>() ?? t.GetComponent<Toggle>();
             if (s == null || !s.gameObject.activeInHierarchy || !s.enabled || !s.interactable)
             {
@@ -220,6 +220,22 @@ namespace UnityEngine
             }
             RunFrame();
             Input.s_Touches = new Touch[0];
+        }
+
+        // As Transform.Find, but a segment "Name#N" takes the N-th child of that name (1-based): the second of two lists.
+        static Transform FindPath(Transform t, string path)
+        {
+            foreach (string part in path.Split('/'))
+            {
+                int hash = part.LastIndexOf('#');
+                string name = hash < 0 ? part : part.Substring(0, hash);
+                t = t.m_Children.Where(c => c.name == name).Skip(hash < 0 ? 0 : int.Parse(part.Substring(hash + 1)) - 1).FirstOrDefault();
+                if (t == null)
+                {
+                    return null;
+                }
+            }
+            return t;
         }
 
         static string V(Vector3 v, string f) => "(" + v.x.ToString(f, CultureInfo.InvariantCulture) + ", " + v.y.ToString(f, CultureInfo.InvariantCulture) + ", " + v.z.ToString(f, CultureInfo.InvariantCulture) + ")";
