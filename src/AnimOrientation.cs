@@ -1,6 +1,5 @@
-// Direction of UIAnim_Slide: Vertical moves along y, Horizontal along x.
+// Direction of UIAnim_Slide: the callers only slide vertically (along y).
 public enum AnimOrientation
 {
-    Horizontal,
     Vertical
 }

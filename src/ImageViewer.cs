@@ -3,8 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 // Gallery of a sheet: shows one item at a time, the images first, then the videos (played by
-// Video when the viewer has one, else left out); Previous and Next cycle round. Missing (null)
-// items are skipped.
+// Video); Previous and Next cycle round. Missing (null) items are skipped.
 public class ImageViewer : MonoBehaviour
 {
     public RawImage Image;
@@ -25,8 +24,8 @@ public class ImageViewer : MonoBehaviour
     public void SetItems(List<Texture2D> pImages, List<string> pVideos)
     {
         mImages = pImages.FindAll(t => t != null);
-        mVideos = Video != null ? pVideos.FindAll(v => v != null) : new List<string>();
-        if (Video != null && Video.Player == null)
+        mVideos = pVideos.FindAll(v => v != null);
+        if (Video.Player == null)
         {
             Video.Init();
         }
@@ -45,18 +44,15 @@ public class ImageViewer : MonoBehaviour
         mIndex = (pIndex + lCount) % lCount;
         bool lIsVideo = mIndex >= mImages.Count;
         Image.gameObject.SetActive(!lIsVideo);
-        if (!lIsVideo)
+        Video.gameObject.SetActive(lIsVideo);
+        if (lIsVideo)
+        {
+            Video.SetVideo(mVideos[mIndex - mImages.Count]);
+            Video.PlayPause(false);
+        }
+        else
         {
             Image.texture = mImages[mIndex];
-        }
-        if (Video != null)
-        {
-            Video.gameObject.SetActive(lIsVideo);
-            if (lIsVideo)
-            {
-                Video.SetVideo(mVideos[mIndex - mImages.Count]);
-                Video.PlayPause(false);
-            }
         }
     }
 }

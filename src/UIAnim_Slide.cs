@@ -1,24 +1,22 @@
 using System.Collections;
 using UnityEngine;
 
-// Slides Target by a distance from where it stands: up (Vertical) or right (Horizontal) for a
-// positive distance.
+// Slides Target up by a distance (down if negative) from where it stands; Vertical is the only
+// orientation.
 public class UIAnim_Slide : UIAnimation
 {
-    public AnimOrientation Orientation { get; private set; }
     public float Distance { get; private set; }
     public InterpolationType IntrpType { get; private set; }
 
     public UIAnim_Slide(float pDuration, RectTransform pTarget, AnimOrientation pOrientation, float pDistance, InterpolationType pType, float pDelay) : base(false, pDuration, pTarget, pDelay)
     {
-        Orientation = pOrientation;
         Distance = pDistance;
         IntrpType = pType;
     }
 
     public override IEnumerator DoAnimation()
     {
-        Vector3 lMove = (Orientation == AnimOrientation.Vertical ? Vector3.up : Vector3.right) * Distance;
+        Vector3 lMove = Vector3.up * Distance;
         return Animate(IntrpType, () =>
         {
             Vector3 lStart = Target.anchoredPosition3D;

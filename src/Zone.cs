@@ -1,5 +1,6 @@
 // Map object for GeoJSON Polygon and MultiPolygon geometry: an area that the terrain shader draws from ZoneModule's buffers.
 using System.Collections.Generic;
+using System.Linq;
 using SimpleJSON;
 using UnityEngine;
 
@@ -93,11 +94,6 @@ public class Zone : MapObject
 
     public override Vector3 GetCamPositionToViewObject()
     {
-        List<Vector3> lAllPoints = new List<Vector3>();
-        foreach (List<Vector3> lRing in PointsList)
-        {
-            lAllPoints.AddRange(lRing);
-        }
-        return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(lAllPoints);
+        return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(PointsList.SelectMany(r => r).ToArray());
     }
 }

@@ -7,10 +7,10 @@ namespace SimpleJSON
 {
     public static class JSON
     {
-        public static JSONNode Parse(string aJSON)
+        public static JSONNode Parse(string pJSON)
         {
             var lOptions = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
-            using (JsonDocument lDoc = JsonDocument.Parse(aJSON, lOptions))
+            using (JsonDocument lDoc = JsonDocument.Parse(pJSON, lOptions))
             {
                 return JSONNode.FromElement(lDoc.RootElement, null);
             }
@@ -24,9 +24,9 @@ namespace SimpleJSON
 
         public string Key { get; private set; }
 
-        public virtual JSONNode this[string aKey] => new JSONNode();
+        public virtual JSONNode this[string pKey] => new JSONNode();
 
-        public virtual JSONNode this[int aIndex] => new JSONNode();
+        public virtual JSONNode this[int pIndex] => new JSONNode();
 
         public virtual int Count => 0;
 
@@ -46,14 +46,14 @@ namespace SimpleJSON
 
         bool IsMissing => mValue == null && !(this is JSONArray) && !(this is JSONObject);
 
-        internal static JSONNode FromElement(JsonElement aElement, string aKey)
+        internal static JSONNode FromElement(JsonElement pElement, string pKey)
         {
             JSONNode lNode;
-            switch (aElement.ValueKind)
+            switch (pElement.ValueKind)
             {
                 case JsonValueKind.Object:
                     var lObject = new JSONObject();
-                    foreach (JsonProperty lProp in aElement.EnumerateObject())
+                    foreach (JsonProperty lProp in pElement.EnumerateObject())
                     {
                         lObject.Set(FromElement(lProp.Value, lProp.Name));
                     }
@@ -61,29 +61,29 @@ namespace SimpleJSON
                     break;
                 case JsonValueKind.Array:
                     var lArray = new JSONArray();
-                    foreach (JsonElement lItem in aElement.EnumerateArray())
+                    foreach (JsonElement lItem in pElement.EnumerateArray())
                     {
                         lArray.Items.Add(FromElement(lItem, null));
                     }
                     lNode = lArray;
                     break;
                 case JsonValueKind.String:
-                    lNode = new JSONNode { mValue = aElement.GetString() };
+                    lNode = new JSONNode { mValue = pElement.GetString() };
                     break;
                 case JsonValueKind.Null:
                     lNode = new JSONNode();
                     break;
                 default:
-                    lNode = new JSONNode { mValue = aElement.GetRawText() };
+                    lNode = new JSONNode { mValue = pElement.GetRawText() };
                     break;
             }
-            lNode.Key = aKey;
+            lNode.Key = pKey;
             return lNode;
         }
 
-        public static implicit operator string(JSONNode aNode)
+        public static implicit operator string(JSONNode pNode)
         {
-            return aNode == null ? null : aNode.Value;
+            return pNode == null ? null : pNode.Value;
         }
 
         public static bool operator ==(JSONNode a, object b)
@@ -107,7 +107,7 @@ namespace SimpleJSON
     {
         internal readonly List<JSONNode> Items = new List<JSONNode>();
 
-        public override JSONNode this[int aIndex] => aIndex >= 0 && aIndex < Items.Count ? Items[aIndex] : new JSONNode();
+        public override JSONNode this[int pIndex] => pIndex >= 0 && pIndex < Items.Count ? Items[pIndex] : new JSONNode();
 
         public override int Count => Items.Count;
     }
@@ -117,22 +117,22 @@ namespace SimpleJSON
         readonly Dictionary<string, JSONNode> mByKey = new Dictionary<string, JSONNode>();
         readonly List<JSONNode> mItems = new List<JSONNode>();
 
-        internal void Set(JSONNode aNode)
+        internal void Set(JSONNode pNode)
         {
-            if (mByKey.TryGetValue(aNode.Key, out JSONNode lOld))
+            if (mByKey.TryGetValue(pNode.Key, out JSONNode lOld))
             {
-                mItems[mItems.IndexOf(lOld)] = aNode;
+                mItems[mItems.IndexOf(lOld)] = pNode;
             }
             else
             {
-                mItems.Add(aNode);
+                mItems.Add(pNode);
             }
-            mByKey[aNode.Key] = aNode;
+            mByKey[pNode.Key] = pNode;
         }
 
-        public override JSONNode this[string aKey] => mByKey.TryGetValue(aKey, out JSONNode lNode) ? lNode : new JSONNode();
+        public override JSONNode this[string pKey] => mByKey.TryGetValue(pKey, out JSONNode lNode) ? lNode : new JSONNode();
 
-        public override JSONNode this[int aIndex] => aIndex >= 0 && aIndex < mItems.Count ? mItems[aIndex] : new JSONNode();
+        public override JSONNode this[int pIndex] => pIndex >= 0 && pIndex < mItems.Count ? mItems[pIndex] : new JSONNode();
 
         public override int Count => mItems.Count;
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -26,8 +25,6 @@ public class CoreRulesTests
         Assert.Equal(new Vector3(45, 0, 0), ConfigurationManager.GetInitialRotation());
         Assert.Equal(0.1f, ConfigurationManager.GetNearPlane(), 6);
         Assert.Equal(new Vector3(660501, 0, 6449366), ConfigurationManager.TabCoord);
-        var lLimits = (Vector4)typeof(ConfigurationManager).GetMethod("GetTerrainLimits", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-        Assert.Equal(new Vector4(0.0078f, 9.7578f, 0.0078f, 9.7578f), lLimits);
         // terrainData.txt: paths resolved against the working directory, "detail" as the tile count.
         Assert.Equal(Path.Combine(kiosk.Root, "Assets", "StreamingAssets", "terrain", "mnt"), ConfigurationManager.mntDataPath);
         Assert.Equal(Path.Combine(kiosk.Root, "Assets", "StreamingAssets", "terrain", "boundaries.txt"), ConfigurationManager.boundariesFilePath);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Runtime.CompilerServices;
@@ -46,6 +47,52 @@ public sealed class Kiosk : IDisposable
         return Log.ToString(start, Log.Length - start);
     }
 
+    // Shared steps of the tests. A path is under the main canvas; Click then lets the given seconds pass.
+    public static Transform At(string path) => GameObject.Find("JalrobexCanvas(Clone)").transform.Find(path);
+
+    public static string Click(string path, float seconds = 2)
+    {
+        string printed = Run("click JalrobexCanvas(Clone)/" + path);
+        Wait(seconds);
+        return printed;
+    }
+
+    // Today's statistics file (in the working directory).
+    public static string StatsFile => Path.Combine("Stats", "stats_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+
+    public static void Open(string url)
+    {
+        BaseApplication.GetInstance().MenuMgr.NavigateTo(url);
+        Wait(2);
+    }
+
+    // Through the Home button; at "/" (where a stay page leaves CurrentUrl too) Home does nothing: a page first.
+    public static void Home()
+    {
+        if (((JalrobexMenuManager)BaseApplication.GetInstance().MenuMgr).CurrentUrl == "/")
+            Open("/ete/pratiquer_ete/");
+        Click("BoutonsNavigation/HomeButton");
+    }
+
+    // Runs a coroutine on the host to its end, frames stepped (eachFrame after each).
+    public static void RunToEnd(MonoBehaviour host, IEnumerator routine, Action eachFrame = null)
+    {
+        bool done = false;
+        host.StartCoroutine(Then(host, routine, () => done = true));
+        for (int i = 0; i < 3000 && !done; i++)
+        {
+            Player.RunFrame();
+            eachFrame?.Invoke();
+        }
+        Assert.True(done);
+    }
+
+    static IEnumerator Then(MonoBehaviour host, IEnumerator routine, Action end)
+    {
+        yield return host.StartCoroutine(routine);
+        end();
+    }
+
     // The servers that config.json names on this machine (http://127.0.0.1:8765/...): the repository's files.
     readonly HttpListener server = new HttpListener();
 
@@ -73,7 +120,7 @@ public sealed class Kiosk : IDisposable
         }) { IsBackground = true }.Start();
     }
 
-    static string RepoRoot([CallerFilePath] string path = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
+    public static string RepoRoot([CallerFilePath] string path = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
 
     static void CopyDir(string from, string to)
     {

@@ -4,30 +4,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using Xunit;
+using static Kiosk;
 
 // The menus as a visitor uses them: home screen, season, tabs, lists, lift statuses, breadcrumbs, idle timeout.
 [Collection("kiosk")]
 public class MenuTests
 {
-    const string C = "JalrobexCanvas(Clone)/";
     static JalrobexMenuManager Mgr => (JalrobexMenuManager)BaseApplication.GetInstance().MenuMgr;
-    static Transform At(string path) => Mgr.transform.Find(path);
-
-    static string Click(string path) => Kiosk.Run("click " + C + path) + Kiosk.Run("wait 2");
-
-    // A stay page opened from the home screen leaves CurrentUrl at "/", where Home does nothing: open a practice page first.
-    static void Home()
-    {
-        if (Mgr.CurrentUrl == "/" && !At("Accueil").gameObject.activeSelf)
-            Open("/ete/pratiquer_ete/");
-        Click("BoutonsNavigation/HomeButton");
-    }
-
-    static void Open(string url)
-    {
-        Mgr.NavigateTo(url);
-        Kiosk.Wait(2);
-    }
 
     // The texts on the screen in order, joined by "|".
     static string Texts() => string.Join("|", Regex.Matches(Kiosk.Run("screen"), "\"(.*)\"").Select(m => m.Groups[1].Value));

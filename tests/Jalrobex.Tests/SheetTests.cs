@@ -7,31 +7,24 @@ using Xunit;
 using ZXing;
 using ZXing.Common;
 using ZXing.QrCode;
+using static Kiosk;
 
 // The sheets (hike, circuit, service), the image, video and webcam popups, and the download panel.
 [Collection("kiosk")]
 public class SheetTests
 {
-    const string Canvas = "JalrobexCanvas(Clone)";
-
     // Home, then Start (or the Séjourner tab) as the visitor does, then to the node by its url.
     static string Open(string url, string tab = null)
     {
-        BaseApplication.GetInstance().MenuMgr.NavigateTo("/");
-        Kiosk.Wait(2);
-        Kiosk.Run("click " + Canvas + "/Accueil/Demarrer");
-        Kiosk.Wait(2);
+        Kiosk.Open("/");
+        Click("Accueil/Demarrer");
         if (tab != null)
-        {
-            Kiosk.Run("click " + Canvas + "/Onglets/" + tab);
-            Kiosk.Wait(2);
-        }
-        BaseApplication.GetInstance().MenuMgr.NavigateTo(url);
-        Kiosk.Wait(2);
+            Click("Onglets/" + tab);
+        Kiosk.Open(url);
         return Kiosk.Run("screen");
     }
 
-    static T Find<T>(string path) where T : Component => GameObject.Find(Canvas).transform.Find(path).GetComponent<T>();
+    static T Find<T>(string path) where T : Component => At(path).GetComponent<T>();
 
     // What a phone reads from a QR sprite.
     static string ReadQR(Sprite sprite)
@@ -63,8 +56,8 @@ public class SheetTests
         Assert.Equal(4, notes.Length);
         Assert.True(notes[0].sprite == notes[1].sprite && notes[1].sprite != notes[2].sprite && notes[2].sprite == notes[3].sprite);
         Assert.Equal(6, Find<RawImage>(sheet + "ImageViewer/Image").texture.height);
-        Kiosk.Run("click " + Canvas + "/" + sheet + "ImageViewer/Next");
-        Kiosk.Run("click " + Canvas + "/" + sheet + "ImageViewer/Next");
+        Click(sheet + "ImageViewer/Next", 0);
+        Click(sheet + "ImageViewer/Next", 0);
         Assert.EndsWith("puy.mp4", Find<UIVideoPlayer>(sheet + "ImageViewer/Video").Player.url);
         Assert.False(Find<RawImage>(sheet + "Photo").gameObject.activeSelf);
 
@@ -90,16 +83,14 @@ public class SheetTests
         Assert.Contains("VideoMenuItem(Clone)", screen);
         Assert.True(Shown("poi_lac_haut") && Shown("poi_moulin"));
 
-        Kiosk.Run("click " + Canvas + "/DynamicZone/ScrollView/FicheCircuit(Clone)/POIContent/SimpleMenuItem(Clone)");
-        Kiosk.Wait(1);
+        Click("DynamicZone/ScrollView/FicheCircuit(Clone)/POIContent/SimpleMenuItem(Clone)", 1);
         screen = Kiosk.Run("screen");
         Assert.Contains("ImageAndTextPopup(Clone)", screen);
         Assert.Contains("Title \"Lac du Haut\"", screen);
         Assert.Contains("Text \"Lac de montagne.\"", screen);
         Assert.Equal(8, Find<Image>("ImageAndTextPopup(Clone)/Background/Image").sprite.texture.width);
         Assert.Equal(600, Find<RectTransform>("ImageAndTextPopup(Clone)/Background").sizeDelta.y, 0);
-        Kiosk.Run("click " + Canvas + "/ImageAndTextPopup(Clone)/HiddenCloseButton");
-        Kiosk.Wait(1);
+        Click("ImageAndTextPopup(Clone)/HiddenCloseButton", 1);
         Assert.DoesNotContain("ImageAndTextPopup", Kiosk.Run("screen"));
         Assert.Contains("FicheCircuit(Clone)", Kiosk.Run("screen"));
     }
@@ -114,8 +105,7 @@ public class SheetTests
         Assert.EndsWith("moulin.mp4", player.url);
         Assert.True(player.isPlaying);
         Assert.NotNull(Find<RawImage>("VideoPopup(Clone)/Player").texture);
-        Kiosk.Run("click " + Canvas + "/VideoPopup(Clone)/HiddenCloseButton");
-        Kiosk.Wait(1);
+        Click("VideoPopup(Clone)/HiddenCloseButton", 1);
         Assert.DoesNotContain("VideoPopup", Kiosk.Run("screen"));
     }
 
@@ -148,42 +138,37 @@ public class SheetTests
     {
         Open("/ete/pratiquer_ete");
         Assert.False(Shown("cam_col"));
-        Kiosk.Run("click " + Canvas + "/Webcams");
-        Kiosk.Wait(1);
+        Click("Webcams", 1);
         Assert.True(Shown("cam_col"));
         Assert.Equal("BackgroundWebcam_on", Find<Image>("Webcams").sprite.name);
 
-        BaseApplication.GetInstance().MenuMgr.NavigateTo("/legend/webcams/cam_col");
-        Kiosk.Wait(2);
+        Kiosk.Open("/legend/webcams/cam_col");
         string screen = Kiosk.Run("screen");
         Assert.Contains("Title \"Webcam du col\"", screen);
         Assert.Contains("Pano [webcam_col]", screen);
         Assert.Equal(new Vector2(1024, 576), Find<RectTransform>("WebcamPopup(Clone)/Frame").sizeDelta);
         Assert.Equal(576 * 4, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").sizeDelta.x, 1);
-        Kiosk.Run("click " + Canvas + "/WebcamPopup(Clone)/Frame/FullScreen");
-        Kiosk.Wait(1);
+        Click("WebcamPopup(Clone)/Frame/FullScreen", 1);
         Assert.Equal(new Vector2(1920, 1080), Find<RectTransform>("WebcamPopup(Clone)/Frame").sizeDelta);
         Assert.Equal(1080 * 4, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").sizeDelta.x, 1);
-        Kiosk.Run("click " + Canvas + "/WebcamPopup(Clone)");
-        Kiosk.Wait(1);
+        Click("WebcamPopup(Clone)", 1);
         Assert.DoesNotContain("WebcamPopup", Kiosk.Run("screen"));
 
-        Kiosk.Run("click " + Canvas + "/Webcams");
-        Kiosk.Wait(1);
+        Click("Webcams", 1);
         Assert.False(Shown("cam_col"));
     }
 
     [Fact]
     public void DownloadPanelShowsTheLinksQRCodesAndTheMailFailure()
     {
-        const string panel = Canvas + "/DownloadModule(Clone)/";
+        const string panel = "DownloadModule(Clone)/";
         Open("/ete/pratiquer_ete/randonnees/rando_puy");
-        Kiosk.Run("click " + panel + "MailButton");
+        Click(panel + "MailButton", 0);
         Assert.Equal("http://127.0.0.1:8765/pdf/R001.pdf", ReadQR(Find<Image>("DownloadModule(Clone)/QRCodeAndButton_Window/PDFBloc/QR").sprite));
         Assert.Equal("http://127.0.0.1:8765/gpx/R001.gpx", ReadQR(Find<Image>("DownloadModule(Clone)/QRCodeAndButton_Window/GPXBloc/QR").sprite));
-        Kiosk.Run("click " + panel + "QRCodeAndButton_Window/FirstValidation");
+        Click(panel + "QRCodeAndButton_Window/FirstValidation", 0);
         Assert.Contains("ValidateText \"Envoyer les liens à l'office ?\"", Kiosk.Run("screen"));
-        Kiosk.Run("click " + panel + "ValidateSend_Window/ValidateButton");
+        Click(panel + "ValidateSend_Window/ValidateButton", 0);
         // The mail server's name doesn't resolve here: the send fails at once (bounded in real time).
         GameObject final = Find<RectTransform>("DownloadModule(Clone)/Final_Window").gameObject;
         for (var watch = System.Diagnostics.Stopwatch.StartNew(); !final.activeSelf && watch.Elapsed.TotalSeconds < 20; )
@@ -196,9 +181,9 @@ public class SheetTests
         Assert.DoesNotContain("Envoyé", screen);
         // The send counts as a mail in the statistics, whatever its result.
         Assert.EndsWith(";/ete/pratiquer_ete/randonnees/rando_puy;mail;Tour du Puy",
-            System.IO.File.ReadAllLines("Stats/stats_" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt").Last());
-        Kiosk.Run("click " + panel + "Final_Window/FinishButton");
-        Kiosk.Run("click " + panel + "QRCodeAndButton_Window/BackButton");
+            System.IO.File.ReadAllLines(StatsFile).Last());
+        Click(panel + "Final_Window/FinishButton", 0);
+        Click(panel + "QRCodeAndButton_Window/BackButton", 0);
         Assert.DoesNotContain("QRCodeAndButton_Window", Kiosk.Run("screen"));
     }
 }

@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -13,33 +12,21 @@ using Xunit;
 [Collection("kiosk")]
 public class ToolTests
 {
-    static readonly string Repo = RepoRoot();
+    static readonly string Repo = Kiosk.RepoRoot();
     const string Config = "Assets/StreamingAssets/config/config.json";
     const string Cached = "20250101_data_0.json";
     static readonly string[] Caches = { "Assets/StreamingAssets/json-fr", "Assets/StreamingAssets/json-en" };
-
-    static string RepoRoot([CallerFilePath] string path = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));
 
     // Runs a setup coroutine on the application's MonoBehaviour as JalrobexApp does, frames stepped, and
     // returns what it logged.
     static string RunSetup(IEnumerator setup)
     {
         int start = Kiosk.Log.Length;
-        bool done = false;
-        BaseApplication.GetInstance().StartCoroutine(Then(setup, () => done = true));
-        for (int i = 0; i < 3000 && !done; i++)
-            Player.RunFrame();
-        Assert.True(done);
+        Kiosk.RunToEnd(BaseApplication.GetInstance(), setup);
         if (GameObject.Find("LoadingCanvas(Clone)") != null)
             LoadingManager.Close();
         Kiosk.Wait(1);
         return Kiosk.Log.ToString(start, Kiosk.Log.Length - start);
-    }
-
-    static IEnumerator Then(IEnumerator routine, Action end)
-    {
-        yield return BaseApplication.GetInstance().StartCoroutine(routine);
-        end();
     }
 
     // ConfigurationManager, DataManager and MediaManager keep their singleton in a private static field that
@@ -178,8 +165,7 @@ public class ToolTests
     [Fact]
     public void SetLanguageEnglishShowsTheEnglishTextsAndData()
     {
-        BaseApplication.GetInstance().MenuMgr.NavigateTo("/");
-        Kiosk.Wait(1);
+        Kiosk.Open("/");
         try
         {
             LanguageManager.GetInstance().SetLanguage("en");
@@ -188,8 +174,7 @@ public class ToolTests
             Assert.Contains("Text \"Start\"", home);
             Assert.Contains("Ete \"Summer\"", home);
             Assert.Contains("Text \"Home\"", home);
-            Kiosk.Run("click JalrobexCanvas(Clone)/Accueil/Demarrer");
-            Kiosk.Wait(3);
+            Kiosk.Click("Accueil/Demarrer", 3);
             Assert.Contains("ItemName \"Hiking\"", Kiosk.Run("screen"));
         }
         finally
@@ -204,24 +189,21 @@ public class ToolTests
     public void LockAllFreezesTheNavigationUntilUnlockAll()
     {
         MenuManager menu = BaseApplication.GetInstance().MenuMgr;
-        menu.NavigateTo("/");
-        Kiosk.Wait(1);
-        Kiosk.Run("click JalrobexCanvas(Clone)/Accueil/Demarrer");
-        Kiosk.Wait(2);
+        Kiosk.Open("/");
+        Kiosk.Click("Accueil/Demarrer");
         try
         {
             menu.LockAll();
             Assert.Contains("LockMask", Kiosk.Run("screen"));
-            Assert.Contains("no active, interactable", Kiosk.Run("click JalrobexCanvas(Clone)/Onglets/Sejourner"));
-            Assert.Contains("no active, interactable", Kiosk.Run("click JalrobexCanvas(Clone)/BoutonsNavigation/HomeButton"));
+            Assert.Contains("no active, interactable", Kiosk.Click("Onglets/Sejourner", 0));
+            Assert.Contains("no active, interactable", Kiosk.Click("BoutonsNavigation/HomeButton", 0));
         }
         finally
         {
             menu.UnlockAll();
         }
         Assert.DoesNotContain("LockMask", Kiosk.Run("screen"));
-        Kiosk.Run("click JalrobexCanvas(Clone)/BoutonsNavigation/HomeButton");
-        Kiosk.Wait(2);
+        Kiosk.Click("BoutonsNavigation/HomeButton");
         Assert.NotNull(GameObject.Find("Demarrer"));
     }
 

@@ -7,13 +7,14 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Kiosk;
 
 // The visit's world jobs: town names, points of view, the simulation along a hike, statistics, you-are-here.
 [Collection("kiosk")]
 public class VisitTests
 {
     const string Puy = "/ete/pratiquer_ete/randonnees/rando_puy";
-    const string Profil = "JalrobexCanvas(Clone)/ProfilElevation(Clone)/";
+    const string Profil = "ProfilElevation(Clone)/";
     readonly Kiosk kiosk;
 
     public VisitTests(Kiosk kiosk)
@@ -22,20 +23,6 @@ public class VisitTests
     }
 
     static CameraManager Cam => BaseApplication.GetInstance().CameraMgr;
-
-    // Opens a page; the camera flies there in one second.
-    static void Open(string url)
-    {
-        BaseApplication.GetInstance().MenuMgr.NavigateTo(url);
-        Kiosk.Wait(2);
-    }
-
-    static void Home()
-    {
-        Open(Puy);
-        Kiosk.Run("click JalrobexCanvas(Clone)/BoutonsNavigation/HomeButton");
-        Kiosk.Wait(2);
-    }
 
     [Fact]
     public void TownNamesOfTheDepartmentShowOrHideByZoomAndDensity()
@@ -110,8 +97,7 @@ public class VisitTests
         Assert.Equal(1f, chart.m_Positions.Last().x, 3);
         Vector3 before = Cam.GetPos();
 
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Demarrer");
-        Kiosk.Wait(2);
+        Click(Profil + "SimuMenu/Buttons/Demarrer");
         string screen = Kiosk.Run("screen");
         Assert.Contains("Text \"Pause\"", screen);
         Assert.Contains("Text \"Arrêter\"", screen);
@@ -125,22 +111,21 @@ public class VisitTests
         Assert.True(Vector3.Distance(walked, sim.walker.position) > 0.3f);
         Assert.True(Vector3.Distance(Cam.GetPos(), sim.walker.position) < 4f);
 
-        Assert.Contains("Text \"x 2\"", Kiosk.Run("click " + Profil + "Speed/SpeedButton") + Kiosk.Run("screen"));
+        Assert.Contains("Text \"x 2\"", Click(Profil + "Speed/SpeedButton", 0) + Kiosk.Run("screen"));
         from = progress.value;
         Kiosk.Wait(1);
         Assert.Equal(2 * step, progress.value - from, 4);
         for (int i = 0; i < 4; i++)
         {
-            Kiosk.Run("click " + Profil + "Speed/SpeedButton");
+            Click(Profil + "Speed/SpeedButton", 0);
         }
         Assert.Contains("Text \"x 1\"", Kiosk.Run("screen"));
 
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Pause");
+        Click(Profil + "SimuMenu/Buttons/Pause", 0);
         walked = sim.walker.position;
         Kiosk.Wait(1);
         Assert.Equal(walked, sim.walker.position);
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Reprendre");
-        Kiosk.Wait(1);
+        Click(Profil + "SimuMenu/Buttons/Reprendre", 1);
         Assert.NotEqual(walked, sim.walker.position);
 
         // Scrubbing the profile: the finger holds the slider at its middle, the walker goes half-way round.
@@ -151,8 +136,7 @@ public class VisitTests
         Assert.True(Vector3.Distance(track[4], sim.walker.position) < 0.01f);
         slider.OnPointerUp(null);
 
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Arreter");
-        Kiosk.Wait(2);
+        Click(Profil + "SimuMenu/Buttons/Arreter");
         Assert.True(sim.walker == null);
         Assert.True(Vector3.Distance(before, Cam.GetPos()) < 0.01f);
         Assert.Contains("Text \"Démarrer\"", Kiosk.Run("screen"));
@@ -164,13 +148,11 @@ public class VisitTests
     public void ConsultationsAndSimulationsAreCounted()
     {
         Home();
-        string file = Path.Combine(kiosk.Root, "Stats", "stats_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
-        int count = File.Exists(file) ? File.ReadAllLines(file).Length : 0;
+        int count = File.Exists(StatsFile) ? File.ReadAllLines(StatsFile).Length : 0;
         Open(Puy);
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Demarrer");
-        Kiosk.Wait(2);
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Arreter");
-        string[] lines = File.ReadAllLines(file).Skip(count).Select(l => l.Substring(l.IndexOf(';'))).ToArray();
+        Click(Profil + "SimuMenu/Buttons/Demarrer");
+        Click(Profil + "SimuMenu/Buttons/Arreter", 0);
+        string[] lines = File.ReadAllLines(StatsFile).Skip(count).Select(l => l.Substring(l.IndexOf(';'))).ToArray();
         Assert.Equal(new[] { ";rando_puy;R001;" + Puy + ";consultation;Tour du Puy", ";rando_puy;R001;" + Puy + ";simulation;Tour du Puy" }, lines);
         Home();
     }
@@ -179,19 +161,16 @@ public class VisitTests
     public void StopDuringTheCameraAlignmentDoesNotRestartTheSimulation()
     {
         Home();
-        string file = Path.Combine(kiosk.Root, "Stats", "stats_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
         Open(Puy);
-        int count = File.ReadAllLines(file).Length;
+        int count = File.ReadAllLines(StatsFile).Length;
         // Stop before the camera has aligned on the track start: the deferred second Play must not come.
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Demarrer");
-        Kiosk.Wait(0.3f);
-        Kiosk.Run("click " + Profil + "SimuMenu/Buttons/Arreter");
-        Kiosk.Wait(3);
+        Click(Profil + "SimuMenu/Buttons/Demarrer", 0.3f);
+        Click(Profil + "SimuMenu/Buttons/Arreter", 3);
         SimulationModule sim = GameObject.Find("SimulationModule").GetComponent<SimulationModule>();
         Assert.False(sim.isPlaying);
         Assert.True(sim.walker == null);
         Assert.Contains("Text \"Démarrer\"", Kiosk.Run("screen"));
-        Assert.Single(File.ReadAllLines(file).Skip(count));
+        Assert.Single(File.ReadAllLines(StatsFile).Skip(count));
         Home();
     }
 

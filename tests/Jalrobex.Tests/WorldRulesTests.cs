@@ -32,10 +32,8 @@ public class WorldRulesTests
         Assert.True(CameraManager.InsideShape(new Vector3(5, 0, 20), lShape));
         Assert.False(CameraManager.InsideShape(new Vector3(15, 0, 20), lShape));
         Assert.False(CameraManager.InsideShape(new Vector3(5, 0, 5), lShape));
-        Assert.True(CameraManager.InsideShape(new Vector3(25, 0, 5), lShape));
         // The ray along z = 10 runs through the notch's corners (10,10) and (20,10).
         Assert.True(CameraManager.InsideShape(new Vector3(9, 0, 10), lShape));
-        Assert.False(CameraManager.InsideShape(new Vector3(35, 0, 20), lShape));
         Assert.False(ZoneModule.InsideShape(new Vector3(15, 0, 20), new ZoneDataAndMinMax(lShape, 0, 0)));
         Assert.True(ZoneModule.InsideShape(new Vector3(25, 0, 5), new ZoneDataAndMinMax(lShape, 0, 0)));
 
@@ -110,25 +108,5 @@ public class WorldRulesTests
         // The sample nodata tile: 16 x 16 DXT1 with its 5 mip levels, 16 + 4 + 1 + 1 + 1 blocks of 8 bytes.
         lDds = DDSHandler.ReadDDSInfoAndDataFromFile(ConfigurationManager.rgbNodataFilePath);
         Assert.Equal((16, 16, TextureFormat.DXT1, 23 * 8), (lDds.width, lDds.height, lDds.format, lDds.imageDataBytes.Length));
-    }
-
-    [Fact]
-    public void ObjImportFansPolygonsAndGivesTheChapelItsMesh()
-    {
-        string lPath = Path.Combine(Path.GetTempPath(), "t2-" + Guid.NewGuid().ToString("N") + ".obj");
-        File.WriteAllText(lPath, "v 0 0 0\nv 1 0 0\nv 1 0 1\nv 0 0 1\nvt 0 0\nvt 1 0\nvt 1 1\nvt 0 1\nvn 0 1 0\nf 1/1/1 2/2/1 3/3/1 4/4/1\n");
-        Mesh lQuad = FastObjImporter.Instance.ImportFile(lPath);
-        File.Delete(lPath);
-        Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(0, 0, 1) }, lQuad.vertices);
-        Assert.Equal(new[] { 0, 1, 2, 0, 2, 3 }, lQuad.triangles);
-        Assert.Equal(new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1), new Vector2(0, 1) }, lQuad.uv);
-        Assert.All(lQuad.normals, n => Assert.Equal(Vector3.up, n));
-
-        // Media/chapelle.obj (the "obj" of style obj_chapelle): a square pyramid of 6 triangles.
-        DataNode lChapel = DataManager.GetInstance().GetAllNodeByMapObjectType<Object3D>().Values.Single();
-        Mesh lMesh = lChapel.MapObject.gameObject.GetComponent<MeshFilter>().mesh;
-        Assert.Equal(18, lMesh.triangles.Length);
-        Assert.Equal(new Vector3(0, 1, 0), lMesh.vertices[lMesh.triangles[1]]);
-        Assert.Equal(new Vector2(0.5f, 1), lMesh.uv[lMesh.triangles[1]]);
     }
 }

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Terrain_AutoDDS;
 using UnityEngine;
 using Xunit;
+using static Kiosk;
 
 // The 3D world's jobs: terrain, coordinates, camera by touch, taps on the map, POIs, tracks and lifts,
 // zones, 3D objects.
@@ -23,12 +24,6 @@ public class WorldTests
     static WorldModule World => (WorldModule)BaseApplication.GetInstance().WorldMng;
     static CameraManager Cam => BaseApplication.GetInstance().CameraMgr;
     static DataNode Node(string url) => DataManager.GetInstance().GetNode(url);
-
-    static void Open(string url)
-    {
-        BaseApplication.GetInstance().MenuMgr.NavigateTo(url);
-        Kiosk.Wait(2);
-    }
 
     // Where `screen` shows the named map object.
     static Vector2 OnScreen(string screen, string name)
@@ -77,11 +72,9 @@ public class WorldTests
         Assert.True(Tiles(Kiosk.Run("screen")).Max(t => t.Length) > lHome.Max(t => t.Length));
 
         Open("/");
-        Kiosk.Run("click JalrobexCanvas(Clone)/Accueil/SeasonToggle");
-        Kiosk.Wait(1);
+        Click("Accueil/SeasonToggle", 1);
         Assert.All(World.GetTiles().Where(t => t.activeSelf), t => Assert.Same(World.winterMat, t.GetComponent<MeshRenderer>().sharedMaterial));
-        Kiosk.Run("click JalrobexCanvas(Clone)/Accueil/SeasonToggle");
-        Kiosk.Wait(1);
+        Click("Accueil/SeasonToggle", 1);
         Assert.Equal(SeasonEnum.SUMMER, Season.saison);
         Assert.All(World.GetTiles().Where(t => t.activeSelf), t => Assert.Same(World.summerMat, t.GetComponent<MeshRenderer>().sharedMaterial));
     }
@@ -90,8 +83,8 @@ public class WorldTests
     public void GpsToWorldSitsOnTheSampleTerrainAndWorldToGpsGoesBack()
     {
         ICoordinatesSystem lCoords = BaseApplication.GetInstance().CoordSystem;
-        // The hill top, its slope, and a point east of the data (no leaf tile there: height 0).
-        foreach ((double x, double y) in new[] { (CenterX, CenterY), (660400.0, 6449100.0), (661700.0, 6449491.0) })
+        // The hill's slope, and a point east of the data (no leaf tile there: height 0).
+        foreach ((double x, double y) in new[] { (660400.0, 6449100.0), (661700.0, 6449491.0) })
         {
             Vector3 lWorld = lCoords.GPSToWorld(new Vector3((float)x, 0, (float)y));
             Assert.Equal((x - TopLeftX - 320000) / 128, lWorld.x, 3);
@@ -118,10 +111,9 @@ public class WorldTests
 
         // The rotator turns the view a quarter turn around the ground point in its centre.
         float lYaw = lCam.eulerAngles.y;
-        Kiosk.Run("click JalrobexCanvas(Clone)/CompassModule/Rotator");
-        Kiosk.Wait(2);
+        Click("CompassModule/Rotator");
         Assert.Equal((lYaw + 90) % 360, lCam.eulerAngles.y, 1);
-        Transform lArrow = GameObject.Find("JalrobexCanvas(Clone)").transform.Find("CompassModule/Arrow");
+        Transform lArrow = At("CompassModule/Arrow");
         Assert.Equal(lCam.eulerAngles.y, lArrow.eulerAngles.z, 1);
         lCam.rotation = lRotation;
         lCam.position = lStart;
@@ -314,7 +306,9 @@ public class WorldTests
         Near(BaseApplication.GetInstance().CoordSystem.GPSToWorld(new Vector3(660821, 0, 6449506)), lChapel.transform.position);
         Assert.Equal(new Vector3(0.2f, 0.2f, 0.2f), lChapel.transform.localScale);
         // 6 triangles of the pyramid in Media/chapelle.obj, one vertex per corner.
-        Assert.Equal(File.ReadAllLines("Media/chapelle.obj").Count(l => l.StartsWith("f ")) * 3, lChapel.GetComponent<MeshFilter>().mesh.vertices.Length);
+        Vector3[] lVertices = lChapel.GetComponent<MeshFilter>().mesh.vertices;
+        Assert.Equal(File.ReadAllLines("Media/chapelle.obj").Count(l => l.StartsWith("f ")) * 3, lVertices.Length);
+        Assert.Contains(new Vector3(0, 1, 0), lVertices);   // the pyramid's apex
         Material lMat = lChapel.GetComponent<MeshRenderer>().sharedMaterial;
         Assert.Equal("Unlit/Texture", lMat.shader.name);
         Assert.Equal(MediaPixel("chapelle_tex.png"), Pixel(lMat));

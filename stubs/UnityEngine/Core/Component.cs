@@ -34,11 +34,6 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            if (this is Transform)
-            {
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-                return;
-            }
             if (m_GameObject.activeInHierarchy)
             {
                 Deactivated();
@@ -68,8 +63,6 @@ namespace UnityEngine
                 }
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

@@ -14,8 +14,7 @@ namespace UnityEngine
     {
         // Every scene object, in creation order; prefab assets are not in it.
         internal static readonly List<GameObject> s_Scene = new List<GameObject>();
-        // Set while a prefab asset or a clone is being built: such objects get no lifecycle until GoLive.
-        internal static bool s_NotLive;
+        static bool s_NotLive;
 
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_Active = true;
@@ -32,6 +31,21 @@ namespace UnityEngine
             if (!s_NotLive)
             {
                 GoLive();
+            }
+        }
+
+        // Builds a prefab asset or a clone: its objects get no lifecycle until GoLive.
+        internal static GameObject BuildNotLive(Func<GameObject> build)
+        {
+            bool was = s_NotLive;
+            s_NotLive = true;
+            try
+            {
+                return build();
+            }
+            finally
+            {
+                s_NotLive = was;
             }
         }
 
@@ -79,8 +93,7 @@ namespace UnityEngine
         // subtree whose activeInHierarchy changed.
         internal void ChangeActive(Action change)
         {
-            List<GameObject> all = new List<GameObject>();
-            Subtree(all);
+            List<GameObject> all = Subtree();
             bool[] was = all.ConvertAll(g => g.activeInHierarchy).ToArray();
             change();
             for (int i = 0; i < all.Count; i++)
@@ -112,20 +125,21 @@ namespace UnityEngine
             }
         }
 
-        internal void Subtree(List<GameObject> list)
+        // This object and every object below it, depth first.
+        internal List<GameObject> Subtree()
         {
-            list.Add(this);
+            List<GameObject> list = new List<GameObject> { this };
             foreach (Transform t in transform.m_Children)
             {
-                t.gameObject.Subtree(list);
+                list.AddRange(t.gameObject.Subtree());
             }
+            return list;
         }
 
         // Puts a built tree (clone or new object) into the scene and runs Awake/OnEnable where active.
         internal void GoLive()
         {
-            List<GameObject> all = new List<GameObject>();
-            Subtree(all);
+            List<GameObject> all = Subtree();
             foreach (GameObject g in all)
             {
                 g.m_Live = true;
@@ -212,17 +226,7 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>()
-        {
-            foreach (Component c in m_Components)
-            {
-                if (c is T t)
-                {
-                    return t;
-                }
-            }
-            return default;
-        }
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 
         internal Component GetComponent(Type type) => m_Components.Find(type.IsInstanceOfType);
 
@@ -299,8 +303,7 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            List<GameObject> all = new List<GameObject>();
-            Subtree(all);
+            List<GameObject> all = Subtree();
             foreach (GameObject g in all)
             {
                 bool active = g.activeInHierarchy;

@@ -92,24 +92,8 @@ namespace UnityEngine
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
             GameObject src = original is Component oc ? oc.gameObject : original as GameObject;
-            if (src == null)
-            {
-                Object copy = (Object)original.MemberwiseClone();
-                copy.m_Name += "(Clone)";
-                return (T)copy;
-            }
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
-            bool was = GameObject.s_NotLive;
-            GameObject.s_NotLive = true;
-            GameObject root;
-            try
-            {
-                root = CopyTree(src, map);
-            }
-            finally
-            {
-                GameObject.s_NotLive = was;
-            }
+            GameObject root = GameObject.BuildNotLive(() => CopyTree(src, map));
             foreach (KeyValuePair<Object, Object> pair in map)
             {
                 if (pair.Key is Component c)

@@ -238,8 +238,6 @@ namespace UnityEngine
             return t;
         }
 
-        static string V(Vector3 v, string f) => "(" + v.x.ToString(f, CultureInfo.InvariantCulture) + ", " + v.y.ToString(f, CultureInfo.InvariantCulture) + ", " + v.z.ToString(f, CultureInfo.InvariantCulture) + ")";
-
         static bool InCanvas(Transform t) => t != null && (t.gameObject.GetComponent<Canvas>() != null || InCanvas(t.m_Parent));
 
         // "ui" lines: the active objects under each top canvas, indented, with Text texts and Image sprite
@@ -260,7 +258,7 @@ namespace UnityEngine
                 Console.Out.WriteLine("camera none");
                 return;
             }
-            Console.Out.WriteLine("camera " + cam.name + " " + V(cam.transform.position, "F1") + " " + V(cam.transform.eulerAngles, "F1"));
+            Console.Out.WriteLine("camera " + cam.name + " " + cam.transform.position + " " + cam.transform.eulerAngles);
             foreach (GameObject g in GameObject.s_Scene.ToArray())
             {
                 if (!g.m_Destroyed && g.activeInHierarchy && (g.GetComponent<Renderer>() != null || g.GetComponent<Collider>() != null) && !InCanvas(g.transform))
@@ -268,7 +266,7 @@ namespace UnityEngine
                     Vector3 s = cam.WorldToScreenPoint(g.transform.position);
                     if (s.z > 0f && s.x >= 0f && s.x <= Screen.width && s.y >= 0f && s.y <= Screen.height)
                     {
-                        Console.Out.WriteLine("map " + g.name + " " + V(new Vector3(s.x, s.y, s.z), "F0"));
+                        Console.Out.WriteLine("map " + g.name + " " + s.ToString("F0"));
                     }
                 }
             }

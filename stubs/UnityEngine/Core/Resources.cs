@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Resources: loads <cwd>/Assets/Resources (JSON .prefab, .png/.jpg, .mat, .ttf); missing -> null.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -79,10 +78,8 @@ namespace UnityEngine
 
         internal static GameObject Load(string file, string name)
         {
-            using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
-            bool was = GameObject.s_NotLive;
-            GameObject.s_NotLive = true;
-            try
+            using JsonDocument doc = JsonDocument.Parse(File.ReadAllText(file));
+            return GameObject.BuildNotLive(() =>
             {
                 List<(Component, JsonElement)> comps = new List<(Component, JsonElement)>();
                 GameObject root = Build(doc.RootElement, null, comps, name);
@@ -97,11 +94,7 @@ namespace UnityEngine
                     }
                 }
                 return root;
-            }
-            finally
-            {
-                GameObject.s_NotLive = was;
-            }
+            });
         }
 
         static GameObject Build(JsonElement e, Transform parent, List<(Component, JsonElement)> comps, string name)
@@ -147,25 +140,21 @@ namespace UnityEngine
                 t = AppDomain.CurrentDomain.GetAssemblies()
                     .Where(a => a == engine || a.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name))
                     .SelectMany(a => a.GetTypes())
-                    .FirstOrDefault(x => typeof(Component).IsAssignableFrom(x) && (x.Name == name || x.FullName == name));
+                    .FirstOrDefault(x => typeof(Component).IsAssignableFrom(x) && x.Name == name);
                 s_Types[name] = t;
             }
             return t;
         }
 
-        // A property (any access, with a setter), else a field, else the field "m_" + name, up the class chain.
+        // A property (any access), else a field, up the class chain.
         static MemberInfo FindMember(Type type, string name)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (int pass = 0; pass < 3; pass++)
+            for (int pass = 0; pass < 2; pass++)
             {
                 for (Type t = type; t != null; t = t.BaseType)
                 {
-                    MemberInfo m = pass == 0 ? t.GetProperty(name, flags) : t.GetField(pass == 1 ? name : "m_" + name, flags);
-                    if (m is PropertyInfo p && !p.CanWrite && !typeof(UnityEventBase).IsAssignableFrom(p.PropertyType))
-                    {
-                        continue;
-                    }
+                    MemberInfo m = pass == 0 ? t.GetProperty(name, flags) : t.GetField(name, flags);
                     if (m != null)
                     {
                         return m;
@@ -215,7 +204,7 @@ namespace UnityEngine
                 case JsonValueKind.False:
                     return v.GetBoolean();
                 case JsonValueKind.Number:
-                    return t.IsEnum ? Enum.ToObject(t, v.GetInt32()) : System.Convert.ChangeType(v.GetDouble(), t, CultureInfo.InvariantCulture);
+                    return System.Convert.ChangeType(v.GetDouble(), t, CultureInfo.InvariantCulture);
                 case JsonValueKind.String:
                     string s = v.GetString();
                     if (s.StartsWith("@"))
@@ -226,24 +215,8 @@ namespace UnityEngine
                     {
                         return Resources.Load(s.Substring(4), t);
                     }
-                    return t.IsEnum ? Enum.Parse(t, s) : s;
+                    return s;
                 case JsonValueKind.Array:
-                    if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-                    {
-                        Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-                        IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(et));
-                        foreach (JsonElement x in v.EnumerateArray())
-                        {
-                            list.Add(Convert(root, x, et));
-                        }
-                        if (!t.IsArray)
-                        {
-                            return list;
-                        }
-                        Array arr = Array.CreateInstance(et, list.Count);
-                        list.CopyTo(arr, 0);
-                        return arr;
-                    }
                     float[] f = v.EnumerateArray().Select(x => x.GetSingle()).ToArray();
                     if (t == typeof(Vector2))
                     {
@@ -257,26 +230,7 @@ namespace UnityEngine
                     {
                         return new Vector4(f[0], f[1], f[2], f[3]);
                     }
-                    if (t == typeof(Rect))
-                    {
-                        return new Rect(f[0], f[1], f[2], f[3]);
-                    }
                     return new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
-                case JsonValueKind.Object:
-                    object o = Activator.CreateInstance(t);
-                    foreach (JsonProperty p in v.EnumerateObject())
-                    {
-                        MemberInfo m = FindMember(t, p.Name);
-                        if (m is PropertyInfo pi)
-                        {
-                            pi.SetValue(o, Convert(root, p.Value, pi.PropertyType));
-                        }
-                        else
-                        {
-                            ((FieldInfo)m).SetValue(o, Convert(root, p.Value, ((FieldInfo)m).FieldType));
-                        }
-                    }
-                    return o;
             }
             return null;
         }
@@ -290,14 +244,14 @@ namespace UnityEngine
                 Debug.LogError("Prefab " + root.name + ": no object at " + s);
                 return null;
             }
-            if (t == typeof(GameObject) || t == typeof(Object))
+            if (t == typeof(GameObject))
             {
                 return tr.gameObject;
             }
             return t.IsInstanceOfType(tr) ? tr : tr.gameObject.GetComponent(t);
         }
 
-        // Each entry: "@path:Type.Method" or "@path:Type.Method(arg)"; Type may be GameObject.
+        // Each entry: "@path:Type.Method" or "@path:Type.Method(arg)".
         static void AddListeners(GameObject root, UnityEventBase ev, JsonElement list)
         {
             foreach (JsonElement item in list.EnumerateArray())
@@ -316,8 +270,8 @@ namespace UnityEngine
                 string typeName = rest.Substring(0, dot);
                 string methodName = rest.Substring(dot + 1);
                 GameObject go = ((Transform)Ref(root, spec.Substring(0, colon), typeof(Transform)))?.gameObject;
-                Type type = typeName == "GameObject" ? typeof(GameObject) : FindType(typeName);
-                Object target = go == null || type == null ? null : type == typeof(GameObject) ? go : go.GetComponent(type);
+                Type type = FindType(typeName);
+                Object target = go == null || type == null ? null : go.GetComponent(type);
                 MethodInfo method = target == null ? null : target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     .Where(x => x.Name == methodName && x.GetParameters().Length <= 1)
                     .OrderBy(x => x.GetParameters().Length == (arg == null ? 0 : 1) ? 0 : 1)
@@ -331,7 +285,7 @@ namespace UnityEngine
                 if (arg != null)
                 {
                     Type pt = method.GetParameters()[0].ParameterType;
-                    JsonElement e = arg.StartsWith("@") || arg.StartsWith("res:") || pt == typeof(string) || pt.IsEnum
+                    JsonElement e = arg.StartsWith("@") || arg.StartsWith("res:") || pt == typeof(string)
                         ? JsonSerializer.SerializeToElement(arg.Trim('"'))
                         : JsonSerializer.Deserialize<JsonElement>(arg);
                     fixedArgs = new[] { Convert(root, e, pt) };

@@ -97,12 +97,15 @@ namespace UnityEngine
             return Div(p, m_LocalScale);
         }
 
+        // A direction in local space, without the precision lost by differencing two far points.
+        internal Vector3 InverseTransformVector(Vector3 v) => Div(Quaternion.Inverse(m_LocalRotation) * (m_Parent == null ? v : m_Parent.InverseTransformVector(v)), m_LocalScale);
+
         static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0f ? 0f : a.x / b.x, b.y == 0f ? 0f : a.y / b.y, b.z == 0f ? 0f : a.z / b.z);
 
         public Transform parent
         {
             get { return m_Parent; }
-            set { SetParent(value, true); }
+            set { SetParent(value); }
         }
 
         public int childCount => m_Children.Count;
@@ -118,9 +121,8 @@ namespace UnityEngine
             }
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
-
-        public void SetParent(Transform p, bool worldPositionStays)
+        // The world pose stays.
+        public void SetParent(Transform p)
         {
             // Unity refuses a cycle (a parent that is this transform or below it).
             for (Transform t = p; t != null; t = t.m_Parent)
@@ -140,12 +142,9 @@ namespace UnityEngine
             gameObject.ChangeActive(() =>
             {
                 SetParentRaw(p);
-                if (worldPositionStays)
-                {
-                    position = pos;
-                    rotation = rot;
-                    m_LocalScale = p == null ? scale : Div(scale, p.lossyScale);
-                }
+                position = pos;
+                rotation = rot;
+                m_LocalScale = p == null ? scale : Div(scale, p.lossyScale);
             });
         }
 
@@ -213,6 +212,11 @@ namespace UnityEngine
         public void Translate(Vector3 translation, Space relativeTo)
         {
             position = position + (relativeTo == Space.World ? translation : rotation * translation);
+        }
+
+        internal override void DestroyNow()
+        {
+            Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
         }
     }
 }

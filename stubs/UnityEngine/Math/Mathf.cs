@@ -24,33 +24,16 @@ namespace UnityEngine
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
 
-        public static float Min(params float[] values)
-        {
-            if (values.Length == 0)
-            {
-                return 0f;
-            }
-            float m = values[0];
-            foreach (float v in values)
-            {
-                if (v < m)
-                {
-                    m = v;
-                }
-            }
-            return m;
-        }
+        public static float Min(params float[] values) => Extreme(values, false);
+        public static float Max(params float[] values) => Extreme(values, true);
 
-        public static float Max(params float[] values)
+        // 0 for no values, as in Unity.
+        static float Extreme(float[] values, bool max)
         {
-            if (values.Length == 0)
-            {
-                return 0f;
-            }
-            float m = values[0];
+            float m = values.Length == 0 ? 0f : values[0];
             foreach (float v in values)
             {
-                if (v > m)
+                if (max ? v > m : v < m)
                 {
                     m = v;
                 }

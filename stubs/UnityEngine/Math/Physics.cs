@@ -6,8 +6,7 @@ namespace UnityEngine
     public enum QueryTriggerInteraction
     {
         UseGlobal = 0,
-        Ignore = 1,
-        Collide = 2
+        Ignore = 1
     }
 
     public struct LayerMask
@@ -37,7 +36,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
@@ -84,28 +82,18 @@ namespace UnityEngine
             set { FitToMesh(); m_Size = value; }
         }
 
-        // A direction in t's local space, without the precision lost by differencing two far points.
-        static Vector3 LocalVector(Transform t, Vector3 v)
-        {
-            v = Quaternion.Inverse(t.localRotation) * (t.parent == null ? v : LocalVector(t.parent, v));
-            Vector3 s = t.localScale;
-            return new Vector3(s.x == 0f ? 0f : v.x / s.x, s.y == 0f ? 0f : v.y / s.y, s.z == 0f ? 0f : v.z / s.z);
-        }
-
         // Slab test in the collider's local space; the transform is affine, so the ray parameter stays the world distance.
         internal bool Intersect(Ray ray, float maxDistance, out RaycastHit hit)
         {
             hit = new RaycastHit();
             Transform t = transform;
             Vector3 o = t.InverseTransformPoint(ray.origin);
-            Vector3 d = LocalVector(t, ray.direction);
+            Vector3 d = t.InverseTransformVector(ray.direction);
             Vector3 c = center, h = size * 0.5f;
             float[] po = { o.x - c.x, o.y - c.y, o.z - c.z };
             float[] pd = { d.x, d.y, d.z };
             float[] ph = { System.Math.Abs(h.x), System.Math.Abs(h.y), System.Math.Abs(h.z) };
             float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-            int axis = 0;
-            float sign = 0f;
             for (int i = 0; i < 3; i++)
             {
                 if (System.Math.Abs(pd[i]) < 1e-12f)
@@ -117,27 +105,16 @@ namespace UnityEngine
                     continue;
                 }
                 float t1 = (-ph[i] - po[i]) / pd[i], t2 = (ph[i] - po[i]) / pd[i];
-                float near = System.Math.Min(t1, t2), far = System.Math.Max(t1, t2);
-                if (near > tMin)
-                {
-                    tMin = near;
-                    axis = i;
-                    sign = pd[i] > 0f ? -1f : 1f;
-                }
-                tMax = System.Math.Min(tMax, far);
+                tMin = System.Math.Max(tMin, System.Math.Min(t1, t2));
+                tMax = System.Math.Min(tMax, System.Math.Max(t1, t2));
             }
             // A ray that starts inside the box does not hit it, as in Unity.
             if (!(tMin <= tMax && tMin >= 0f && tMin <= maxDistance))
             {
                 return false;
             }
-            Vector3 n = Vector3.zero;
-            if (axis == 0) n.x = sign;
-            else if (axis == 1) n.y = sign;
-            else n.z = sign;
             hit.point = ray.GetPoint(tMin);
             hit.distance = tMin;
-            hit.normal = (t.rotation * n).normalized;
             hit.collider = this;
             return true;
         }

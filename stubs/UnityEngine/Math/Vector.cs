@@ -22,11 +22,7 @@ namespace UnityEngine
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
         public float sqrMagnitude => x * x + y * y;
 
-        public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        }
+        public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => Vector3.Lerp(a, b, t);
 
         public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 
@@ -54,9 +50,9 @@ namespace UnityEngine
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 
-        public override string ToString() => "(" + F(x) + ", " + F(y) + ")";
+        public override string ToString() => "(" + F(x, "F1") + ", " + F(y, "F1") + ")";
 
-        internal static string F(float f) => f.ToString("F1", CultureInfo.InvariantCulture);
+        internal static string F(float f, string format) => f.ToString(format, CultureInfo.InvariantCulture);
     }
 
     public struct Vector3
@@ -151,7 +147,9 @@ namespace UnityEngine
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-5f * 1e-5f;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
-        public override string ToString() => "(" + Vector2.F(x) + ", " + Vector2.F(y) + ", " + Vector2.F(z) + ")";
+        public override string ToString() => ToString("F1");
+
+        internal string ToString(string format) => "(" + Vector2.F(x, format) + ", " + Vector2.F(y, format) + ", " + Vector2.F(z, format) + ")";
     }
 
     public struct Vector4

@@ -13,7 +13,6 @@ namespace UnityEngine.Networking
         private class Response
         {
             public byte[] data;
-            public long code;
             public string error;
             public bool networkError;
         }
@@ -28,7 +27,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public int timeout { get; set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
 
@@ -42,7 +40,6 @@ namespace UnityEngine.Networking
                 {
                     Response lResponse = mTask.Result;
                     downloadHandler.data = lResponse.data;
-                    responseCode = lResponse.code;
                     error = lResponse.error;
                     isNetworkError = lResponse.networkError;
                     isHttpError = lResponse.error != null && !lResponse.networkError;
@@ -104,11 +101,10 @@ namespace UnityEngine.Networking
             try
             {
                 using HttpResponseMessage lMsg = await sClient.GetAsync(pUrl, lCancel.Token).ConfigureAwait(false);
-                Response lResponse = new Response { code = (long)lMsg.StatusCode };
-                lResponse.data = await lMsg.Content.ReadAsByteArrayAsync(lCancel.Token).ConfigureAwait(false);
-                if (lResponse.code >= 400)
+                Response lResponse = new Response { data = await lMsg.Content.ReadAsByteArrayAsync(lCancel.Token).ConfigureAwait(false) };
+                if ((int)lMsg.StatusCode >= 400)
                 {
-                    lResponse.error = "HTTP/1.1 " + lResponse.code + " " + lMsg.ReasonPhrase;
+                    lResponse.error = "HTTP/1.1 " + (int)lMsg.StatusCode + " " + lMsg.ReasonPhrase;
                 }
                 return lResponse;
             }

@@ -12,11 +12,9 @@ namespace UnityEngine
     {
         RGB24 = 3,
         RGBA32 = 4,
-        ARGB32 = 5,
         R16 = 9,
         DXT1 = 10,
-        DXT5 = 12,
-        BGRA32 = 14
+        DXT5 = 12
     }
 
     public enum FilterMode
@@ -268,11 +266,10 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { texture = texture };
         }
     }
 }
@@ -287,8 +284,6 @@ namespace Unity.Collections
         {
             this.array = array;
         }
-
-        public int Length => array.Length;
 
         public void CopyFrom(T[] source)
         {

@@ -69,8 +69,6 @@ namespace UnityEngine.UI
 
         private float mValue;
 
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1f;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public float value
@@ -78,7 +76,7 @@ namespace UnityEngine.UI
             get { return mValue; }
             set
             {
-                float lValue = Mathf.Clamp(value, minValue, maxValue);
+                float lValue = Mathf.Clamp01(value);
                 if (mValue != lValue)
                 {
                     mValue = lValue;

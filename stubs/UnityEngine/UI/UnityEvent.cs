@@ -72,11 +72,6 @@ namespace UnityEngine.Events
             mCalls.Add(call);
         }
 
-        public void RemoveListener(UnityAction call)
-        {
-            mCalls.Remove(call);
-        }
-
         public void Invoke()
         {
             InvokePersistent(Array.Empty<object>());
@@ -92,11 +87,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call)
         {
             mCalls.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            mCalls.Remove(call);
         }
 
         public void Invoke(T0 arg0)

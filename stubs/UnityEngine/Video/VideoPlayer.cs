@@ -5,7 +5,7 @@ namespace UnityEngine.Video
     {
         public delegate void EventHandler(VideoPlayer source);
 
-        // Raised by Unity when the video reaches its end; nothing plays here, so only a test raises it.
+        // Raised by Unity when the video reaches its end; nothing plays here, so it is never raised.
 #pragma warning disable CS0067
         public event EventHandler loopPointReached;
 #pragma warning restore CS0067
@@ -20,11 +20,6 @@ namespace UnityEngine.Video
         }
 
         public void Pause()
-        {
-            isPlaying = false;
-        }
-
-        public void Stop()
         {
             isPlaying = false;
         }
