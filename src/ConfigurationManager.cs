@@ -444,7 +444,7 @@ public class ConfigurationManager
     /// </summary>
     /// <param name="lCoordNode"></param>
     /// <returns></returns>
-    protected static List<List<Vector3>> ConvertAllPoint(JSONNode lCoordNode)
+    public static List<List<Vector3>> ConvertAllPoint(JSONNode lCoordNode)
     {
         List<List<Vector3>> lPointsList = new List<List<Vector3>>();
 

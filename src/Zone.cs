@@ -25,28 +25,14 @@ public class Zone : MapObject
         JSONNode lCoordinates = pRoot[cCoordinatesTag];
         if (pRoot[cTypeTag].Value == "Polygon")
         {
-            AddRings(lCoordinates);
+            PointsList.AddRange(ConfigurationManager.ConvertAllPoint(lCoordinates));
         }
         else
         {
             for (int i = 0; i < lCoordinates.Count; i++)
             {
-                AddRings(lCoordinates[i]);
+                PointsList.AddRange(ConfigurationManager.ConvertAllPoint(lCoordinates[i]));
             }
-        }
-    }
-
-    private void AddRings(JSONNode pRings)
-    {
-        ICoordinatesSystem lCoordSys = BaseApplication.GetInstance().CoordSystem;
-        for (int i = 0; i < pRings.Count; i++)
-        {
-            Vector3[] lRing = new Vector3[pRings[i].Count];
-            for (int j = 0; j < lRing.Length; j++)
-            {
-                lRing[j] = new Vector3(pRings[i][j][0].AsFloat, 0, pRings[i][j][1].AsFloat);
-            }
-            PointsList.Add(new List<Vector3>(lCoordSys.GPSToWorld(lRing)));
         }
     }
 
