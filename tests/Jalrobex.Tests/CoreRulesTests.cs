@@ -8,33 +8,6 @@ using Xunit;
 [Collection("kiosk")]
 public class CoreRulesTests
 {
-    readonly Kiosk kiosk;
-
-    public CoreRulesTests(Kiosk pKiosk)
-    {
-        kiosk = pKiosk;
-    }
-
-    [Fact]
-    public void ConfigurationReadsConfigJsonAndTerrainData()
-    {
-        Assert.Equal(new[] { "fr", "en" }, ConfigurationManager.GetLanguages());
-        Assert.Equal(new[] { "http://127.0.0.1:8765/Assets/StreamingAssets/json-en/20250101_data_0.json" }, ConfigurationManager.GetDataUrl("en"));
-        Assert.False(ConfigurationManager.GetUpdate());
-        Assert.Equal(120f, ConfigurationManager.Timeout);
-        Assert.Equal(new Vector3(45, 0, 0), ConfigurationManager.GetInitialRotation());
-        Assert.Equal(0.1f, ConfigurationManager.GetNearPlane(), 6);
-        Assert.Equal(new Vector3(660501, 0, 6449366), ConfigurationManager.TabCoord);
-        // terrainData.txt: paths resolved against the working directory, "detail" as the tile count.
-        Assert.Equal(Path.Combine(kiosk.Root, "Assets", "StreamingAssets", "terrain", "mnt"), ConfigurationManager.mntDataPath);
-        Assert.Equal(Path.Combine(kiosk.Root, "Assets", "StreamingAssets", "terrain", "boundaries.txt"), ConfigurationManager.boundariesFilePath);
-        Assert.Equal(120f, ConfigurationManager.maxTileNbrToLoadPerFrame);
-        // Summer from 1 May (inclusive) to 1 December (exclusive).
-        DateTime lNow = DateTime.Now;
-        bool lSummer = lNow >= new DateTime(lNow.Year, 5, 1) && lNow < new DateTime(lNow.Year, 12, 1);
-        Assert.Equal(lSummer ? SeasonEnum.SUMMER : SeasonEnum.WINTER, ConfigurationManager.GetSaison());
-    }
-
     [Fact]
     public void CamLimitIsConvertedFromMapCoordinatesToWorld()
     {

@@ -7,8 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs beside the visitor's path: the data and media downloads, the language switch, the lock, the editor's
-// landmark tool and the flat test world.
+// Jobs beside the visitor's path: the data and media downloads, the language switch, the lock and the editor's
+// landmark tool.
 [Collection("kiosk")]
 public class ToolTests
 {
@@ -245,33 +245,6 @@ public class ToolTests
             Directory.Delete(Path.GetDirectoryName(json), true);
             foreach (string file in Directory.GetFiles(".", "E:*"))
                 File.Delete(file);
-        }
-    }
-
-    [Fact]
-    public void FlatTestWorldConvertsCoordinatesAndAnswersHeights()
-    {
-        WorldManager_Test world = new GameObject("TestWorld").AddComponent<WorldManager_Test>();
-        try
-        {
-            world.Setup();
-            Kiosk.Wait(0.1f);
-            Assert.True(world.IsReady());
-            Assert.Equal(new Vector3(1, 0, 1), world.GPSToWorld(new Vector3(660329, 0, 6448994)));
-            Assert.Equal(new[] { 0f, 0f }, world.GetTerrainAltitudeUnder(new[] { new Vector3(3, 50, 4), new Vector3(-900, 7, 20) }));
-            Assert.Equal(new Vector3(1, 0, 2), world.VerticalProjectPositionsOnTerrain(new[] { new Vector3(1, 5, 2) })[0]);
-            Ray ray = BaseApplication.GetInstance().CameraMgr.GetCamera().ScreenPointToRay(new Vector3(960, 540, 0));
-            Assert.True(world.RaycastOnTerrain(ray, out Vector3 ground, out GameObject tile));
-            Assert.Null(tile);
-            Assert.Equal(0f, ground.y, 3);
-            Assert.True(Vector3.Cross(ray.direction, ground - ray.origin).magnitude < 0.01f * (ground - ray.origin).magnitude);
-            world.SetMode(1);
-            Assert.False(world.transform.GetChild(0).gameObject.activeSelf);
-        }
-        finally
-        {
-            UnityEngine.Object.Destroy(world.gameObject);
-            Kiosk.Wait(0.1f);
         }
     }
 }

@@ -89,6 +89,7 @@ public class VisitTests
     public void TheSimulationWalksTheHikeWithTheCameraFollowing()
     {
         Home();
+        int count = File.Exists(StatsFile) ? File.ReadAllLines(StatsFile).Length : 0;
         Open(Puy);
         SimulationModule sim = GameObject.Find("SimulationModule").GetComponent<SimulationModule>();
         Vector3[] track = ((Track)DataManager.GetInstance().GetNode(Puy).MapObject).Points;
@@ -140,21 +141,11 @@ public class VisitTests
         Assert.True(sim.walker == null);
         Assert.True(Vector3.Distance(before, Cam.GetPos()) < 0.01f);
         Assert.Contains("Text \"Démarrer\"", Kiosk.Run("screen"));
-        Home();
-        Assert.DoesNotContain("ProfilElevation", Kiosk.Run("screen"));
-    }
-
-    [Fact]
-    public void ConsultationsAndSimulationsAreCounted()
-    {
-        Home();
-        int count = File.Exists(StatsFile) ? File.ReadAllLines(StatsFile).Length : 0;
-        Open(Puy);
-        Click(Profil + "SimuMenu/Buttons/Demarrer");
-        Click(Profil + "SimuMenu/Buttons/Arreter", 0);
+        // The consultation and the simulation are counted, once each.
         string[] lines = File.ReadAllLines(StatsFile).Skip(count).Select(l => l.Substring(l.IndexOf(';'))).ToArray();
         Assert.Equal(new[] { ";rando_puy;R001;" + Puy + ";consultation;Tour du Puy", ";rando_puy;R001;" + Puy + ";simulation;Tour du Puy" }, lines);
         Home();
+        Assert.DoesNotContain("ProfilElevation", Kiosk.Run("screen"));
     }
 
     [Fact]
