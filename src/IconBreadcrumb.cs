@@ -66,7 +66,7 @@ public class IconBreadcrumb : MonoBehaviour, IMenu {
     }
 
     /// <summary>
-    /// Shrinks the item to 0 over 0.3 s; unlike SimpleBreadcrumb, the object is kept afterwards.
+    /// Shrinks the item to 0 over 0.3 s, then destroys it as SimpleBreadcrumb does.
     /// </summary>
     public IEnumerator OnClose() {
         float lTime = 0f;
@@ -79,6 +79,7 @@ public class IconBreadcrumb : MonoBehaviour, IMenu {
         }
 
         RectTr.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 0);
+        Destroy(gameObject);
     }
 
     public void Select(DataNode pNode) {
