@@ -66,11 +66,11 @@ public sealed class Kiosk : IDisposable
         Wait(2);
     }
 
-    // Through the Home button; at "/" (where a stay page leaves CurrentUrl too) Home does nothing: a page first.
+    // Through the Home button, which the home screen covers: from there, Démarrer first.
     public static void Home()
     {
-        if (((JalrobexMenuManager)BaseApplication.GetInstance().MenuMgr).CurrentUrl == "/")
-            Open("/ete/pratiquer_ete/");
+        if (At("Accueil").gameObject.activeSelf)
+            Click("Accueil/Demarrer");
         Click("BoutonsNavigation/HomeButton");
     }
 

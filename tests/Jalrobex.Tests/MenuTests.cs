@@ -22,8 +22,8 @@ public class MenuTests
     {
         Home();
         string screen = Kiosk.Run("screen");
-        Assert.Contains("Logo []", screen);
-        Assert.Contains("VIP []", screen);
+        Assert.Contains("Logo [4x4]", screen);
+        Assert.Contains("VIP [4x4]", screen);
         Assert.DoesNotContain("Credits", screen);
         Assert.Equal(Rgb(230, 120, 0), At("Accueil/Demarrer").GetComponent<Image>().color);
         Assert.Equal(Rgb(0, 90, 160), At("Accueil/Partenaires").GetComponent<Image>().color);
@@ -33,7 +33,7 @@ public class MenuTests
         Assert.Contains("Pratiquer|Séjourner", Texts());
 
         Click("Accueil/Partenaires");
-        Assert.Contains("Credits []", Kiosk.Run("screen"));
+        Assert.Contains("Credits [4x4]", Kiosk.Run("screen"));
         Click("Accueil/Partenaires");
         Assert.DoesNotContain("Credits", Kiosk.Run("screen"));
     }
@@ -97,9 +97,11 @@ public class MenuTests
         Open("/ete/pratiquer_ete/decouvertes");
         Assert.Contains("Parking du col|Patrimoine|Nature|Belvédère du Puy|Sources|Accès|Route d'accès", Texts());
         string screen = Kiosk.Run("screen");
-        foreach (string item in new[] { "TitleItem(Clone)\nui           Icon []", "ImageMenuItem(Clone)\nui           Image []", "VideoMenuItem(Clone)" })
+        foreach (string item in new[] { "TitleItem(Clone)\nui           Icon [4x4]", "ImageMenuItem(Clone)\nui           Image [4x4]", "VideoMenuItem(Clone)" })
             Assert.Contains(item, screen);
-        Assert.EndsWith("moulin.mp4", At("DynamicZone/ScrollView/SimpleListMenu(Clone)/VideoMenuItem(Clone)/Video").GetComponent<VideoPlayer>().url);
+        VideoPlayer video = At("DynamicZone/ScrollView/SimpleListMenu(Clone)/VideoMenuItem(Clone)/Video").GetComponent<VideoPlayer>();
+        Assert.EndsWith("moulin.mp4", video.url);
+        Assert.True(video.isPlaying);
         Home();
     }
 
@@ -173,7 +175,7 @@ public class MenuTests
         Open("/ete/pratiquer_ete/circuits");
         Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/CityMenuItem(Clone)");
         Assert.NotNull(At("DynamicZone/ScrollView/FicheCircuit(Clone)"));
-        Assert.Contains("IconBreadcrumb(Clone)\nui       Title \"Circuits\"\nui       Icon []", Kiosk.Run("screen"));
+        Assert.Contains("IconBreadcrumb(Clone)\nui       Title \"Circuits\"\nui       Icon [4x4]", Kiosk.Run("screen"));
         Click("BreadcrumbZone/IconBreadcrumb(Clone)");
         Assert.Equal("/ete/pratiquer_ete/circuits", Mgr.CurrentUrl);
         Assert.Null(At("DynamicZone/ScrollView/FicheCircuit(Clone)"));

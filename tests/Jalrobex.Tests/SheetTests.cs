@@ -83,6 +83,8 @@ public class SheetTests
         Assert.Contains("VideoMenuItem(Clone)", screen);
         Assert.True(Shown("poi_lac_haut") && Shown("poi_moulin"));
 
+        // The points close the sheet, below the panel: the visitor scrolls the sheet up first.
+        Kiosk.Run("drag 250 300 250 900");
         Click("DynamicZone/ScrollView/FicheCircuit(Clone)/POIContent/SimpleMenuItem(Clone)", 1);
         screen = Kiosk.Run("screen");
         Assert.Contains("ImageAndTextPopup(Clone)", screen);
@@ -90,7 +92,8 @@ public class SheetTests
         Assert.Contains("Text \"Lac de montagne.\"", screen);
         Assert.Equal(8, Find<Image>("ImageAndTextPopup(Clone)/Background/Image").sprite.texture.width);
         Assert.Equal(600, Find<RectTransform>("ImageAndTextPopup(Clone)/Background").sizeDelta.y, 0);
-        Click("ImageAndTextPopup(Clone)/HiddenCloseButton", 1);
+        Kiosk.Run("tap 100 540");
+        Kiosk.Wait(1);
         Assert.DoesNotContain("ImageAndTextPopup", Kiosk.Run("screen"));
         Assert.Contains("FicheCircuit(Clone)", Kiosk.Run("screen"));
     }
@@ -105,7 +108,10 @@ public class SheetTests
         Assert.EndsWith("moulin.mp4", player.url);
         Assert.True(player.isPlaying);
         Assert.NotNull(Find<RawImage>("VideoPopup(Clone)/Player").texture);
-        Click("VideoPopup(Clone)/HiddenCloseButton", 1);
+        // The video covers the middle of the close button: a tap beside it closes the popup.
+        Assert.Contains("covered by Player", Kiosk.Run("click JalrobexCanvas(Clone)/VideoPopup(Clone)/HiddenCloseButton"));
+        Kiosk.Run("tap 100 540");
+        Kiosk.Wait(1);
         Assert.DoesNotContain("VideoPopup", Kiosk.Run("screen"));
     }
 
@@ -151,7 +157,11 @@ public class SheetTests
         Click("WebcamPopup(Clone)/Frame/FullScreen", 1);
         Assert.Equal(new Vector2(1920, 1080), Find<RectTransform>("WebcamPopup(Clone)/Frame").sizeDelta);
         Assert.Equal(1080 * 4, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").sizeDelta.x, 1);
-        Click("WebcamPopup(Clone)", 1);
+        Assert.Equal(1080, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").rect.height, 1);
+        // Back to the window, then a tap outside the frame closes the popup.
+        Click("WebcamPopup(Clone)/Frame/FullScreen", 1);
+        Kiosk.Run("tap 100 540");
+        Kiosk.Wait(1);
         Assert.DoesNotContain("WebcamPopup", Kiosk.Run("screen"));
 
         Click("Webcams", 1);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 using static Kiosk;
@@ -44,8 +43,9 @@ public class VisitTests
             Kiosk.Wait(2);
             Assert.Equal(new[] { "Crête-Longue", "Montjoie", "Prat-Bas", "Saint-Exemple" }, Shown());
             Assert.All(towns.Where(t => !Shown().Contains(t.landmarkName)), t => Assert.Equal(-0.2f, t.alpha));
-            Open(Puy);
-            Kiosk.Wait(1);
+            // Two fingers spread on the map zoom in: every town shows again.
+            Kiosk.Run("pinch 1200 600 200 700");
+            Kiosk.Wait(2);
             Assert.Equal(10, Shown().Length);
         }
         finally
@@ -129,13 +129,9 @@ public class VisitTests
         Click(Profil + "SimuMenu/Buttons/Reprendre", 1);
         Assert.NotEqual(walked, sim.walker.position);
 
-        // Scrubbing the profile: the finger holds the slider at its middle, the walker goes half-way round.
-        EventTrigger slider = progress.GetComponent<EventTrigger>();
-        slider.OnPointerDown(null);
-        progress.value = 0.5f;
-        Kiosk.Wait(0.5f);
+        // Scrubbing the profile: the slider slid to its middle takes the walker half-way round.
+        Kiosk.Run("slide JalrobexCanvas(Clone)/" + Profil + "Slider 0.5");
         Assert.True(Vector3.Distance(track[4], sim.walker.position) < 0.01f);
-        slider.OnPointerUp(null);
 
         Click(Profil + "SimuMenu/Buttons/Arreter");
         Assert.True(sim.walker == null);

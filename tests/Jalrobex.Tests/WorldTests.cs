@@ -124,10 +124,10 @@ public class WorldTests
         Kiosk.Run("drag 960 500 980 500");
         Assert.True(lCam.position.y >= World.GetTerrainAltitudeUnder(lCam.position) + Cam.minAltitudeAboveTerrain - 0.001f);
 
-        // Dragged far west, the view stops at the west side of cam_limit.
+        // Dragged far west (beside the home screen's panel), the view stops at the west side of cam_limit.
         lCam.position = lStart;
         for (int i = 0; i < 3; i++)
-            Kiosk.Run("drag 200 540 1800 540");
+            Kiosk.Run("drag 520 540 1900 540");
         Kiosk.Wait(1);
         float lWest = ConfigurationManager.GetCamLimit()[0].Min(p => p.x);
         Assert.InRange(Cam.CamCenterOnMap().x, lWest - 0.01f, lWest + 0.5f);
@@ -158,6 +158,26 @@ public class WorldTests
         Kiosk.Run($"tap {(int)lMiddle.x} {(int)lMiddle.y}");
         Kiosk.Wait(2);
         Assert.Contains("Title \"Tourbière\"", Kiosk.Run("screen"));
+        Open("/");
+    }
+
+    [Fact]
+    public void ATapOnTheMenuPanelDoesNotReachThePointBehindIt()
+    {
+        Open("/ete/pratiquer_ete/decouvertes");
+        // A title of the list (not a button), with the camera moved so that Belvédère's billboard stands behind it:
+        // the tap on its middle stops at the title.
+        RectTransform lTitle = (RectTransform)At("DynamicZone/ScrollView/SimpleListMenu(Clone)/TitleItem(Clone)");
+        Vector3 lPoint = lTitle.TransformPoint(lTitle.rect.center);
+        Transform lCam = Cam.transform, lPoi = Node("/ete/pratiquer_ete/decouvertes/belvedere").MapObject.gameObject.transform;
+        Vector3 lStart = lCam.position;
+        lCam.position = lPoi.position - Cam.GetCamera().ScreenPointToRay(lPoint).direction * 10;
+        Kiosk.Wait(0.1f);
+        Vector3 lTap = Cam.GetCamera().WorldToScreenPoint(lPoi.TransformPoint(new Vector3(0, 88, 0)));
+        Kiosk.Run($"tap {(int)lTap.x} {(int)lTap.y}");
+        Kiosk.Wait(2);
+        Assert.DoesNotContain("Title \"Belvédère du Puy\"", Kiosk.Run("screen"));
+        lCam.position = lStart;
         Open("/");
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas and CanvasRenderer: markers, nothing is drawn.
+// Stand-in for UnityEngine.Canvas and CanvasRenderer: markers, nothing is drawn; a forced update runs the layout.
 namespace UnityEngine
 {
     [RequireComponent(typeof(RectTransform))]
@@ -6,6 +6,7 @@ namespace UnityEngine
     {
         public static void ForceUpdateCanvases()
         {
+            UI.LayoutRebuilder.Rebuild();
         }
     }
 

@@ -1,7 +1,9 @@
-// Stand-in for UnityEngine.EventSystems: the event system finds no UI under a pointer (there are no UI pixels here).
+// Stand-in for UnityEngine.EventSystems: the event system finds the UI under a pointer as Unity's GraphicRaycaster
+// does on a screen space overlay canvas.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -55,9 +57,46 @@ namespace UnityEngine.EventSystems
             sSystems.Remove(this);
         }
 
+        // The active Graphics with raycastTarget under the point, the one drawn last (later in the hierarchy) first.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            foreach (GameObject g in GameObject.s_Scene.ToArray())
+            {
+                if (!g.m_Destroyed && g.transform.m_Parent == null && g.activeInHierarchy && g.GetComponent<Canvas>() != null)
+                {
+                    Raycast(g.transform, eventData.position, raycastResults);
+                }
+            }
+            raycastResults.Reverse();
+        }
+
+        // A scroll view shows (masks) its content within its own rectangle.
+        static void Raycast(Transform t, Vector2 point, List<RaycastResult> results)
+        {
+            if (t.GetComponent<ScrollRect>() != null && !Holds(t, point))
+            {
+                return;
+            }
+            Graphic g = t.GetComponent<Graphic>();
+            if (g != null && g.enabled && g.raycastTarget && Holds(t, point))
+            {
+                results.Add(new RaycastResult { gameObject = t.gameObject });
+            }
+            foreach (Transform c in t.m_Children)
+            {
+                if (c.gameObject.m_Active)
+                {
+                    Raycast(c, point, results);
+                }
+            }
+        }
+
+        static bool Holds(Transform t, Vector2 point)
+        {
+            Vector3 l = t.InverseTransformPoint(new Vector3(point.x, point.y, t.position.z));
+            Rect r = ((RectTransform)t).rect;
+            return l.x >= r.xMin && l.x < r.xMax && l.y >= r.yMin && l.y < r.yMax;
         }
     }
 

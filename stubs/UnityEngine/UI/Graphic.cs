@@ -9,6 +9,7 @@ namespace UnityEngine.UI
         private Material mMaterial;
 
         public Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
 
         public RectTransform rectTransform
         {

@@ -13,6 +13,19 @@ namespace UnityEngine.Video
         public string url { get; set; }
         public RenderTexture targetTexture { get; set; }
         public bool isPlaying { get; private set; }
+        public bool playOnAwake { get; set; } = true;
+
+        bool m_Awoken;
+
+        // As in Unity, the player starts when it first becomes active, unless playOnAwake is off.
+        internal override void Activated()
+        {
+            if (!m_Awoken)
+            {
+                m_Awoken = true;
+                isPlaying = playOnAwake;
+            }
+        }
 
         public void Play()
         {
