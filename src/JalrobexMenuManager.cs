@@ -1006,7 +1006,7 @@ public class JalrobexMenuManager : MenuManager
                 // centers on the "you are here" point.
                 if (lPOV.GetPosForURL(url, out lCamPos))
                 {
-                    lPosition = lCamMng.CenteringCoordsOn(lCamPos, lRotation);
+                    lPosition = lCamPos;
                 }
                 else
                 {

@@ -79,7 +79,7 @@ public class Object3D : MapObject
 			BaseApplication.GetModule(out povMod);
 			Vector3 pos;
 			if (povMod.GetPosForURL(url, out pos))
-				return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(pos, ConfigurationManager.GetPOVDist());
+				return pos;
 		}
 		
 		return GetCamPositionToViewObject();

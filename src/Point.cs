@@ -145,7 +145,7 @@ public class Point : MapObject
 			BaseApplication.GetModule(out povMod);
 			Vector3 pos;
 			if (povMod.GetPosForURL(url, out pos))
-				return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(pos, ConfigurationManager.GetPOVDist());
+				return pos;
 		}
 		
 		return GetCamPositionToViewObject();

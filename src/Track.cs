@@ -264,7 +264,7 @@ public class Track : MapObject
 			Vector3 lCenteringPOV;
 			if (lPOVModule.GetPosForURL(url, out lCenteringPOV))
 			{
-				return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(lCenteringPOV, ConfigurationManager.GetPOVDist());
+				return lCenteringPOV;
 			}
 		}
 		return GetCamPositionToViewObject();

@@ -72,7 +72,7 @@ public class Zone : MapObject
             Vector3 lCenteringPOV;
             if (lPOVModule.GetPosForURL(url, out lCenteringPOV))
             {
-                return BaseApplication.GetInstance().CameraMgr.CenteringCoordsOn(lCenteringPOV, ConfigurationManager.GetPOVDist());
+                return lCenteringPOV;
             }
         }
         return GetCamPositionToViewObject();

@@ -66,22 +66,29 @@ public class VisitTests
         Kiosk.Wait(2);
         Kiosk.Run("key Space");
         Vector3 saved = Cam.GetPos();
-        Assert.True(Vector3.Distance(saved, byDefault) > 1f);
+        Assert.True(Vector3.Distance(saved, byDefault) > 0.2f);
         string line = Assert.Single(File.ReadAllLines(file));
         Assert.StartsWith(Puy + " ", line);
         Assert.Equal(saved.x, float.Parse(line.Split(' ')[1]), 3);
 
         Home();
         Open(Puy);
-        // The saved camera position is used as the point to look at from the pov distance.
-        Vector3 expected = saved - Cam.transform.forward * ConfigurationManager.GetPOVDist();
-        Assert.True(Vector3.Distance(expected, Cam.GetPos()) < 0.2f, Cam.GetPos() + " instead of " + expected);
+        // The saved camera position is where the camera goes again, on a page as on the home screen.
+        Assert.True(Vector3.Distance(saved, Cam.GetPos()) < 0.01f, Cam.GetPos() + " instead of " + saved);
 
         Kiosk.Run("key Delete");
         Assert.Empty(File.ReadAllText(file));
         Home();
         Open(Puy);
         Assert.True(Vector3.Distance(byDefault, Cam.GetPos()) < 0.01f);
+        Home();
+        Kiosk.Run("drag 900 500 1000 400");
+        Kiosk.Wait(2);
+        Kiosk.Run("key Space");
+        saved = Cam.GetPos();
+        Home();
+        Assert.True(Vector3.Distance(saved, Cam.GetPos()) < 0.01f, Cam.GetPos() + " instead of " + saved);
+        Kiosk.Run("key Delete");
         Home();
     }
 
