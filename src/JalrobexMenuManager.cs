@@ -118,11 +118,11 @@ public class JalrobexMenuManager : MenuManager
         PartenaireButton.GetComponent<Image>().color = lStyle.GetColor("partners-color", true);
         if (lStyle.InfoExist("partners_fg-color"))
         {
-            PartenaireButton.GetComponentInChildren<Text>().color = lStyle.GetColor("partners_fg-color", true);
+            PartenaireButton.GetComponentInChildren<Text>(true).color = lStyle.GetColor("partners_fg-color", true);
         }
         else
         {
-            PartenaireButton.GetComponentInChildren<Text>().color = new Color(1 - lStyle.GetColor("partners-color", true).r, 1 - lStyle.GetColor("partners-color", true).g, 1 - lStyle.GetColor("partners-color", true).b);
+            PartenaireButton.GetComponentInChildren<Text>(true).color = new Color(1 - lStyle.GetColor("partners-color", true).r, 1 - lStyle.GetColor("partners-color", true).g, 1 - lStyle.GetColor("partners-color", true).b);
         }
         if (startButton != null)
         {

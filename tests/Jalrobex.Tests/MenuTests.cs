@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
@@ -36,6 +38,23 @@ public class MenuTests
         Assert.Contains("Credits []", Kiosk.Run("screen"));
         Click("Accueil/Partenaires");
         Assert.DoesNotContain("Credits", Kiosk.Run("screen"));
+
+        // A main style without a partners image (set up on a second home screen) hides the button.
+        FieldInfo infos = typeof(Style).GetField("mInfos", BindingFlags.NonPublic | BindingFlags.Instance);
+        object own = infos.GetValue(Style.GetStyle("main"));
+        infos.SetValue(Style.GetStyle("main"), SimpleJSON.JSON.Parse(File.ReadAllText("Assets/StreamingAssets/config/styles.json").Replace("\"partenaire\"", "\"-\""))[1]);
+        GameObject other = Object.Instantiate(Resources.Load<GameObject>("JalrobexCanvas"));
+        try
+        {
+            other.GetComponent<JalrobexMenuManager>().Setup();
+            Assert.False(other.transform.Find("Accueil/Partenaires").gameObject.activeSelf);
+        }
+        finally
+        {
+            infos.SetValue(Style.GetStyle("main"), own);
+            Object.Destroy(other);
+            Kiosk.Wait(0.1f);
+        }
     }
 
     [Fact]

@@ -14,7 +14,7 @@ namespace UnityEngine
         public Transform transform => m_GameObject.transform;
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
 

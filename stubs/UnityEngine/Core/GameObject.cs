@@ -237,12 +237,12 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
+        public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             List<T> list = new List<T>();
-            if (ActiveChain)
+            if (includeInactive || ActiveChain)
             {
-                Gather(list, true, true);
+                Gather(list, true, true, includeInactive);
             }
             return list.Count > 0 ? list[0] : default;
         }
@@ -270,8 +270,8 @@ namespace UnityEngine
             return default;
         }
 
-        // Depth first; inactive children are skipped.
-        void Gather<T>(List<T> list, bool first, bool children)
+        // Depth first; inactive children are skipped unless includeInactive.
+        void Gather<T>(List<T> list, bool first, bool children, bool includeInactive = false)
         {
             foreach (Component c in m_Components)
             {
@@ -290,9 +290,9 @@ namespace UnityEngine
             }
             foreach (Transform child in transform.m_Children)
             {
-                if (child.gameObject.m_Active)
+                if (includeInactive || child.gameObject.m_Active)
                 {
-                    child.gameObject.Gather(list, first, true);
+                    child.gameObject.Gather(list, first, true, includeInactive);
                     if (first && list.Count > 0)
                     {
                         return;
