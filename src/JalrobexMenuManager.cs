@@ -555,7 +555,8 @@ public class JalrobexMenuManager : MenuManager
                         }
 
                         yield return StartCoroutine(lNewMenu.OnOpen());
-                        currentsMenu.Add(lNewMenu);
+                        // A popup goes first: the list under it stays last and gets the selections once it is closed.
+                        currentsMenu.Insert(0, lNewMenu);
                     }
                 }
                 //MainTemplate intervient pas : ouverture d'un item

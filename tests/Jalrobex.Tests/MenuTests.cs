@@ -127,6 +127,9 @@ public class MenuTests
     {
         Home();
         Open("/ete/pratiquer_ete/decouvertes");
+        // Also after a popup (Belvédère du Puy) is closed.
+        Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/SimpleMenuItem(Clone)#2");
+        Click("ImageAndTextPopup(Clone)/HiddenCloseButton");
         Vector3 camera = BaseApplication.GetInstance().CameraMgr.transform.position;
         Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/SimpleMenuItem(Clone)");
         Assert.Equal("/ete/pratiquer_ete/decouvertes/parking_col", Mgr.CurrentUrl);
