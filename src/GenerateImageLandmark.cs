@@ -75,9 +75,9 @@ public class GenerateImageLandmark : MonoBehaviour {
                 Texture2D lTex = TexturesUtils.TextureFromFile(lImgPath);
                 if (lTex == null) {
                     Debug.Log(lImgPath);
-                    // A missing image only yields a frame and is still added with a null texture,
-                    // which makes packing fail later.
+                    // A missing image is logged and its town skipped.
                     yield return null;
+                    continue;
                 }
 
                 LandInfo lInfo = new LandInfo(lRegion, lDpt, lId, lTex);

@@ -222,7 +222,8 @@ public class ToolTests
             name.SetPixels(Enumerable.Repeat(colors[k], 900 * 20).ToArray());
             File.WriteAllBytes(Path.Combine(images, towns[k] + ".png"), name.EncodeToPNG());
         }
-        File.WriteAllText(json, "[" + string.Join(",", towns.Select(t => "{\"id_commune\": \"" + t + "\", \"id_departement\": \"" + t.Substring(0, 2) +
+        // 15009 has no picture: it is left out of the atlas and its index.
+        File.WriteAllText(json, "[" + string.Join(",", towns.Append("15009").Select(t => "{\"id_commune\": \"" + t + "\", \"id_departement\": \"" + t.Substring(0, 2) +
             "\", \"id_region\": \"84\", \"picture\": \"" + t + ".png\"}")) + "]");
         GameObject tool = new GameObject("LandmarkTool");
         try
