@@ -118,11 +118,11 @@ public class JalrobexMenuManager : MenuManager
         PartenaireButton.GetComponent<Image>().color = lStyle.GetColor("partners-color", true);
         if (lStyle.InfoExist("partners_fg-color"))
         {
-            PartenaireButton.GetComponentInChildren<Text>().color = lStyle.GetColor("partners_fg-color", true);
+            PartenaireButton.GetComponentInChildren<Text>(true).color = lStyle.GetColor("partners_fg-color", true);
         }
         else
         {
-            PartenaireButton.GetComponentInChildren<Text>().color = new Color(1 - lStyle.GetColor("partners-color", true).r, 1 - lStyle.GetColor("partners-color", true).g, 1 - lStyle.GetColor("partners-color", true).b);
+            PartenaireButton.GetComponentInChildren<Text>(true).color = new Color(1 - lStyle.GetColor("partners-color", true).r, 1 - lStyle.GetColor("partners-color", true).g, 1 - lStyle.GetColor("partners-color", true).b);
         }
         if (startButton != null)
         {
@@ -555,7 +555,8 @@ public class JalrobexMenuManager : MenuManager
                         }
 
                         yield return StartCoroutine(lNewMenu.OnOpen());
-                        currentsMenu.Add(lNewMenu);
+                        // A popup goes first: the list under it stays last and gets the selections once it is closed.
+                        currentsMenu.Insert(0, lNewMenu);
                     }
                 }
                 //MainTemplate intervient pas : ouverture d'un item
@@ -1006,7 +1007,7 @@ public class JalrobexMenuManager : MenuManager
                 // centers on the "you are here" point.
                 if (lPOV.GetPosForURL(url, out lCamPos))
                 {
-                    lPosition = lCamMng.CenteringCoordsOn(lCamPos, lRotation);
+                    lPosition = lCamPos;
                 }
                 else
                 {
