@@ -163,12 +163,13 @@ public class ToolTests
     }
 
     [Fact]
-    public void SetLanguageEnglishShowsTheEnglishTextsAndData()
+    public void EnglishButtonShowsTheEnglishTextsAndDataAndAnUnlistedLanguageChangesNothing()
     {
         Kiosk.Open("/");
         try
         {
-            LanguageManager.GetInstance().SetLanguage("en");
+            Kiosk.Click("Accueil/English", 0);
+            LanguageManager.GetInstance().SetLanguage("de");
             Kiosk.Wait(1);
             string home = Kiosk.Run("screen");
             Assert.Contains("Text \"Start\"", home);
