@@ -225,10 +225,10 @@ public class ToolTests
         }
         File.WriteAllText(json, "[" + string.Join(",", towns.Select(t => "{\"id_commune\": \"" + t + "\", \"id_departement\": \"" + t.Substring(0, 2) +
             "\", \"id_region\": \"84\", \"picture\": \"" + t + ".png\"}")) + "]");
-        GameObject tool = new GameObject("LandmarkTool");
+        Program.BuildLandmarkScene();
+        GameObject tool = GameObject.Find("GenerateImageLandmark");
         try
         {
-            tool.AddComponent<GenerateImageLandmark>();
             Kiosk.Wait(1);
             Assert.Equal(new[] { "2048", "15001_0_0_900_20", "15002_900_0_900_20", "15003_0_20_900_20" }, File.ReadAllLines(pack + "15_tex.txt"));
             Assert.Equal(new[] { "2048", "43001_0_0_900_20" }, File.ReadAllLines(pack + "43_tex.txt"));
