@@ -163,12 +163,13 @@ public class ToolTests
     }
 
     [Fact]
-    public void SetLanguageEnglishShowsTheEnglishTextsAndData()
+    public void EnglishButtonShowsTheEnglishTextsAndDataAndAnUnlistedLanguageChangesNothing()
     {
         Kiosk.Open("/");
         try
         {
-            LanguageManager.GetInstance().SetLanguage("en");
+            Kiosk.Click("Accueil/English", 0);
+            LanguageManager.GetInstance().SetLanguage("de");
             Kiosk.Wait(1);
             string home = Kiosk.Run("screen");
             Assert.Contains("Text \"Start\"", home);
@@ -225,10 +226,10 @@ public class ToolTests
         // 15009 has no picture: it is left out of the atlas and its index.
         File.WriteAllText(json, "[" + string.Join(",", towns.Append("15009").Select(t => "{\"id_commune\": \"" + t + "\", \"id_departement\": \"" + t.Substring(0, 2) +
             "\", \"id_region\": \"84\", \"picture\": \"" + t + ".png\"}")) + "]");
-        GameObject tool = new GameObject("LandmarkTool");
+        Program.BuildLandmarkScene();
+        GameObject tool = GameObject.Find("GenerateImageLandmark");
         try
         {
-            tool.AddComponent<GenerateImageLandmark>();
             Kiosk.Wait(1);
             Assert.Equal(new[] { "2048", "15001_0_0_900_20", "15002_900_0_900_20", "15003_0_20_900_20" }, File.ReadAllLines(pack + "15_tex.txt"));
             Assert.Equal(new[] { "2048", "43001_0_0_900_20" }, File.ReadAllLines(pack + "43_tex.txt"));
