@@ -131,7 +131,8 @@ public class MenuTests
         Open("/ete/pratiquer_ete/decouvertes");
         // Also after a popup (Belvédère du Puy) is closed.
         Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/SimpleMenuItem(Clone)#2");
-        Click("ImageAndTextPopup(Clone)/HiddenCloseButton");
+        Kiosk.Run("tap 100 540");
+        Kiosk.Wait(2);
         Vector3 camera = BaseApplication.GetInstance().CameraMgr.transform.position;
         Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/SimpleMenuItem(Clone)");
         Assert.Equal("/ete/pratiquer_ete/decouvertes/parking_col", Mgr.CurrentUrl);
