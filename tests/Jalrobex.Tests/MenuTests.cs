@@ -33,6 +33,8 @@ public class MenuTests
         Assert.NotNull(At("BoutonsNavigation/HomeButton/Image").GetComponent<Image>().sprite);
         Assert.NotNull(At("BoutonsNavigation/BackButton/Image").GetComponent<Image>().sprite);
         Assert.Contains("Pratiquer|Séjourner", Texts());
+        // The home screen lies over the menu panel: its tabs can't be reached from there.
+        Assert.Contains("covered by Fond", Click("Onglets/Sejourner", 0));
 
         Click("Accueil/Partenaires");
         Assert.Contains("Credits [4x4]", Kiosk.Run("screen"));

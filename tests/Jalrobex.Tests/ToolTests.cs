@@ -198,6 +198,7 @@ public class ToolTests
             Assert.Contains("LockMask", Kiosk.Run("screen"));
             Assert.Contains("no active, interactable", Kiosk.Click("Onglets/Sejourner", 0));
             Assert.Contains("no active, interactable", Kiosk.Click("BoutonsNavigation/HomeButton", 0));
+            Assert.Contains("covered by LockMask", Kiosk.Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/IconMenuItem(Clone)", 0));
         }
         finally
         {
