@@ -412,7 +412,8 @@ public class JalrobexMenuManager : MenuManager
                         }
 
                         yield return StartCoroutine(lNewMenu.OnOpen());
-                        currentsSejournerMenu.Add(lNewMenu);
+                        // A popup goes first: the list under it stays last and gets the selections once it is closed.
+                        currentsSejournerMenu.Insert(0, lNewMenu);
                     }
                 }
                 //MainTemplate intervient pas : ouverture d'un item

@@ -141,6 +141,19 @@ public class MenuTests
         Assert.Equal(Rgb(255, 220, 150), At("DynamicZone/ScrollView/SimpleListMenu(Clone)/SimpleMenuItem(Clone)").GetComponent<Button>().colors.normalColor);
         Assert.NotEqual(camera, BaseApplication.GetInstance().CameraMgr.transform.position);
         Assert.Contains("Parking du col|Patrimoine", Texts());
+
+        // The same in the Séjourner panel, once Toilettes publiques' popup is closed.
+        Click("Onglets/Sejourner");
+        Open("/ete/sejourner_ete/services");
+        const string services = "DynamicZone_Sejourner/ScrollView/SimpleListMenu(Clone)#2/SimpleMenuItem(Clone)";
+        Click(services);
+        Kiosk.Run("tap 1800 100");
+        Kiosk.Wait(2);
+        camera = BaseApplication.GetInstance().CameraMgr.transform.position;
+        Click(services + "#2");
+        Assert.Contains("Title \"Point d'eau\"", Kiosk.Run("screen"));
+        Assert.NotEqual(camera, BaseApplication.GetInstance().CameraMgr.transform.position);
+        Kiosk.Run("tap 1800 100");
         Home();
     }
 
