@@ -372,6 +372,11 @@ public class ConfigurationManager
         return (string)GetValue("office_mail");
     }
 
+    public static string GetSmtpServer()
+    {
+        return (string)GetValue("smtp_server");
+    }
+
     public static string[] GetDptLandmarks()
     {
         var lDptLandMarks = GetValue("dpt_landmarks");

@@ -28,7 +28,7 @@ public class SendMail
         mail.Body = pBody;
 
         // Create SmtpServer
-        SmtpClient smtpServer = new SmtpClient("smtp.ionos.fr");
+        SmtpClient smtpServer = new SmtpClient(ConfigurationManager.GetSmtpServer());
         smtpServer.Port = 25;
         smtpServer.Credentials = new NetworkCredential(emitter, "SMTP_PASSWORD");
         smtpServer.EnableSsl = true;

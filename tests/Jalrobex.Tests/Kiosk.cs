@@ -25,6 +25,7 @@ public sealed class Kiosk : IDisposable
         CopyDir(Path.Combine(repo, "Media"), Path.Combine(Root, "Media"));
         Directory.SetCurrentDirectory(Root);
         Serve(repo);
+        MailServerListens(true);
         Console.SetOut(new StringWriter(Log));
         Program.BuildScene();
         for (int i = 0; i < 3000 && !BaseApplication.GetModule(out DownloadModule _); i++)
@@ -118,6 +119,24 @@ public sealed class Kiosk : IDisposable
                 catch (HttpListenerException) { }
             }
         }) { IsBackground = true }.Start();
+    }
+
+    // The mail server that config.json names (localhost:25): the stand-in, writing the mails it accepts to Mails/.
+    static System.Threading.CancellationTokenSource mailServer;
+    static System.Threading.Tasks.Task mailServerRun;
+
+    public static void MailServerListens(bool listens)
+    {
+        if (listens)
+        {
+            mailServer = new System.Threading.CancellationTokenSource();
+            mailServerRun = MailServer.Start(Path.GetFullPath("Mails"), mailServer.Token);
+        }
+        else
+        {
+            mailServer.Cancel();
+            mailServerRun.Wait();
+        }
     }
 
     public static string RepoRoot([CallerFilePath] string path = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
@@ -169,7 +171,7 @@ public class SheetTests
     }
 
     [Fact]
-    public void DownloadPanelShowsTheLinksQRCodesAndTheMailFailure()
+    public void DownloadPanelShowsTheLinksQRCodesAndSendsThemByMail()
     {
         const string panel = "DownloadModule(Clone)/";
         Open("/ete/pratiquer_ete/randonnees/rando_puy");
@@ -178,22 +180,44 @@ public class SheetTests
         Assert.Equal("http://127.0.0.1:8765/gpx/R001.gpx", ReadQR(Find<Image>("DownloadModule(Clone)/QRCodeAndButton_Window/GPXBloc/QR").sprite));
         Click(panel + "QRCodeAndButton_Window/FirstValidation", 0);
         Assert.Contains("ValidateText \"Envoyer les liens à l'office ?\"", Kiosk.Run("screen"));
-        Click(panel + "ValidateSend_Window/ValidateButton", 0);
-        // The mail server's name doesn't resolve here: the send fails at once (bounded in real time).
+        Assert.Contains("Text \"Envoyé\"", Send());
+        // The mail server got the mail as sent (its body quoted-printable).
+        string mail = File.ReadAllText(Assert.Single(Directory.GetFiles("Mails")));
+        Assert.Contains("To: office@kiosk.example", mail);
+        Assert.Contains("Subject: Tour du Puy", mail);
+        Assert.EndsWith("http://127.0.0.1:8765/pdf/R001.pdf\nhttp://127.0.0.1:8765/gpx/R001.gpx", Regex.Replace(mail, "=\r\n", "").Replace("=0A", "\n").TrimEnd());
+        // The send counts as a mail in the statistics, whatever its result.
+        Assert.EndsWith(";/ete/pratiquer_ete/randonnees/rando_puy;mail;Tour du Puy", File.ReadAllLines(StatsFile).Last());
+
+        // While no mail server listens, the send ends on the failure window.
+        Click(panel + "Final_Window/FinishButton", 0);
+        Click(panel + "QRCodeAndButton_Window/FirstValidation", 0);
+        MailServerListens(false);
+        try
+        {
+            string screen = Send();
+            Assert.Contains("Text \"Échec\"", screen);
+            Assert.DoesNotContain("Envoyé", screen);
+        }
+        finally
+        {
+            MailServerListens(true);
+        }
+        Click(panel + "Final_Window/FinishButton", 0);
+        Click(panel + "QRCodeAndButton_Window/BackButton", 0);
+        Assert.DoesNotContain("QRCodeAndButton_Window", Kiosk.Run("screen"));
+    }
+
+    // Valider, then the frames run until the final window shows the mail server's answer (bounded in real time).
+    static string Send()
+    {
+        Click("DownloadModule(Clone)/ValidateSend_Window/ValidateButton", 0);
         GameObject final = Find<RectTransform>("DownloadModule(Clone)/Final_Window").gameObject;
         for (var watch = System.Diagnostics.Stopwatch.StartNew(); !final.activeSelf && watch.Elapsed.TotalSeconds < 20; )
         {
             System.Threading.Thread.Sleep(100);
             Kiosk.Wait(0.1f);
         }
-        string screen = Kiosk.Run("screen");
-        Assert.Contains("Text \"Échec\"", screen);
-        Assert.DoesNotContain("Envoyé", screen);
-        // The send counts as a mail in the statistics, whatever its result.
-        Assert.EndsWith(";/ete/pratiquer_ete/randonnees/rando_puy;mail;Tour du Puy",
-            System.IO.File.ReadAllLines(StatsFile).Last());
-        Click(panel + "Final_Window/FinishButton", 0);
-        Click(panel + "QRCodeAndButton_Window/BackButton", 0);
-        Assert.DoesNotContain("QRCodeAndButton_Window", Kiosk.Run("screen"));
+        return Kiosk.Run("screen");
     }
 }
