@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private class Response
         {
@@ -47,6 +47,12 @@ namespace UnityEngine.Networking
                 }
                 return mDone;
             }
+        }
+
+        // As in Unity, the request's download handler goes with it: read what it holds before.
+        public void Dispose()
+        {
+            downloadHandler = null;
         }
 
         public static UnityWebRequest Get(string uri)
