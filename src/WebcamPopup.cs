@@ -85,7 +85,15 @@ public class WebcamPopup : MonoBehaviour, IMenu
 
         yield return lRequest.SendWebRequest();
 
+        // An unreachable webcam or an error status gives no panorama; the load still ends.
+        if (lRequest.error != null)
+        {
+            Debug.Log(lRequest.error);
+            lRequest.Dispose();
+            yield break;
+        }
         Texture2D lTexture = DownloadHandlerTexture.GetContent(lRequest);
+        lRequest.Dispose();
         lTexture.filterMode = FilterMode.Trilinear;
         Sprite lNewSprite = Sprite.Create(lTexture,
             new Rect(0.0f, 0.0f, lTexture.width, lTexture.height),
@@ -166,10 +174,14 @@ public class WebcamPopup : MonoBehaviour, IMenu
 
     public IEnumerator OnClose()
     {
-        // The sprite is detached before it is destroyed so the Image never points at a destroyed
-        // object.
+        // The sprite is detached before it is destroyed, with its downloaded texture, so the Image
+        // never points at a destroyed object.
         var oldSprite = PanoImg.sprite;
         PanoImg.sprite = null;
+        if (oldSprite != null)
+        {
+            Destroy(oldSprite.texture);
+        }
         Destroy(oldSprite);
         PanoImg.enabled = false;
         PanoImg.rectTransform.anchoredPosition3D = Vector3.zero;

@@ -160,11 +160,25 @@ public class SheetTests
         Assert.Equal(new Vector2(1920, 1080), Find<RectTransform>("WebcamPopup(Clone)/Frame").sizeDelta);
         Assert.Equal(1080 * 4, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").sizeDelta.x, 1);
         Assert.Equal(1080, Find<RectTransform>("WebcamPopup(Clone)/Frame/Mask/Pano").rect.height, 1);
-        // Back to the window, then a tap outside the frame closes the popup.
+        Texture2D pano = Find<Image>("WebcamPopup(Clone)/Frame/Mask/Pano").sprite.texture;
+        // Back to the window, then a tap outside the frame closes the popup and releases its picture.
         Click("WebcamPopup(Clone)/Frame/FullScreen", 1);
         Kiosk.Run("tap 100 540");
         Kiosk.Wait(1);
         Assert.DoesNotContain("WebcamPopup", Kiosk.Run("screen"));
+        Assert.True(pano == null);
+
+        // A webcam whose server has no picture: the popup opens without one, and closes.
+        int logStart = Kiosk.Log.Length;
+        IMenu popup = (IMenu)Utils.CreateObjectWithInterface("WebcamPopup", typeof(IMenu), out GameObject _);
+        popup.Init(new DataNode("cam_lac", "/legend/webcams/cam_lac", SimpleJSON.JSON.Parse(
+            "{\"content\": {\"url\": \"http://127.0.0.1:8765/stubs/WebcamServer/webcam_lac.png\"}}"), "Webcam du lac"), null);
+        Kiosk.Wait(1);
+        Assert.Contains("Title \"Webcam du lac\"", Kiosk.Run("screen"));
+        Kiosk.Run("tap 100 540");
+        Kiosk.Wait(1);
+        Assert.DoesNotContain("WebcamPopup", Kiosk.Run("screen"));
+        Assert.DoesNotContain("EXCEPTION", Kiosk.Log.ToString(logStart, Kiosk.Log.Length - logStart));
 
         Click("Webcams", 1);
         Assert.False(Shown("cam_col"));
