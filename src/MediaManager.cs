@@ -281,8 +281,8 @@ public class MediaManager
         mImg.texture = WaitTexture;
         Vector2 saveSize = mImg.rectTransform.sizeDelta;
         mImg.SetNativeSize();
-        // The id is the last path segment up to its first dot, e.g. "x/a.b.jpg" gives "a".
-        string lId = (value.Substring(value.LastIndexOf('/') + 1)).Split('.')[0];
+        // The id is the file name without its extension, as in the id map, e.g. "x/a.b.jpg" gives "a.b".
+        string lId = Path.GetFileNameWithoutExtension(value);
         if (mLocalUrlById.ContainsKey(lId))
         {
             value = "file:///" + mLocalUrlById[lId].Replace('\\', '/');
