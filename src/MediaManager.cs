@@ -332,10 +332,17 @@ public class MediaManager
         isLoadingTex = true;
         UnityWebRequest lWW = UnityWebRequestTexture.GetTexture(value);
         UnityWebRequestAsyncOperation lWait = lWW.SendWebRequest();
-        while (!lWait.isDone)
+        while (!lWait.isDone && mImg != null)
         {
             mImg.rectTransform.eulerAngles += new Vector3(0f, 0f, 180f * -Time.deltaTime);
             yield return null;
+        }
+        // An image destroyed meanwhile (its screen closed) gets nothing, and the next load goes on.
+        if (mImg == null)
+        {
+            lWW.Dispose();
+            isLoadingTex = false;
+            yield break;
         }
         mImg.rectTransform.eulerAngles = Vector3.zero;
         Texture lTexture = DownloadHandlerTexture.GetContent(lWW);
@@ -356,6 +363,7 @@ public class MediaManager
         {
             lTexture.name = value;
         }
+        lWW.Dispose();
         // Failures are cached as NoImage, so the same id is not requested again until Reset.
         loadedTexture[lId] = lTexture;
 
