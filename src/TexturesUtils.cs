@@ -69,14 +69,24 @@ public class TexturesUtils
     public static IEnumerator SpriteFromFile_Coroutine(string pFilePath, UnityEngine.UI.Image pImage, Action<Sprite> callback)
     {
         pFilePath = FindImageFileWithoutExtension(pFilePath);
-        // No isDone error check follows, so a failed request reaches the texture cast below.
         var www = UnityWebRequestTexture.GetTexture("file:///" + pFilePath);
         www.SendWebRequest();
         while (!www.isDone)
         {
             yield return null;
         }
+        // A failed request (a missing file) gives no sprite: the callback gets null.
+        if (www.error != null)
+        {
+            www.Dispose();
+            if (callback != null)
+            {
+                callback.Invoke(null);
+            }
+            yield break;
+        }
         Texture2D lTexture2D = ((DownloadHandlerTexture)www.downloadHandler).texture;
+        www.Dispose();
         lTexture2D.filterMode = FilterMode.Trilinear;
         Sprite _sprite = Sprite.Create(lTexture2D, new Rect(0.0f, 0.0f, lTexture2D.width, lTexture2D.height), new Vector2(0.5f, 0.5f));
         _sprite.name = Path.GetFileNameWithoutExtension(pFilePath);
