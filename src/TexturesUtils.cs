@@ -165,6 +165,7 @@ public class TexturesUtils
         // the same path.
         originalImage.Dispose();
         resizedImage.Save(filePath, jpgInfo, myEncoderParameters);
+        resizedImage.Dispose();
     }
 
     static private ImageCodecInfo GetEncoderInfo(ImageFormat format)
