@@ -161,9 +161,10 @@ namespace Terrain_AutoDDS {
         }
 
         public IEnumerator BuildStaticData() {
-            // Slots 1..size-2 are free. Slot 0 keeps the dummy tiles copied in the constructor,
-            // and tiles without imagery map to it. The last slot is never handed out.
-            for(int i=1;i<this.textureArraySize-1;i++) {
+            // Slots 1..size-1 are free, one for each entry the cache keeps (at most cacheSize-1).
+            // Slot 0 keeps the dummy tiles copied in the constructor, and tiles without imagery
+            // map to it.
+            for(int i=1;i<this.textureArraySize;i++) {
                 freeTexArrayIndices.Enqueue(i);
             }
 

@@ -77,6 +77,18 @@ public class WorldTests
         Click("Accueil/SeasonToggle", 1);
         Assert.Equal(SeasonEnum.SUMMER, Season.saison);
         Assert.All(World.GetTiles().Where(t => t.activeSelf), t => Assert.Same(World.summerMat, t.GetComponent<MeshRenderer>().sharedMaterial));
+
+        // A larger terrain, 600 tiles with imagery seen 100 at a time as the camera travels: the cache
+        // fills up to cacheSize - 1 entries, each with its own texture array slot.
+        string[] lIdents = Enumerable.Range(0, 600).Select(i => "0" + string.Concat(Enumerable.Range(0, 5).Select(k => (i >> (8 - 2 * k)) & 3))).ToArray();
+        using (var lIndex = new BinaryWriter(File.Create("many_tiles.bin")))
+            foreach (int i in Enumerable.Range(0, 600))
+                lIndex.Write((ulong)(6 << 24 | i) << 32 | 1u << 28 | 1000u << 14 | 1000u);
+        var lCache = new WorldCacheManager("many_tiles.bin", "mnt", "rgb", ConfigurationManager.mntNodataFilePath, ConfigurationManager.rgbNodataFilePath);
+        for (var lBuild = lCache.BuildStaticData(); lBuild.MoveNext();) { }
+        for (int i = 0; i < 600; i += 100)
+            Assert.Equal(WorldModuleState.ReadyToRequest, lCache.PrepareRequests(lIdents.Skip(i).Take(100).ToList()));
+        Assert.Equal(100, lIdents.Skip(500).Select(t => lCache.ident2texarrayMapper[t]).Where(t => t != 0).Distinct().Count());
     }
 
     [Fact]
