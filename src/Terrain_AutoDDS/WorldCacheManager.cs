@@ -292,7 +292,7 @@ namespace Terrain_AutoDDS {
             // and in TrimCachedData.
             idUsedSet = new HashSet<string>(nodes);
             requestedNodes.Clear();
-            if(this.cacheSize < nodes.Count) {
+            if(this.cacheSize <= nodes.Count) {
                 Debug.LogError("Cache size is too small");
                 return WorldModuleState.CacheSizeError;
             }
@@ -302,7 +302,7 @@ namespace Terrain_AutoDDS {
 
                     // Evicts in FIFO order until one more entry fits. Entries still in the current
                     // request are rotated to the back, not dropped. This terminates only because
-                    // nodes.Count <= cacheSize was checked above.
+                    // nodes.Count < cacheSize was checked above.
                     while(idCachedQueue.Count+1 >= cacheSize) {
                         string id = idCachedQueue.Dequeue(); // invalidate cache--   
                         if(idUsedSet.Contains(id) == false) {
@@ -495,10 +495,11 @@ namespace Terrain_AutoDDS {
 
 
         public WorldModuleState TrimCachedData() {
-            // Trims down to 200 below cacheSize, with the same skip-if-in-use rotation. If 200 or
-            // more entries are in use, this loop never ends.
+            // Trims to fewer than cacheSize-200 entries, with the same skip-if-in-use rotation.
+            // Each entry is looked at once at most, so entries in use stay even beyond that.
             int toCache = (this.cacheSize - 200);
-            while(idCachedQueue.Count >= toCache) {
+            int toCheck = idCachedQueue.Count;
+            while(idCachedQueue.Count >= toCache && toCheck-- > 0) {
                 string id = idCachedQueue.Dequeue(); // invalidate cache-> bye memory
                 //if not used bye
                 if(idUsedSet.Contains(id) == false) {
