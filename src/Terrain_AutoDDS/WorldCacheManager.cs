@@ -162,8 +162,8 @@ namespace Terrain_AutoDDS {
 
         public IEnumerator BuildStaticData() {
             // Slots 1..size-1 are free, one for each entry the cache keeps (at most cacheSize-1).
-            // Slot 0 keeps the dummy tiles copied in the constructor, and tiles without imagery
-            // map to it.
+            // Slot 0 keeps the dummy tiles copied in the constructor, and tiles with neither
+            // imagery nor heights map to it.
             for(int i=1;i<this.textureArraySize;i++) {
                 freeTexArrayIndices.Enqueue(i);
             }
@@ -260,11 +260,11 @@ namespace Terrain_AutoDDS {
         /// If no slot is free, the error is logged and nothing is added. The final lookup then
         /// throws KeyNotFoundException for this ident.
         /// </summary>
-        private int MapIdentToTexArrayIdx(string ident,bool hasRGBData = true) {
+        private int MapIdentToTexArrayIdx(string ident,bool hasData = true) {
             if(this.ident2texarrayMapper.ContainsKey(ident) == false) {
                 try {
                     int index = 0;
-                    if(hasRGBData) {
+                    if(hasData) {
                         index = freeTexArrayIndices.Dequeue();
                     }
                     this.ident2texarrayMapper.Add(ident, index);
@@ -277,7 +277,7 @@ namespace Terrain_AutoDDS {
         }
         private void UnmapIdentToTexArrayIdx(string ident) {
             if(this.ident2texarrayMapper.ContainsKey(ident) == true) {
-                // Slot 0 is shared by all imagery-less tiles and was never dequeued, so it must
+                // Slot 0 is shared by all tiles without data and was never dequeued, so it must
                 // not be put back into the free queue.
                 if(this.ident2texarrayMapper[ident] != 0) {
                     freeTexArrayIndices.Enqueue(ident2texarrayMapper[ident]);
@@ -314,7 +314,7 @@ namespace Terrain_AutoDDS {
                         }
                     }                      
 
-                    this.MapIdentToTexArrayIdx(ident, nodeStaticDataDict.ContainsKey(ident) && nodeStaticDataDict[ident].rgbExistsOnDisk);
+                    this.MapIdentToTexArrayIdx(ident, nodeStaticDataDict.ContainsKey(ident) && (nodeStaticDataDict[ident].rgbExistsOnDisk || nodeStaticDataDict[ident].heightmapExistsOnDisk));
                     idCachedQueue.Enqueue(ident);
                     // The nodata heights stand in until the real file is read, so elevation
                     // lookups never miss for a mapped ident.
@@ -443,6 +443,11 @@ namespace Terrain_AutoDDS {
                         }
                         lastProcessedNodeIdx++;
                         this.rgbRequestsSyncDict.Remove(ident);
+                    }
+                    else {
+                        for(int mipIdx=0; mipIdx<dummyRGBTex.mipmapCount; mipIdx++) {
+                            Graphics.CopyTexture(dummyRGBTex, 0, mipIdx, rgbTextureArrayDirty, ident2texarrayMapper[ident], mipIdx);
+                        }
                     }
                     if(nodeStaticDataDict[ident].heightmapExistsOnDisk) {
                         // Keeps the real heights on the CPU side, replacing the dummy bytes

@@ -80,15 +80,19 @@ public class WorldTests
 
         // A larger terrain, 600 tiles with imagery seen 100 at a time as the camera travels: the cache
         // fills up to cacheSize - 1 entries, each with its own texture array slot.
-        string[] lIdents = Enumerable.Range(0, 600).Select(i => "0" + string.Concat(Enumerable.Range(0, 5).Select(k => (i >> (8 - 2 * k)) & 3))).ToArray();
+        string[] lIdents = Enumerable.Range(0, 601).Select(i => "0" + string.Concat(Enumerable.Range(0, 5).Select(k => (i >> (8 - 2 * k)) & 3))).ToArray();
         using (var lIndex = new BinaryWriter(File.Create("many_tiles.bin")))
-            foreach (int i in Enumerable.Range(0, 600))
-                lIndex.Write((ulong)(6 << 24 | i) << 32 | 1u << 28 | 1000u << 14 | 1000u);
+            foreach (int i in Enumerable.Range(0, 601))
+                lIndex.Write((ulong)(6 << 24 | i) << 32 | (i < 600 ? 1u << 28 : 1u << 29) | 1000u << 14 | 1000u);
         var lCache = new WorldCacheManager("many_tiles.bin", "mnt", "rgb", ConfigurationManager.mntNodataFilePath, ConfigurationManager.rgbNodataFilePath);
         for (var lBuild = lCache.BuildStaticData(); lBuild.MoveNext();) { }
         for (int i = 0; i < 600; i += 100)
             Assert.Equal(WorldModuleState.ReadyToRequest, lCache.PrepareRequests(lIdents.Skip(i).Take(100).ToList()));
-        Assert.Equal(100, lIdents.Skip(500).Select(t => lCache.ident2texarrayMapper[t]).Where(t => t != 0).Distinct().Count());
+        Assert.Equal(100, lIdents.Skip(500).Take(100).Select(t => lCache.ident2texarrayMapper[t]).Where(t => t != 0).Distinct().Count());
+        // The last one has heights and no imagery: its heights get a slot too (slot 0, the nodata
+        // tile's, is never copied to the arrays in use).
+        lCache.PrepareRequests(new[] { lIdents[600] }.ToList());
+        Assert.NotEqual(0, lCache.ident2texarrayMapper[lIdents[600]]);
     }
 
     [Fact]
