@@ -153,6 +153,7 @@ public class TouchManager : MonoBehaviour {
 
         touchesCentroidDeltaPos = Vector2.zero;
         projectedDeltaPos = Vector3.zero;
+        grabDeltaRadius = 0;
 
         mResult.Clear();
 
