@@ -397,9 +397,9 @@ public class CameraManager : MonoBehaviour
     }
     public void ForwardTranslate(float zoomValue, bool allowSlinding = true)
     {
-        // Translate defaults to Space.Self, so a world forward vector is applied in local space.
-        // This move is also not damped like Translate.
-        transform.Translate(transform.forward * zoomValue);
+        // The forward vector is in world space, so it is applied in world space. This move is not
+        // damped like Translate.
+        transform.Translate(transform.forward * zoomValue, Space.World);
         ApplyTerrainCollision (allowSlinding);
         ApplyAreaLimits();
     }
