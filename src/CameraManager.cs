@@ -115,8 +115,8 @@ public class CameraManager : MonoBehaviour
         Vector3 lScreenPoint = cam.WorldToScreenPoint(pTr.position);
 
         // Strict comparisons, so a point exactly on a screen edge counts as not visible. Points
-        // behind the camera are not filtered by z, so they can still pass.
-        return lScreenPoint.x > 0 && lScreenPoint.x < Screen.width &&
+        // behind the camera (negative z) are not visible either.
+        return lScreenPoint.z > 0 && lScreenPoint.x > 0 && lScreenPoint.x < Screen.width &&
             lScreenPoint.y > 0 && lScreenPoint.y < Screen.height;
     }
     
