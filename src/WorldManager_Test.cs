@@ -110,15 +110,15 @@ public class WorldManager_Test : MonoBehaviour, IWorldManager, ICoordinatesSyste
 	}
 
 	/// <summary>
-	/// The offset is added before dividing by Scale, so this does not undo GPSToWorld: world
-	/// (1,0,1) gives about (84505856, 0, 825454976), not the starting GPS point.
+	/// Undoes GPSToWorld on x and z: world (1,0,1) gives (660329, 0, 6448994).
 	/// </summary>
 	public Vector3 WorldToGPS(Vector3 pGPSCoord)
 	{
+		pGPSCoord /= Scale;
 		pGPSCoord.x += Offset.x;
 		pGPSCoord.y = 0f;
 		pGPSCoord.z += Offset.y;
-		return pGPSCoord / Scale;
+		return pGPSCoord;
 	}
 
 	public Vector3[] WorldToGPS(Vector3[] pGPSCoord)
@@ -184,10 +184,11 @@ public class WorldManager_Test : MonoBehaviour, IWorldManager, ICoordinatesSyste
 		mPlane.GetComponent<Collider>().enabled = false;
 		mPlane.GetComponent<Collider>().enabled = true;
 
-		mPlane.transform.position = Vector3.zero;
+		// A slab one unit thick whose top face is the y=0 plane.
+		mPlane.transform.position = Vector3.down * 0.5f;
 		// 2500 scale centred on the origin covers -1250..1250 on x and z, smaller than the
 		// 5000-wide quadtree bounds.
-		mPlane.transform.localScale = Vector3.one * 2500;
+		mPlane.transform.localScale = new Vector3(2500, 1, 2500);
 		mPlane.transform.SetParent(transform);
 		mPlane.GetComponent<Renderer>().material = Resources.Load<Material>("Tests/worldTest");
 
