@@ -243,16 +243,22 @@ public class POVModule : MonoBehaviour, IModule
                     {
                         // float.Parse uses the current culture, and so does ToString when writing,
                         // so a file written under one decimal separator may not read back under
-                        // another.
-                        Vector3 pos = new Vector3(
-                            float.Parse(line.Split()[1].Trim()),
-                            float.Parse(line.Split()[2].Trim()),
-                            float.Parse(line.Split()[3].Trim())
-                            );
+                        // another. A line that does not parse is logged and skipped.
+                        try
+                        {
+                            Vector3 pos = new Vector3(
+                                float.Parse(line.Split()[1].Trim()),
+                                float.Parse(line.Split()[2].Trim()),
+                                float.Parse(line.Split()[3].Trim())
+                                );
 
-                        // A duplicate URL makes Add throw; the catch then keeps only the lines
-                        // read before it.
-                        tempDictionary.Add(line.Split()[0].Trim(), pos);
+                            // A repeated URL keeps its last position.
+                            tempDictionary[line.Split()[0].Trim()] = pos;
+                        }
+                        catch (System.Exception e)
+                        {
+                            Debug.LogError(e.Message);
+                        }
                     }
                 }
             }
