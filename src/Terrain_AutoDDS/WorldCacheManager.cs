@@ -179,7 +179,7 @@ namespace Terrain_AutoDDS {
             
             int counter=0;
             if(File.Exists(minmaxfilepath)) {
-                using(BinaryReader reader = new BinaryReader(File.Open(minmaxfilepath, FileMode.Open)))  {
+                using(BinaryReader reader = new BinaryReader(File.Open(minmaxfilepath, FileMode.Open, FileAccess.Read)))  {
                     int byteRead = 0;
                     int length = (int)reader.BaseStream.Length;
                     while(byteRead < length) {    
@@ -334,7 +334,7 @@ namespace Terrain_AutoDDS {
             String ident = threadContext as String;
             string rgbPath = this.nodeStaticDataDict[ident].rgbPath;
             if(rgbPath != "") {
-                using(FileStream stream = new FileStream(rgbPath, FileMode.Open)) {
+                using(FileStream stream = new FileStream(rgbPath, FileMode.Open, FileAccess.Read)) {
                     // Skips the fixed 128-byte DDS header. The rest, including all mips, must
                     // match the layout of textureRGB exactly.
                     stream.Position = 128; // Skip header
