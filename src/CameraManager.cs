@@ -115,8 +115,8 @@ public class CameraManager : MonoBehaviour
         Vector3 lScreenPoint = cam.WorldToScreenPoint(pTr.position);
 
         // Strict comparisons, so a point exactly on a screen edge counts as not visible. Points
-        // behind the camera are not filtered by z, so they can still pass.
-        return lScreenPoint.x > 0 && lScreenPoint.x < Screen.width &&
+        // behind the camera (negative z) are not visible either.
+        return lScreenPoint.z > 0 && lScreenPoint.x > 0 && lScreenPoint.x < Screen.width &&
             lScreenPoint.y > 0 && lScreenPoint.y < Screen.height;
     }
     
@@ -397,9 +397,9 @@ public class CameraManager : MonoBehaviour
     }
     public void ForwardTranslate(float zoomValue, bool allowSlinding = true)
     {
-        // Translate defaults to Space.Self, so a world forward vector is applied in local space.
-        // This move is also not damped like Translate.
-        transform.Translate(transform.forward * zoomValue);
+        // The forward vector is in world space, so it is applied in world space. This move is not
+        // damped like Translate.
+        transform.Translate(transform.forward * zoomValue, Space.World);
         ApplyTerrainCollision (allowSlinding);
         ApplyAreaLimits();
     }

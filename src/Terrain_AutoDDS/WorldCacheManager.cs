@@ -161,9 +161,10 @@ namespace Terrain_AutoDDS {
         }
 
         public IEnumerator BuildStaticData() {
-            // Slots 1..size-2 are free. Slot 0 keeps the dummy tiles copied in the constructor,
-            // and tiles without imagery map to it. The last slot is never handed out.
-            for(int i=1;i<this.textureArraySize-1;i++) {
+            // Slots 1..size-1 are free, one for each entry the cache keeps (at most cacheSize-1).
+            // Slot 0 keeps the dummy tiles copied in the constructor, and tiles with neither
+            // imagery nor heights map to it.
+            for(int i=1;i<this.textureArraySize;i++) {
                 freeTexArrayIndices.Enqueue(i);
             }
 
@@ -178,7 +179,7 @@ namespace Terrain_AutoDDS {
             
             int counter=0;
             if(File.Exists(minmaxfilepath)) {
-                using(BinaryReader reader = new BinaryReader(File.Open(minmaxfilepath, FileMode.Open)))  {
+                using(BinaryReader reader = new BinaryReader(File.Open(minmaxfilepath, FileMode.Open, FileAccess.Read)))  {
                     int byteRead = 0;
                     int length = (int)reader.BaseStream.Length;
                     while(byteRead < length) {    
@@ -259,11 +260,11 @@ namespace Terrain_AutoDDS {
         /// If no slot is free, the error is logged and nothing is added. The final lookup then
         /// throws KeyNotFoundException for this ident.
         /// </summary>
-        private int MapIdentToTexArrayIdx(string ident,bool hasRGBData = true) {
+        private int MapIdentToTexArrayIdx(string ident,bool hasData = true) {
             if(this.ident2texarrayMapper.ContainsKey(ident) == false) {
                 try {
                     int index = 0;
-                    if(hasRGBData) {
+                    if(hasData) {
                         index = freeTexArrayIndices.Dequeue();
                     }
                     this.ident2texarrayMapper.Add(ident, index);
@@ -276,7 +277,7 @@ namespace Terrain_AutoDDS {
         }
         private void UnmapIdentToTexArrayIdx(string ident) {
             if(this.ident2texarrayMapper.ContainsKey(ident) == true) {
-                // Slot 0 is shared by all imagery-less tiles and was never dequeued, so it must
+                // Slot 0 is shared by all tiles without data and was never dequeued, so it must
                 // not be put back into the free queue.
                 if(this.ident2texarrayMapper[ident] != 0) {
                     freeTexArrayIndices.Enqueue(ident2texarrayMapper[ident]);
@@ -291,7 +292,7 @@ namespace Terrain_AutoDDS {
             // and in TrimCachedData.
             idUsedSet = new HashSet<string>(nodes);
             requestedNodes.Clear();
-            if(this.cacheSize < nodes.Count) {
+            if(this.cacheSize <= nodes.Count) {
                 Debug.LogError("Cache size is too small");
                 return WorldModuleState.CacheSizeError;
             }
@@ -301,7 +302,7 @@ namespace Terrain_AutoDDS {
 
                     // Evicts in FIFO order until one more entry fits. Entries still in the current
                     // request are rotated to the back, not dropped. This terminates only because
-                    // nodes.Count <= cacheSize was checked above.
+                    // nodes.Count < cacheSize was checked above.
                     while(idCachedQueue.Count+1 >= cacheSize) {
                         string id = idCachedQueue.Dequeue(); // invalidate cache--   
                         if(idUsedSet.Contains(id) == false) {
@@ -313,7 +314,7 @@ namespace Terrain_AutoDDS {
                         }
                     }                      
 
-                    this.MapIdentToTexArrayIdx(ident, nodeStaticDataDict.ContainsKey(ident) && nodeStaticDataDict[ident].rgbExistsOnDisk);
+                    this.MapIdentToTexArrayIdx(ident, nodeStaticDataDict.ContainsKey(ident) && (nodeStaticDataDict[ident].rgbExistsOnDisk || nodeStaticDataDict[ident].heightmapExistsOnDisk));
                     idCachedQueue.Enqueue(ident);
                     // The nodata heights stand in until the real file is read, so elevation
                     // lookups never miss for a mapped ident.
@@ -333,7 +334,7 @@ namespace Terrain_AutoDDS {
             String ident = threadContext as String;
             string rgbPath = this.nodeStaticDataDict[ident].rgbPath;
             if(rgbPath != "") {
-                using(FileStream stream = new FileStream(rgbPath, FileMode.Open)) {
+                using(FileStream stream = new FileStream(rgbPath, FileMode.Open, FileAccess.Read)) {
                     // Skips the fixed 128-byte DDS header. The rest, including all mips, must
                     // match the layout of textureRGB exactly.
                     stream.Position = 128; // Skip header
@@ -443,6 +444,11 @@ namespace Terrain_AutoDDS {
                         lastProcessedNodeIdx++;
                         this.rgbRequestsSyncDict.Remove(ident);
                     }
+                    else {
+                        for(int mipIdx=0; mipIdx<dummyRGBTex.mipmapCount; mipIdx++) {
+                            Graphics.CopyTexture(dummyRGBTex, 0, mipIdx, rgbTextureArrayDirty, ident2texarrayMapper[ident], mipIdx);
+                        }
+                    }
                     if(nodeStaticDataDict[ident].heightmapExistsOnDisk) {
                         // Keeps the real heights on the CPU side, replacing the dummy bytes
                         // assigned in PrepareRequests.
@@ -494,10 +500,11 @@ namespace Terrain_AutoDDS {
 
 
         public WorldModuleState TrimCachedData() {
-            // Trims down to 200 below cacheSize, with the same skip-if-in-use rotation. If 200 or
-            // more entries are in use, this loop never ends.
+            // Trims to fewer than cacheSize-200 entries, with the same skip-if-in-use rotation.
+            // Each entry is looked at once at most, so entries in use stay even beyond that.
             int toCache = (this.cacheSize - 200);
-            while(idCachedQueue.Count >= toCache) {
+            int toCheck = idCachedQueue.Count;
+            while(idCachedQueue.Count >= toCache && toCheck-- > 0) {
                 string id = idCachedQueue.Dequeue(); // invalidate cache-> bye memory
                 //if not used bye
                 if(idUsedSet.Contains(id) == false) {
