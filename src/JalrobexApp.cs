@@ -183,9 +183,8 @@ public class JalrobexApp : BaseApplication
 
     IEnumerator SetupDownloadModule(string pName)
     {
-        // Integer division: any width under 1920 gives 0, which scales the module to nothing, and
-        // 3000 gives 1.
-        int lCoeff = Screen.width / 1920;
+        // The module is scaled by the screen width relative to 1920: 1280 gives 0.67, 3840 gives 2.
+        float lCoeff = Screen.width / 1920f;
 
         GameObject lDLModuleObj = GameObject.Instantiate(Resources.Load<GameObject>("DownloadModule"));
         lDLModuleObj.transform.SetParent(MainCanvas.transform);
