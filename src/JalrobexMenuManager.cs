@@ -420,10 +420,10 @@ public class JalrobexMenuManager : MenuManager
 
                 else
                 {
-                    string[] lSplittedUrl = url.Split('/');
-                    // Urls end with "/", so Split leaves an empty last element and the parent
-                    // segment is at Length - 2. Example: "/ete/a/b/" splits to ["", "ete", "a",
-                    // "b", ""], giving "b".
+                    // A trailing "/" is dropped first, so the parent segment is at Length - 2
+                    // either way. Example: "/ete/a/b/" and "/ete/a/b" split to ["", "ete", "a",
+                    // "b"], giving "a".
+                    string[] lSplittedUrl = url.TrimEnd('/').Split('/');
                     string lParentUrl = lSplittedUrl[lSplittedUrl.Length - 2];
                     DataNode lNodeParent = DataManager.GetInstance().GetNode(lParentUrl);
                     if (lNodeParent != null)
@@ -564,7 +564,7 @@ public class JalrobexMenuManager : MenuManager
 
                 else
                 {
-                    string[] lSplittedUrl = url.Split('/');
+                    string[] lSplittedUrl = url.TrimEnd('/').Split('/');
                     string lParentUrl = lSplittedUrl[lSplittedUrl.Length - 2];
                     // In the main panel the item url becomes CurrentUrl, so Back and the tab
                     // restore return to the item itself.
@@ -586,7 +586,7 @@ public class JalrobexMenuManager : MenuManager
 
                                 if (!lNewMenu.IsPopup)
                                 {
-                                    UdpateBreadcrumb(true);
+                                    UdpateBreadcrumb(false);
                                     lNewMenu.Init(lNodeParent, scrollDynamicPart.transform);
                                     scrollDynamicPart.content = lNewMenu.RectTr;
                                     yield return StartCoroutine(lNewMenu.OnOpen());
@@ -1024,11 +1024,13 @@ public class JalrobexMenuManager : MenuManager
         if (accueil.activeSelf)
         {
             // Loads the node's template only to read IsPopup, so a popup can open over the home
-            // screen without hiding it.
+            // screen without hiding it; a template that loads no menu (a leaf selected in its
+            // parent list) is no popup.
             DataNode lNode = DataManager.GetInstance().GetNode(url);
             if (lNode != null)
             {
-                if (!Resources.Load<GameObject>(lNode.Behaviour.MainTemplate).GetComponent<IMenu>().IsPopup)
+                GameObject lTemplate = Resources.Load<GameObject>(lNode.Behaviour.MainTemplate);
+                if (lTemplate == null || lTemplate.GetComponent<IMenu>() == null || !lTemplate.GetComponent<IMenu>().IsPopup)
                 {
                     accueil.SetActive(false);
                 }

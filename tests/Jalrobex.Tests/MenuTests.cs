@@ -155,6 +155,19 @@ public class MenuTests
         Assert.NotEqual(camera, BaseApplication.GetInstance().CameraMgr.transform.position);
         Kiosk.Run("tap 1800 100");
         Home();
+
+        // Straight from the home screen, which it hides.
+        Open("/ete/pratiquer_ete/decouvertes/parking_col");
+        Assert.False(At("Accueil").gameObject.activeSelf);
+        Assert.Contains("Parking du col|Patrimoine", Texts());
+
+        // From another list, by an address ending in "/" (as Back makes them): that list's breadcrumb goes.
+        Open("/ete/pratiquer_ete/randonnees");
+        Assert.NotNull(At("BreadcrumbZone/SimpleBreadcrumb(Clone)"));
+        Open("/ete/pratiquer_ete/decouvertes/parking_col/");
+        Assert.Contains("Parking du col|Patrimoine", Texts());
+        Assert.Null(At("BreadcrumbZone/SimpleBreadcrumb(Clone)"));
+        Home();
     }
 
     [Fact]
