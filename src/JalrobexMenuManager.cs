@@ -1039,6 +1039,12 @@ public class JalrobexMenuManager : MenuManager
             {
                 accueil.SetActive(false);
             }
+            // Once the home screen is hidden, CurrentUrl is no longer the home url, so Home and the
+            // idle timeout lead back to it even when only the Séjourner panel is used.
+            if (!accueil.activeSelf)
+            {
+                CurrentUrl = "";
+            }
         }
 
         return false;

@@ -250,5 +250,14 @@ public class MenuTests
         Kiosk.Wait(2);
         Assert.Equal("/", Mgr.CurrentUrl);
         Assert.True(At("Accueil").gameObject.activeSelf);
+
+        // Also when the home screen was left for the Séjourner panel only: a tap on the tourist office on the map.
+        Match office = Regex.Match(Kiosk.Run("screen"), @"map Office de tourisme \((\d+), (\d+),");
+        Kiosk.Run($"tap {office.Groups[1].Value} {int.Parse(office.Groups[2].Value) + 20}");
+        Kiosk.Wait(2);
+        Assert.False(At("Accueil").gameObject.activeSelf);
+        Assert.NotNull(At("DynamicZone_Sejourner/ScrollView/FicheServiceBase(Clone)"));
+        Kiosk.Wait(ConfigurationManager.Timeout);
+        Assert.True(At("Accueil").gameObject.activeSelf);
     }
 }
