@@ -1219,8 +1219,12 @@ public class JalrobexMenuManager : MenuManager
     {
         transform.Find("Accueil/Demarrer/Text").GetComponent<Text>().text = LanguageManager.GetValue("Main_Start");
         transform.Find("Accueil/Partenaires/Text").GetComponent<Text>().text = LanguageManager.GetValue("Main_Partners");
-        transform.Find("Accueil/SeasonToggle/Ete").GetComponent<Text>().text = LanguageManager.GetValue("Main_Summer");
-        transform.Find("Accueil/SeasonToggle/Hiver").GetComponent<Text>().text = LanguageManager.GetValue("Main_Winter");
+        // Setup destroys the season toggle when only one season has content.
+        if (SeasonToggl != null)
+        {
+            transform.Find("Accueil/SeasonToggle/Ete").GetComponent<Text>().text = LanguageManager.GetValue("Main_Summer");
+            transform.Find("Accueil/SeasonToggle/Hiver").GetComponent<Text>().text = LanguageManager.GetValue("Main_Winter");
+        }
         transform.Find("BoutonsNavigation/HomeButton/Text").GetComponent<Text>().text = LanguageManager.GetValue("Main_Home");
         transform.Find("BoutonsNavigation/BackButton/Text").GetComponent<Text>().text = LanguageManager.GetValue("Main_Back");
 

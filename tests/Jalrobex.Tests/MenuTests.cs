@@ -57,6 +57,34 @@ public class MenuTests
             Object.Destroy(other);
             Kiosk.Wait(0.1f);
         }
+
+        // Data without winter content (on a second home screen) takes the season toggle away; a language change still works.
+        other = Object.Instantiate(Resources.Load<GameObject>("JalrobexCanvas"));
+        DataNode[] winter = { DataManager.GetInstance().GetNode("pratiquer_hiver"), DataManager.GetInstance().GetNode("sejourner_hiver") };
+        System.Collections.Generic.List<DataNode>[] children = winter.Select(n => n.Children.ToList()).ToArray();
+        try
+        {
+            winter[0].Children.Clear();
+            winter[1].Children.Clear();
+            other.GetComponent<JalrobexMenuManager>().Setup();
+            winter[0].Children.AddRange(children[0]);
+            winter[1].Children.AddRange(children[1]);
+            Kiosk.Wait(0.1f);
+            Assert.Null(other.transform.Find("Accueil/SeasonToggle"));
+            other.transform.Find("BoutonsNavigation/HomeButton/Text").GetComponent<Text>().text = "";
+            other.GetComponent<JalrobexMenuManager>().UpdateLanguage();
+            Assert.Equal("Accueil", other.transform.Find("BoutonsNavigation/HomeButton/Text").GetComponent<Text>().text);
+            Kiosk.Wait(1);
+        }
+        finally
+        {
+            for (int i = 0; i < 2; i++)
+                if (winter[i].Children.Count == 0)
+                    winter[i].Children.AddRange(children[i]);
+            Season.saison = SeasonEnum.SUMMER;
+            Object.Destroy(other);
+            Kiosk.Wait(0.1f);
+        }
     }
 
     [Fact]
