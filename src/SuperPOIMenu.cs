@@ -109,7 +109,8 @@ public class SuperPOIMenu : MonoBehaviour
 
     /// <summary>
     /// Tapping the same marker again is ignored. Otherwise the old ring is destroyed at once, not
-    /// animated, so its buttons cannot overlap the new ones.
+    /// animated, so its buttons cannot overlap the new ones, and a running open or close animation
+    /// is stopped, so it cannot hide the new ring or destroy its buttons.
     /// </summary>
     public void SetData(List<DataNode> pData, GameObject pPOIRef)
     {
@@ -118,6 +119,7 @@ public class SuperPOIMenu : MonoBehaviour
             return;
         }
 
+        StopAllCoroutines();
         BrutalCloseRadial();
         CloseVertical();
         mRefGo = pPOIRef;
