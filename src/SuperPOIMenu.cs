@@ -473,6 +473,9 @@ public class SuperPOIMenu : MonoBehaviour
 
     IEnumerator ShowHideVertical(bool show, float pTargetAngle = 0)
     {
+        // Whether the pager was open is read at the call, so the second of the two calls made in
+        // the same frame by RadialButtonClicked snaps as the first does on a first open.
+        bool lWasOpen = mVerticalRT.gameObject.activeSelf;
         // Waits one frame before acting, so a call in the same frame as SetVerticalMenu works on a
         // settled state.
         yield return null;
@@ -481,7 +484,7 @@ public class SuperPOIMenu : MonoBehaviour
         {
             // On first open the pager snaps into place; if it is already open, it animates over
             // 0.2 s to the newly chosen angle.
-            if (!mVerticalRT.gameObject.activeSelf)
+            if (!lWasOpen)
             {
                 mVerticalRT.gameObject.SetActive(true);
                 mVerticalBulleRT.sizeDelta = new Vector2(100, 100);
