@@ -119,6 +119,8 @@ public class SimpleListMenu : MonoBehaviour, IMenu
 
     protected Dictionary<DataNode, IMenu> mCurrentItemsByData = new Dictionary<DataNode, IMenu>();
     protected List<IMenu> mCurrentItems = new List<IMenu>();
+    // The item animations that OnOpen started, so that OnClose can stop them.
+    private List<IEnumerator> mItemOpenings = new List<IEnumerator>();
 
     protected virtual void CreateAllItems()
     {
@@ -458,9 +460,12 @@ public class SimpleListMenu : MonoBehaviour, IMenu
         
 		// Clearing CurrentData returns each item to the shared pool, and detaching it keeps it
 		// from being destroyed with this menu.
+		for(int i = 0 ; i <mItemOpenings.Count; ++i)
+        {
+            StopCoroutine(mItemOpenings[i]);
+        }
 		for(int i = 0 ; i <mCurrentItems.Count; ++i)
         {
-            StopCoroutine(mCurrentItems[i].OnOpen());
             mCurrentItems[i].CurrentData = null;
             mCurrentItems[i].RectTr.SetParent(null);
         }
@@ -491,7 +496,8 @@ public class SimpleListMenu : MonoBehaviour, IMenu
     {
         for (int i = 0; i < mCurrentItems.Count; ++i)
         {
-            StartCoroutine(mCurrentItems[i].OnOpen());
+            mItemOpenings.Add(mCurrentItems[i].OnOpen());
+            StartCoroutine(mItemOpenings[mItemOpenings.Count - 1]);
         }
         
         float lStartTime = Time.time;
