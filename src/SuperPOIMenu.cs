@@ -109,7 +109,8 @@ public class SuperPOIMenu : MonoBehaviour
 
     /// <summary>
     /// Tapping the same marker again is ignored. Otherwise the old ring is destroyed at once, not
-    /// animated, so its buttons cannot overlap the new ones.
+    /// animated, so its buttons cannot overlap the new ones, and a running open or close animation
+    /// is stopped, so it cannot hide the new ring or destroy its buttons.
     /// </summary>
     public void SetData(List<DataNode> pData, GameObject pPOIRef)
     {
@@ -118,6 +119,7 @@ public class SuperPOIMenu : MonoBehaviour
             return;
         }
 
+        StopAllCoroutines();
         BrutalCloseRadial();
         CloseVertical();
         mRefGo = pPOIRef;
@@ -471,6 +473,9 @@ public class SuperPOIMenu : MonoBehaviour
 
     IEnumerator ShowHideVertical(bool show, float pTargetAngle = 0)
     {
+        // Whether the pager was open is read at the call, so the second of the two calls made in
+        // the same frame by RadialButtonClicked snaps as the first does on a first open.
+        bool lWasOpen = mVerticalRT.gameObject.activeSelf;
         // Waits one frame before acting, so a call in the same frame as SetVerticalMenu works on a
         // settled state.
         yield return null;
@@ -479,7 +484,7 @@ public class SuperPOIMenu : MonoBehaviour
         {
             // On first open the pager snaps into place; if it is already open, it animates over
             // 0.2 s to the newly chosen angle.
-            if (!mVerticalRT.gameObject.activeSelf)
+            if (!lWasOpen)
             {
                 mVerticalRT.gameObject.SetActive(true);
                 mVerticalBulleRT.sizeDelta = new Vector2(100, 100);

@@ -57,6 +57,34 @@ public class MenuTests
             Object.Destroy(other);
             Kiosk.Wait(0.1f);
         }
+
+        // Data without winter content (on a second home screen) takes the season toggle away; a language change still works.
+        other = Object.Instantiate(Resources.Load<GameObject>("JalrobexCanvas"));
+        DataNode[] winter = { DataManager.GetInstance().GetNode("pratiquer_hiver"), DataManager.GetInstance().GetNode("sejourner_hiver") };
+        System.Collections.Generic.List<DataNode>[] children = winter.Select(n => n.Children.ToList()).ToArray();
+        try
+        {
+            winter[0].Children.Clear();
+            winter[1].Children.Clear();
+            other.GetComponent<JalrobexMenuManager>().Setup();
+            winter[0].Children.AddRange(children[0]);
+            winter[1].Children.AddRange(children[1]);
+            Kiosk.Wait(0.1f);
+            Assert.Null(other.transform.Find("Accueil/SeasonToggle"));
+            other.transform.Find("BoutonsNavigation/HomeButton/Text").GetComponent<Text>().text = "";
+            other.GetComponent<JalrobexMenuManager>().UpdateLanguage();
+            Assert.Equal("Accueil", other.transform.Find("BoutonsNavigation/HomeButton/Text").GetComponent<Text>().text);
+            Kiosk.Wait(1);
+        }
+        finally
+        {
+            for (int i = 0; i < 2; i++)
+                if (winter[i].Children.Count == 0)
+                    winter[i].Children.AddRange(children[i]);
+            Season.saison = SeasonEnum.SUMMER;
+            Object.Destroy(other);
+            Kiosk.Wait(0.1f);
+        }
     }
 
     [Fact]
@@ -155,6 +183,19 @@ public class MenuTests
         Assert.NotEqual(camera, BaseApplication.GetInstance().CameraMgr.transform.position);
         Kiosk.Run("tap 1800 100");
         Home();
+
+        // Straight from the home screen, which it hides.
+        Open("/ete/pratiquer_ete/decouvertes/parking_col");
+        Assert.False(At("Accueil").gameObject.activeSelf);
+        Assert.Contains("Parking du col|Patrimoine", Texts());
+
+        // From another list, by an address ending in "/" (as Back makes them): that list's breadcrumb goes.
+        Open("/ete/pratiquer_ete/randonnees");
+        Assert.NotNull(At("BreadcrumbZone/SimpleBreadcrumb(Clone)"));
+        Open("/ete/pratiquer_ete/decouvertes/parking_col/");
+        Assert.Contains("Parking du col|Patrimoine", Texts());
+        Assert.Null(At("BreadcrumbZone/SimpleBreadcrumb(Clone)"));
+        Home();
     }
 
     [Fact]
@@ -236,6 +277,15 @@ public class MenuTests
         Assert.False(At("Accueil").gameObject.activeSelf);
         Kiosk.Wait(2);
         Assert.Equal("/", Mgr.CurrentUrl);
+        Assert.True(At("Accueil").gameObject.activeSelf);
+
+        // Also when the home screen was left for the Séjourner panel only: a tap on the tourist office on the map.
+        Match office = Regex.Match(Kiosk.Run("screen"), @"map Office de tourisme \((\d+), (\d+),");
+        Kiosk.Run($"tap {office.Groups[1].Value} {int.Parse(office.Groups[2].Value) + 20}");
+        Kiosk.Wait(2);
+        Assert.False(At("Accueil").gameObject.activeSelf);
+        Assert.NotNull(At("DynamicZone_Sejourner/ScrollView/FicheServiceBase(Clone)"));
+        Kiosk.Wait(ConfigurationManager.Timeout);
         Assert.True(At("Accueil").gameObject.activeSelf);
     }
 }
