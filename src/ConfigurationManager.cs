@@ -223,8 +223,7 @@ public class ConfigurationManager
     public static List<string> GetOpenCloseUrl()
     {
         List<string> copyright = new List<string>();
-        // Uses mInstance directly, so this throws if no other getter has created the instance yet.
-        var lJson = mInstance.config["openclose_urls"];
+        var lJson = GetInstance().config["openclose_urls"];
         for (int i = 0; i < lJson.Count; i++)
         {
             copyright.Add(lJson[i].Value);
@@ -291,15 +290,13 @@ public class ConfigurationManager
     /// <returns></returns>
     public static float GetFarPlane()
     {
-        // Swapping '.' for ',' makes parsing depend on a comma-decimal culture: under such a
-        // culture "1000.5" reads as 1000.5, while under an invariant culture the comma becomes a
-        // group separator and yields 10005.
-        return float.Parse(GetValue("farPlane").Value.Replace(".", ","));
+        // Config numbers use '.' as decimal separator, whatever the machine's culture.
+        return float.Parse(GetValue("farPlane").Value, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     public static float GetNearPlane()
     {
-        return float.Parse(GetValue("nearPlane").Value.Replace(".", ","));
+        return float.Parse(GetValue("nearPlane").Value, System.Globalization.CultureInfo.InvariantCulture);
     }
 
 

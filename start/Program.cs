@@ -12,8 +12,8 @@ public static class Program
 {
     public static void BuildScene()
     {
-        // The kiosk's machine runs in French: the code parses decimals with the current culture
-        // (ConfigurationManager.GetFarPlane swaps '.' for ',').
+        // The kiosk's machine runs in French: the code parses and writes some decimals with the
+        // current culture (POVModule's saved points of view).
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
         new GameObject("EventSystem").AddComponent<EventSystem>();
         new GameObject("Application").AddComponent<JalrobexApp>();

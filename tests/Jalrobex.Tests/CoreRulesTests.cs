@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using SimpleJSON;
 using UnityEngine;
 using Xunit;
@@ -18,6 +20,26 @@ public class CoreRulesTests
         Assert.Equal(-1.5625f, lLimit[0].z, 3);
         Assert.Equal(11.328125f, lLimit[2].x, 3);
         Assert.Equal(11.328125f, lLimit[2].z, 3);
+
+        // The camera's planes read the same under a culture whose decimal separator is a point.
+        string lPath = "Assets/StreamingAssets/config/config.json", lConfig = File.ReadAllText(lPath);
+        FieldInfo lInstance = typeof(ConfigurationManager).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static);
+        object lBoot = lInstance.GetValue(null);
+        CultureInfo lCulture = CultureInfo.CurrentCulture;
+        try
+        {
+            File.WriteAllText(lPath, lConfig.Replace("\"farPlane\": 10000", "\"farPlane\": 1000.5").Replace("\"1E-1\"", "0.5"));
+            lInstance.SetValue(null, null);
+            CultureInfo.CurrentCulture = new CultureInfo("en-US");
+            Assert.Equal(1000.5f, ConfigurationManager.GetFarPlane());
+            Assert.Equal(0.5f, ConfigurationManager.GetNearPlane());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = lCulture;
+            File.WriteAllText(lPath, lConfig);
+            lInstance.SetValue(null, lBoot);
+        }
     }
 
     [Fact]

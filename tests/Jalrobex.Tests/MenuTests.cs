@@ -186,6 +186,23 @@ public class MenuTests
             Click("Accueil/SeasonToggle");
         }
         Assert.Null(At("BreadcrumbZone/OpenAllButton_Breadcrumb(Clone)"));
+
+        // A lift module set up before any other configuration call still reads the lift server.
+        FieldInfo lInstance = typeof(ConfigurationManager).GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static);
+        object lBoot = lInstance.GetValue(null);
+        OpenCloseModule lModule = new GameObject("OpenCloseModule").AddComponent<OpenCloseModule>();
+        try
+        {
+            lInstance.SetValue(null, null);
+            Kiosk.RunToEnd(lModule, lModule.Setup());
+            Wait(1);
+            Assert.True(lModule.GetInfoIfExists("TS-SOMMET", out bool lOpen) && lOpen);
+        }
+        finally
+        {
+            lInstance.SetValue(null, lBoot);
+            Object.Destroy(lModule.gameObject);
+        }
     }
 
     [Fact]
