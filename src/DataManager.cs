@@ -48,6 +48,7 @@ public class DataManager
     public IEnumerator Setup()
     {
         mAllNodesById = new Dictionary<string, Dictionary<string, DataNode>>();
+        mAllNodesByUrl = new Dictionary<string, Dictionary<string, DataNode>>();
         mRuntimeNodes = new List<DataNode>();
 
         List<string> lLanguages = ConfigurationManager.GetLanguages();
@@ -90,8 +91,8 @@ public class DataManager
         string todayDate = DateTime.Now.ToString("yyyyMMdd");
         foreach (var file in Directory.GetFiles(lJsonDirPath))
         {
-            // noError is shared across languages and never reset, so one failed download keeps old
-            // files for all later languages too.
+            // noError is shared across languages and reset only for an empty cache, so one failed
+            // download keeps old files for all later languages that have a cache.
             if (!Path.GetFileName(file).StartsWith(todayDate) && noError)
                 fileToDelete.Add(file);
             else
@@ -112,11 +113,12 @@ public class DataManager
         LoadingManager.isDownloading = true;
 
         // With an empty cache there is nothing to fall back on, so the request waits indefinitely
-        // instead of the usual 60 seconds.
+        // instead of the usual 60 seconds, and what it gets is written whatever earlier languages did.
         int lTimeout = 60;
         if (Directory.GetFiles(dirTarget).Length == 0)
         {
             lTimeout = int.MaxValue;
+            noError = true;
         }
         else if (!ConfigurationManager.GetUpdate())
         {
@@ -173,10 +175,9 @@ public class DataManager
             {
                 Debug.LogError("erreur lors du chargement du fichier de données : " + lWWW.error);
             }
-            // The flag is cleared inside the loop, so it is false after the first URL even while
-            // more remain.
-            LoadingManager.isDownloading = false;
+            lWWW.Dispose();
         }
+        LoadingManager.isDownloading = false;
     }
 
     /// <summary>

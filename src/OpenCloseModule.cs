@@ -57,6 +57,7 @@ public class OpenCloseModule : MonoBehaviour, IModule
             {
                 Debug.LogError(string.Format("Error with url : {0} (Error : {1})", lList[i], lWWW.error));
             }
+            lWWW.Dispose();
         }
         yield return new WaitForSeconds(600);
 

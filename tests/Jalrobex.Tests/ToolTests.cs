@@ -84,6 +84,17 @@ public class ToolTests
             }
             Assert.Equal(boot.GetAllNode().Count, DataManager.GetInstance().GetAllNode().Count);
             Assert.NotNull(DataManager.GetInstance().GetNode("/ete"));
+            // A second Setup reloads the same nodes.
+            Assert.DoesNotContain("EXCEPTION", RunSetup(DataManager.GetInstance().Setup()));
+            Assert.Equal(boot.GetAllNode().Count, DataManager.GetInstance().GetAllNode().Count);
+        });
+        // With update off, French keeps its cache; English, whose cache is empty, downloads and loads its data.
+        File.Delete(Path.Combine(Caches[1], Cached));
+        WithDataSetup(File.ReadAllText(Config), (log, boot) =>
+        {
+            Assert.Equal(new[] { Cached }, Files(Caches[0]));
+            Assert.Equal(new[] { today }, Files(Caches[1]));
+            Assert.Equal(boot.GetAllNode().Count, DataManager.GetInstance().GetAllNode().Count);
         });
     }
 

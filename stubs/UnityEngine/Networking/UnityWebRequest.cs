@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private class Response
         {
@@ -47,6 +47,11 @@ namespace UnityEngine.Networking
                 }
                 return mDone;
             }
+        }
+
+        // Unity releases the request's native buffers and its download handler here; the stand-in holds none.
+        public void Dispose()
+        {
         }
 
         public static UnityWebRequest Get(string uri)
