@@ -175,9 +175,10 @@ public class DownloadModule : MonoBehaviour, IModule {
 
         this.UITouchMask.gameObject.SetActive(pFirst || pValidate || pFinal);
 
-        // While loading, the validate button and text are replaced by the sending text so the mail
-        // cannot be sent twice.
+        // While loading, the validate and cancel buttons and the text are replaced by the sending
+        // text: the mail cannot be sent twice, and a mail passed to SendMail.Send cannot be recalled.
         this.validateButton.gameObject.SetActive(!pLoader);
+        this.cancelButton.gameObject.SetActive(!pLoader);
         this.ValidateText.gameObject.SetActive(!pLoader);
         this.SendingText.gameObject.SetActive(pLoader);
     }

@@ -45,7 +45,7 @@ public class SendMail
         };
 
         // Send
-        smtpServer.SendAsync(mail, null);
+        smtpServer.SendAsync(mail, mail);
         // The handler is attached after SendAsync starts, so it depends on the send not completing
         // before this line and the next run.
         smtpServer.SendCompleted += new SendCompletedEventHandler(SmtpServer_SendCompleted);
@@ -59,6 +59,8 @@ public class SendMail
         // The callback gets true when the send failed, not when it succeeded.
         receivers[smtp](e.Error != null);
         receivers.Remove(smtp);
+        ((MailMessage)e.UserState).Dispose();
+        smtp.Dispose();
     }
 
 }
