@@ -66,8 +66,9 @@ public class SimulationModule : MonoBehaviour, IModule {
 	
 	public void SetTrack (DataNode data) {
 		// Only simulable Tracks are accepted; any other node is silently ignored and the current
-		// simulation is left as it was.
+		// simulation is left as it was. A simulable one first stops the current simulation.
 		if (data.MapObject is Track && (data.MapObject as Track).Simulable) {
+			Stop();
 			mCurrentData = data;
 			
 			TrackModule lModule;

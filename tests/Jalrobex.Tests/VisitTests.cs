@@ -147,6 +147,19 @@ public class VisitTests
         // The consultation and the simulation are counted, once each.
         string[] lines = File.ReadAllLines(StatsFile).Skip(count).Select(l => l.Substring(l.IndexOf(';'))).ToArray();
         Assert.Equal(new[] { ";rando_puy;R001;" + Puy + ";consultation;Tour du Puy", ";rando_puy;R001;" + Puy + ";simulation;Tour du Puy" }, lines);
+
+        // Another simulable track handed to the simulation while it runs, as a sheet opening in the other
+        // panel does, ends this walk first: its walker goes and the camera comes back.
+        Click(Profil + "SimuMenu/Buttons/Demarrer");
+        Transform walker = sim.walker;
+        DataNode lacs = DataManager.GetInstance().GetNode("/ete/pratiquer_ete/circuits/circuit_lacs");
+        sim.SetTrack(lacs);
+        Kiosk.Wait(2);
+        Assert.True(walker == null);
+        Assert.False(sim.isPlaying);
+        Assert.True(Vector3.Distance(before, Cam.GetPos()) < 0.01f);
+        sim.UnsetTrack(lacs);
+        sim.SetTrack(DataManager.GetInstance().GetNode(Puy));
         Home();
         Assert.DoesNotContain("ProfilElevation", Kiosk.Run("screen"));
     }
