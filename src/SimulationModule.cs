@@ -246,8 +246,8 @@ public class SimulationModule : MonoBehaviour, IModule {
 
     public IEnumerator Setup(List<DataNode> pNode = null) {
 
-		// Integer division: any screen narrower than 1920 px gives 0, and 1920 to 3839 px gives 1.
-		int resolutionSize = Screen.width / 1920;
+		// Screen scale relative to a 1920-pixel-wide display, e.g. 0.5 at 960 px.
+		float resolutionSize = Screen.width / 1920f;
 
 		//---------------ProfilePath---------------/
 		GameObject instance = Instantiate(Resources.Load<GameObject>("ProfilElevation"));
