@@ -9,10 +9,10 @@ using UnityEngine.UI;
 public class POIModule : AMapModule
 {
 	/// <summary>
-	/// Screen scale relative to a 1920-pixel-wide display, e.g. 0.5 at 960 px. It is read once when
-	/// the component is created.
+	/// Screen scale relative to a 1920-pixel-wide display, e.g. 0.5 at 960 px. It is read once at the
+	/// start of Setup.
 	/// </summary>
-	private float tailleEcran = Screen.width / 1920f;
+	private float tailleEcran;
     
 	private CameraManager cam;
 
@@ -92,6 +92,7 @@ public class POIModule : AMapModule
 	
     public override IEnumerator Setup(List<DataNode> pNodes)
     {
+		tailleEcran = Screen.width / 1920f;
 		var mgr = BaseApplication.GetInstance();
 		var coordSys = mgr.CoordSystem;
         cam = mgr.CameraMgr;
