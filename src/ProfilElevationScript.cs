@@ -172,9 +172,8 @@ public class ProfilElevationScript : MonoBehaviour
 
     public void Setup()
     {
-        // Integer division gives a scale of 0 on screens narrower than 1920 pixels and 1 up to
-        // 3839.
-        int lRes = Screen.width / 1920;
+        // Screen scale relative to a 1920-pixel-wide display, e.g. 0.5 at 960 px.
+        float lRes = Screen.width / 1920f;
 
         Transform lParent = transform.Find("BackgroundSmartChart");
         var lChartGob = new GameObject("ShaderChart");
