@@ -27,9 +27,8 @@ public class YouAreHerePOI : MonoBehaviour, IModule {
 		mMark = (GameObject) Instantiate(Resources.Load<GameObject>("Here"));
 		mMark.transform.SetParent(transform);
 		mMark.transform.position = new Vector3(0, 352, 0);
-		// Integer division: on screens narrower than 1920 px the scale is zero and the mark is
-		// invisible.
-		mMark.transform.localScale = new Vector3(260, 705, 260) * (Screen.width / 1920);
+		// Scaled by the screen width relative to a 1920-pixel-wide display.
+		mMark.transform.localScale = new Vector3(260, 705, 260) * (Screen.width / 1920f);
 		
 		
         Material lMat = mMark.transform.GetComponent<MeshRenderer>().material;
@@ -61,8 +60,8 @@ public class YouAreHerePOI : MonoBehaviour, IModule {
 		// values keep scale 1, so far away it takes up a fixed screen size.
 		if (lPixAt1MUp > 11) {
 			float lRatio = Mathf.Max(lPixAt1MUp / 11f, 1);
-			// Integer screen-width ratio again: 0 below 1920 px, which hides the marker when near.
-			transform.localScale *= (Screen.width / 1920);
+			// Screen-width ratio again, relative to 1920 px.
+			transform.localScale *= (Screen.width / 1920f);
 			transform.localScale = transform.localScale / lRatio;
 		}
 	}
