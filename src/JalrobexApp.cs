@@ -183,9 +183,8 @@ public class JalrobexApp : BaseApplication
 
     IEnumerator SetupDownloadModule(string pName)
     {
-        // Integer division: any width under 1920 gives 0, which scales the module to nothing, and
-        // 3000 gives 1.
-        int lCoeff = Screen.width / 1920;
+        // Screen scale relative to a 1920-pixel-wide display, e.g. 0.5 at 960 px.
+        float lCoeff = Screen.width / 1920f;
 
         GameObject lDLModuleObj = GameObject.Instantiate(Resources.Load<GameObject>("DownloadModule"));
         lDLModuleObj.transform.SetParent(MainCanvas.transform);
