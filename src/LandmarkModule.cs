@@ -444,12 +444,11 @@ public class LandmarkModule : MonoBehaviour, IModule
 
         LoadingManager.SetSecondCompletion(0.0f);
         Dictionary<string, StreamWriter> lAllWriters = new Dictionary<string, StreamWriter>();
-        string lFolder = Path.Combine(pritetroPath , "landmarks");
-        // Writers start at index 1, so the department first seen in the list gets no file and its
-        // cities are logged as unknown.
-        for (int j = 1; j < lDpts.Count; ++j)
+        // Each department's links go to the media folder, named as LoadNeighbours reads them.
+        string lFolder = MediaManager.GetInstance().MediaFolder;
+        for (int j = 0; j < lDpts.Count; ++j)
         {
-            lAllWriters.Add(lDpts[j], new StreamWriter(Path.Combine(lFolder, lDpts[j] + ".txt")));
+            lAllWriters.Add(lDpts[j], new StreamWriter(Path.Combine(lFolder, "landmark_" + lDpts[j] + ".txt")));
         }
         for (int i = 0; i < mLandmarksList.Count; ++i)
         {
