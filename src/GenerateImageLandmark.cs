@@ -124,7 +124,7 @@ public class GenerateImageLandmark : MonoBehaviour {
             int lWidthTexture = 2048;
             // The first line of the index is the atlas size; each line after it is
             // commune_x_y_width_height.
-            StreamWriter lSW = new StreamWriter(lFolder + item.Key + "_tex.txt");
+            using StreamWriter lSW = new StreamWriter(lFolder + item.Key + "_tex.txt");
             lSW.WriteLine(lWidthTexture);
             Texture2D lNi = new Texture2D(lWidthTexture, lWidthTexture, TextureFormat.RGBA32, false);
             int lPosX = 0;
@@ -153,6 +153,7 @@ public class GenerateImageLandmark : MonoBehaviour {
             // Apply pushes the SetPixel writes to the texture before it is encoded.
             lNi.Apply();
             File.WriteAllBytes(lFolder + "landmarkNames_" + item.Key + ".png", lNi.EncodeToPNG());
+            Destroy(lNi);
             yield return null;
         }
         
