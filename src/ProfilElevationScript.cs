@@ -49,7 +49,9 @@ public class ProfilElevationScript : MonoBehaviour
     {
         // The yields spread the terrain sampling, conversion and chart build across frames so the
         // UI does not stall.
-        mAltitudes = BaseApplication.GetInstance().WorldMng.GetTerrainAltitudeUnder(track);
+        // Kept in a local as well, so a later SetProfile replacing the field does not mix its
+        // altitudes into this track's chart.
+        float[] lAltitudes = mAltitudes = BaseApplication.GetInstance().WorldMng.GetTerrainAltitudeUnder(track);
         yield return null;
 
         Vector3[] lGPSCoord = BaseApplication.GetInstance().CoordSystem.WorldToGPS(track);
@@ -57,8 +59,8 @@ public class ProfilElevationScript : MonoBehaviour
 
         float lDist = 0.0f;
 
-        float lMin = mAltitudes[0];
-        float lMax = mAltitudes[0];
+        float lMin = lAltitudes[0];
+        float lMax = lAltitudes[0];
 
         for (int i = 1; i < lGPSCoord.Length; i++)
         {
@@ -66,13 +68,13 @@ public class ProfilElevationScript : MonoBehaviour
             // in kilometres for the X axis.
             lDist += Vector3.Distance(lGPSCoord[i - 1], lGPSCoord[i]) / 1000f;
 
-            if (mAltitudes[i] > lMax)
+            if (lAltitudes[i] > lMax)
             {
-                lMax = mAltitudes[i];
+                lMax = lAltitudes[i];
             }
-            if (mAltitudes[i] < lMin)
+            if (lAltitudes[i] < lMin)
             {
-                lMin = mAltitudes[i];
+                lMin = lAltitudes[i];
             }
         }
 
@@ -108,12 +110,12 @@ public class ProfilElevationScript : MonoBehaviour
             lAxisMax += 50;
         }
 
-        // A flat profile leaves a zero span; the axis then falls back to the raw margins so the
-        // division by lAmp is not by zero.
+        // A flat profile leaves a zero span, and zero margins; the axis then falls back to the raw
+        // margins and 50 more above, so the division by lAmp is not by zero.
         if (lAxisMax - lAxisMin <= 0)
         {
             lAxisMin = Mathf.Max(0, lMin - lDeltaMaxMin);
-            lAxisMax = lMax + lDeltaMaxMin;
+            lAxisMax = lMax + lDeltaMaxMin + 50f;
         }
         else if ((lAxisMax - lAxisMin) / 2f % 10 != 0)
         {
@@ -143,14 +145,14 @@ public class ProfilElevationScript : MonoBehaviour
             float lDistAccu = 0.0f;
             float lAmp = lAxisMax - lAxisMin;
 
-            m_Chart.m_Positions.Add(new Vector2(0.0f, (mAltitudes[0] - lAxisMin) / lAmp));
+            m_Chart.m_Positions.Add(new Vector2(0.0f, (lAltitudes[0] - lAxisMin) / lAmp));
 
             for (int a = 1; a < lGPSCoord.Length; a++)
             {
                 // X values are normalised to 0 to 1 by the total length; a track whose points all
                 // coincide gives lDist of zero and NaN positions.
                 lDistAccu += Vector3.Distance(lGPSCoord[a - 1], lGPSCoord[a]) / 1000.0f / lDist;
-                m_Chart.m_Positions.Add(new Vector2(lDistAccu, (mAltitudes[a] - lAxisMin) / lAmp));
+                m_Chart.m_Positions.Add(new Vector2(lDistAccu, (lAltitudes[a] - lAxisMin) / lAmp));
             }
 
             m_Chart.SetAmplitud(0.0f, lDist, lAxisMin, lAxisMax, m_Max_X_Divisions, m_Max_Y_Divisions);
