@@ -222,6 +222,10 @@ public class WorldTests
         Near(lLift.Points[2] + Vector3.up * 12 * s, lParts[3].position);
         Near(lLift.Points[1] + Vector3.up * 10 * s, lParts[4].position);
         Assert.Equal(3, lParts[0].GetComponent<LineRenderer>().positionCount);
+        // A middle-object distance below 1 places a pylon on every inner point.
+        GameObject lEvery = TrackBuilder.CreateTrack(lLift, Style.CreateStyle(SimpleJSON.JSON.Parse("{\"track_middleObject\": \"Pylone\", \"track_middleObject_distance\": 0.5}"), lLift.Data, "half"));
+        Assert.Single(lEvery.transform.Cast<Transform>(), t => t.name == "Pylone(Clone)");
+        UnityEngine.Object.Destroy(lEvery);
 
         // Line mode 0 (drag lift): the cable object lies on the first segment.
         Track lDrag = (Track)Node("/hiver/pratiquer_hiver/remontees_hiver/teleski_combe_hiver").MapObject;
