@@ -122,8 +122,13 @@ public class MultiTrack : Track
             lPointRowLists.Add(lValues);
         }
 
+        // When no segment has more than two distinct points, such as straight pieces, every
+        // segment is chained.
+        if (lPointLists.Count == 0)
+        {
+            lPointLists.AddRange(lPointRowLists);
+        }
         List<Vector3> tmpResult = new List<Vector3>();
-        // Throws when no segment has more than two distinct points.
         tmpResult.AddRange(lPointLists[0]);
         lPointLists.RemoveAt(0);
 

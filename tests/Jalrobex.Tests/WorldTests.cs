@@ -252,6 +252,10 @@ public class WorldTests
         // Jumps are measured in metres: only the woods' gap is reported, no segment of the sample.
         Assert.Contains("Boucle des bois : la trace n'est pas continue", Kiosk.Log.ToString());
         Assert.DoesNotContain("Possible Issue with the track", Kiosk.Log.ToString());
+        // Parts of two points each (straight pieces) are chained as well.
+        MultiTrack lStraight = (MultiTrack)MapObject.CreateMapObject(SimpleJSON.JSON.Parse("{\"type\": \"MultiLineString\", \"coordinates\": [[[660300, 6449300], [660400, 6449300]], [[660500, 6449350], [660400, 6449300]]]}"), lLakes.Data, lLakes.Data.Behaviour.WorldStyle);
+        Assert.True(lStraight.Simulable);
+        Assert.Equal(3, lStraight.Points.Length);
     }
 
     [Fact]
