@@ -270,16 +270,22 @@ public class SuperPOIModule
         {
             for (int i = 0; i < childrenData.Count; i++)
             {
-                childrenData[i].MapObject.gameObject.GetComponentInChildren<Renderer>().enabled = false;
-                childrenData[i].MapObject.gameObject.GetComponentInChildren<PritetroSelectable>().isClickable = false;
+                if (childrenData[i].MapObject.gameObject != null)
+                {
+                    childrenData[i].MapObject.gameObject.GetComponentInChildren<Renderer>().enabled = false;
+                    childrenData[i].MapObject.gameObject.GetComponentInChildren<PritetroSelectable>().isClickable = false;
+                }
             }
         }
         public void ActivateAllChildren()
         {
             for (int i = 0; i < childrenData.Count; i++)
             {
-                childrenData[i].MapObject.gameObject.GetComponentInChildren<Renderer>().enabled = true;
-                childrenData[i].MapObject.gameObject.GetComponentInChildren<PritetroSelectable>().isClickable = true;
+                if (childrenData[i].MapObject.gameObject != null)
+                {
+                    childrenData[i].MapObject.gameObject.GetComponentInChildren<Renderer>().enabled = true;
+                    childrenData[i].MapObject.gameObject.GetComponentInChildren<PritetroSelectable>().isClickable = true;
+                }
             }
         }
     }
