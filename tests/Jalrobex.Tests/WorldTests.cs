@@ -241,6 +241,15 @@ public class WorldTests
         Near(lRoad.Points[1], lSigns[0].position);
         Near(lRoad.Points[2], lSigns[1].position);
         Assert.All(lSigns, t => Assert.Equal(MediaPixel("a75.png"), Pixel(t.GetComponent<MeshRenderer>().sharedMaterial)));
+        // A road of another number (A7: the default style's image) leaves the signs of an A75 road as they are,
+        // here a MultiLineString one (its signs keep the material they were built with).
+        MultiTrack lMultiRoad = (MultiTrack)MapObject.CreateMapObject(SimpleJSON.JSON.Parse("{\"type\": \"MultiLineString\", \"coordinates\": [[[660300, 6449300], [660400, 6449300], [660500, 6449350]]]}"), lRoad.Data, lRoad.Data.Behaviour.WorldStyle);
+        GameObject lA75 = lMultiRoad.CreateGameObject(lRoad.RefModule);
+        GameObject lA7 = TrackBuilder.CreateTrack(lRoad, Style.CreateStyle(SimpleJSON.JSON.Parse("{\"track_middleObject\": \"A7\", \"track_middleObject_placement\": \"all\"}"), lRoad.Data, "a7"));
+        Assert.Equal(MediaPixel("icone.png"), Pixel(lA7.transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial));
+        Assert.Equal(MediaPixel("a75.png"), Pixel(lA75.transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial));
+        UnityEngine.Object.Destroy(lA7);
+        UnityEngine.Object.Destroy(lA75);
 
         // MultiLineString: joined parts make one track; a 220 m gap leaves the parts apart.
         MultiTrack lLakes = (MultiTrack)Node("/ete/pratiquer_ete/circuits/circuit_lacs").MapObject;
