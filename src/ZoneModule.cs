@@ -43,9 +43,8 @@ public class ZoneModule : AMapModule, INodeUpdateListener
         selectedZone = zoneid;
 
         mZoneSelected.Clear();
-        // Select marks every active zone as selected, not only pNode's zone. pNode must be known,
-        // or the lookup throws.
-        mZoneSelected = new HashSet<ushort>(this.activeZonesIdents);
+        // Only pNode's zone is selected. pNode must be known, or the lookup throws.
+        mZoneSelected.Add(zoneid);
 
         return true;
     }

@@ -331,6 +331,16 @@ public class WorldTests
         int[][] lSelected = Headers();
         Assert.Contains(lSelected, h => h[3] == (1 << 2 | 1));
         Assert.DoesNotContain(lSelected, h => h[3] == (1 << 2 | 2));
+
+        // Select on the peat bog (the clicked zone, state 3) leaves the forests active, not selected.
+        Open("/ete/pratiquer_ete/espaces");
+        lZones.Select(Node("/ete/pratiquer_ete/espaces/zone_tourbiere"));
+        World.ForceUpdateTile();
+        Kiosk.Wait(2);
+        lSelected = Headers();
+        Assert.Contains(lSelected, h => h[3] == (1 << 2 | 3));
+        Assert.Contains(lSelected, h => h[3] == (2 << 2 | 2));
+        Assert.DoesNotContain(lSelected, h => h[3] == (2 << 2 | 1));
         Open("/");
     }
 
