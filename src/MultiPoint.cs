@@ -9,7 +9,7 @@ public class MultiPoint : Point
     const string cImgSelectedTag = "poi_selected";
     public Vector3[] MutliGPSCoord { get; set; }
     GameObject[] mPOIGOs;
-    Color baseColor;
+    Color baseColor = Color.white;
     
     public MultiPoint ()
     {
@@ -54,7 +54,7 @@ public class MultiPoint : Point
                 if (Data.Behaviour.WorldStyle.InfoExist ("poi_color"))
                 {
                     // baseColor is set only when the style defines "poi_color"; otherwise it keeps
-                    // its default, which SetImageUnselected then applies.
+                    // its default, white, which SetImageUnselected then applies.
                     baseColor = Data.Behaviour.WorldStyle.GetColor ("poi_color", true);
                     mPOIGOs[i].GetComponentInChildren<Renderer>().material.color = baseColor;
                 }

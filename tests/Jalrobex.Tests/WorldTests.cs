@@ -201,6 +201,14 @@ public class WorldTests
         Open("/");
         Assert.Equal(0, lPoi.localScale.x);
         Assert.Equal(MediaPixel("poi_hotel.png"), Pixel(lMat));
+
+        // Markers of a MultiPoint whose style has no poi_color keep their colour once unselected.
+        MultiPoint lPlain = (MultiPoint)MapObject.CreateMapObject(SimpleJSON.JSON.Parse("{\"type\": \"MultiPoint\", \"coordinates\": [[660351, 6449466]]}"), lHotel.Data, lHotel.Data.Behaviour.WorldStyle);
+        lPlain.CreateGameObject(lHotel.RefModule);
+        lPlain.SetImageSelected();
+        lPlain.SetImageUnselected();
+        Assert.Equal(Color.white, lPlain.gameObject.GetComponentInChildren<MeshRenderer>().sharedMaterial.color);
+        UnityEngine.Object.Destroy(lPlain.gameObject);
     }
 
     [Fact]
