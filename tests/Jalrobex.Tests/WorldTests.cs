@@ -241,6 +241,7 @@ public class WorldTests
         Assert.Equal("Cable(Clone)", lCable.name);
         Near(lDrag.Points[0], lCable.position);
         Assert.Equal(1, Vector3.Dot(lCable.forward, (lDrag.Points[1] - lDrag.Points[0]).normalized), 3);
+        Assert.Equal((lDrag.Points[1] - lDrag.Points[0]).magnitude, lCable.localScale.z, 4);   // stretched along it
 
         // "A75": Autoroute objects on the inner points, with the image of style autoroute75.
         Track lRoad = (Track)Node("/ete/pratiquer_ete/decouvertes/route_acces").MapObject;
