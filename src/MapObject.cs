@@ -88,8 +88,7 @@ public abstract class MapObject
             if (item != null && item.JSONNodeIsValidToCreateInstance(Select))
             {
                 item.Data = pAssociatedData;
-                // If loading fails, only a log entry is written. The partly loaded object still
-                // gets its style and is returned.
+                // If loading fails, a log entry is written and no object is returned.
                 try
                 {
                     item.LoadObject(Select);
@@ -97,6 +96,7 @@ public abstract class MapObject
                 catch
                 {
                     Debug.LogError("Fail to load map object : " + pAssociatedData.Name);
+                    return null;
                 }
                 item.mStyle = pStyle;
                 

@@ -182,7 +182,7 @@ public class MultiTrack : Track
                     {
                         tmpList.Add(lPoints[i]);
                     }
-                    if(Vector3.Distance (tmpList[tmpList.Count - 1], lPoints[i]) > maxDist)
+                    if(Vector3.Distance (lPoints[i - 1], lPoints[i]) > maxDist)
                     {
                         Debug.LogWarning ("Possible Issue with the track : " + Data.Name);
                     }

@@ -973,7 +973,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
                     for (int segmentIndex = 0; segmentIndex < listOfSegList[loopIndex].Count - 1; segmentIndex += 2)
                     {
 
-                        GameObject go = new GameObject("loop " + loopIndex + 1 + " seg " + segmentIndex);
+                        GameObject go = new GameObject("loop " + (loopIndex + 1) + " seg " + segmentIndex);
                         go.transform.SetParent(go1.transform);
                         go.transform.localPosition = Vector3.zero;
                         LineRenderer lr = go.AddComponent<LineRenderer>();
