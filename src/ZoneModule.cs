@@ -43,9 +43,8 @@ public class ZoneModule : AMapModule, INodeUpdateListener
         selectedZone = zoneid;
 
         mZoneSelected.Clear();
-        // Select marks every active zone as selected, not only pNode's zone. pNode must be known,
-        // or the lookup throws.
-        mZoneSelected = new HashSet<ushort>(this.activeZonesIdents);
+        // Only pNode's zone is selected. pNode must be known, or the lookup throws.
+        mZoneSelected.Add(zoneid);
 
         return true;
     }
@@ -974,7 +973,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
                     for (int segmentIndex = 0; segmentIndex < listOfSegList[loopIndex].Count - 1; segmentIndex += 2)
                     {
 
-                        GameObject go = new GameObject("loop " + loopIndex + 1 + " seg " + segmentIndex);
+                        GameObject go = new GameObject("loop " + (loopIndex + 1) + " seg " + segmentIndex);
                         go.transform.SetParent(go1.transform);
                         go.transform.localPosition = Vector3.zero;
                         LineRenderer lr = go.AddComponent<LineRenderer>();

@@ -217,6 +217,14 @@ public class WorldTests
         Open("/");
         Assert.Equal(0, lPoi.localScale.x);
         Assert.Equal(MediaPixel("poi_hotel.png"), Pixel(lMat));
+
+        // Markers of a MultiPoint whose style has no poi_color keep their colour once unselected.
+        MultiPoint lPlain = (MultiPoint)MapObject.CreateMapObject(SimpleJSON.JSON.Parse("{\"type\": \"MultiPoint\", \"coordinates\": [[660351, 6449466]]}"), lHotel.Data, lHotel.Data.Behaviour.WorldStyle);
+        lPlain.CreateGameObject(lHotel.RefModule);
+        lPlain.SetImageSelected();
+        lPlain.SetImageUnselected();
+        Assert.Equal(Color.white, lPlain.gameObject.GetComponentInChildren<MeshRenderer>().sharedMaterial.color);
+        UnityEngine.Object.Destroy(lPlain.gameObject);
     }
 
     [Fact]
@@ -238,6 +246,10 @@ public class WorldTests
         Near(lLift.Points[2] + Vector3.up * 12 * s, lParts[3].position);
         Near(lLift.Points[1] + Vector3.up * 10 * s, lParts[4].position);
         Assert.Equal(3, lParts[0].GetComponent<LineRenderer>().positionCount);
+        // A middle-object distance below 1 places a pylon on every inner point.
+        GameObject lEvery = TrackBuilder.CreateTrack(lLift, Style.CreateStyle(SimpleJSON.JSON.Parse("{\"track_middleObject\": \"Pylone\", \"track_middleObject_distance\": 0.5}"), lLift.Data, "half"));
+        Assert.Single(lEvery.transform.Cast<Transform>(), t => t.name == "Pylone(Clone)");
+        UnityEngine.Object.Destroy(lEvery);
 
         // Line mode 0 (drag lift): the cable object lies on the first segment.
         Track lDrag = (Track)Node("/hiver/pratiquer_hiver/remontees_hiver/teleski_combe_hiver").MapObject;
@@ -245,6 +257,7 @@ public class WorldTests
         Assert.Equal("Cable(Clone)", lCable.name);
         Near(lDrag.Points[0], lCable.position);
         Assert.Equal(1, Vector3.Dot(lCable.forward, (lDrag.Points[1] - lDrag.Points[0]).normalized), 3);
+        Assert.Equal((lDrag.Points[1] - lDrag.Points[0]).magnitude, lCable.localScale.z, 4);   // stretched along it
 
         // "A75": Autoroute objects on the inner points, with the image of style autoroute75.
         Track lRoad = (Track)Node("/ete/pratiquer_ete/decouvertes/route_acces").MapObject;
@@ -253,6 +266,15 @@ public class WorldTests
         Near(lRoad.Points[1], lSigns[0].position);
         Near(lRoad.Points[2], lSigns[1].position);
         Assert.All(lSigns, t => Assert.Equal(MediaPixel("a75.png"), Pixel(t.GetComponent<MeshRenderer>().sharedMaterial)));
+        // A road of another number (A7: the default style's image) leaves the signs of an A75 road as they are,
+        // here a MultiLineString one (its signs keep the material they were built with).
+        MultiTrack lMultiRoad = (MultiTrack)MapObject.CreateMapObject(SimpleJSON.JSON.Parse("{\"type\": \"MultiLineString\", \"coordinates\": [[[660300, 6449300], [660400, 6449300], [660500, 6449350]]]}"), lRoad.Data, lRoad.Data.Behaviour.WorldStyle);
+        GameObject lA75 = lMultiRoad.CreateGameObject(lRoad.RefModule);
+        GameObject lA7 = TrackBuilder.CreateTrack(lRoad, Style.CreateStyle(SimpleJSON.JSON.Parse("{\"track_middleObject\": \"A7\", \"track_middleObject_placement\": \"all\"}"), lRoad.Data, "a7"));
+        Assert.Equal(MediaPixel("icone.png"), Pixel(lA7.transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial));
+        Assert.Equal(MediaPixel("a75.png"), Pixel(lA75.transform.GetChild(0).GetComponent<MeshRenderer>().sharedMaterial));
+        UnityEngine.Object.Destroy(lA7);
+        UnityEngine.Object.Destroy(lA75);
 
         // MultiLineString: joined parts make one track; a 220 m gap leaves the parts apart.
         MultiTrack lLakes = (MultiTrack)Node("/ete/pratiquer_ete/circuits/circuit_lacs").MapObject;
@@ -264,6 +286,10 @@ public class WorldTests
         // Jumps are measured in metres: only the woods' gap is reported, no segment of the sample.
         Assert.Contains("Boucle des bois : la trace n'est pas continue", Kiosk.Log.ToString());
         Assert.DoesNotContain("Possible Issue with the track", Kiosk.Log.ToString());
+        // Parts of two points each (straight pieces) are chained as well.
+        MultiTrack lStraight = (MultiTrack)MapObject.CreateMapObject(SimpleJSON.JSON.Parse("{\"type\": \"MultiLineString\", \"coordinates\": [[[660300, 6449300], [660400, 6449300]], [[660500, 6449350], [660400, 6449300]]]}"), lLakes.Data, lLakes.Data.Behaviour.WorldStyle);
+        Assert.True(lStraight.Simulable);
+        Assert.Equal(3, lStraight.Points.Length);
     }
 
     [Fact]
@@ -330,6 +356,16 @@ public class WorldTests
         int[][] lSelected = Headers();
         Assert.Contains(lSelected, h => h[3] == (1 << 2 | 1));
         Assert.DoesNotContain(lSelected, h => h[3] == (1 << 2 | 2));
+
+        // Select on the peat bog (the clicked zone, state 3) leaves the forests active, not selected.
+        Open("/ete/pratiquer_ete/espaces");
+        lZones.Select(Node("/ete/pratiquer_ete/espaces/zone_tourbiere"));
+        World.ForceUpdateTile();
+        Kiosk.Wait(2);
+        lSelected = Headers();
+        Assert.Contains(lSelected, h => h[3] == (1 << 2 | 3));
+        Assert.Contains(lSelected, h => h[3] == (2 << 2 | 2));
+        Assert.DoesNotContain(lSelected, h => h[3] == (2 << 2 | 1));
         Open("/");
     }
 
