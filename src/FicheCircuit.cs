@@ -89,13 +89,13 @@ public class FicheCircuit : MonoBehaviour, IMenu
             string lStyleColor = (string)balisageData["color"];
             Color lBalisageColor = Color.white;
             // A value containing "(" is read as a literal RGBA string. Any other value names a
-            // style, which may also replace the sprite. An unknown style name keeps white and the
-            // main style's sprite.
-            if(lStyleColor.Contains("(")) //RGBA Color
+            // style, which may also replace the sprite. An unknown style name, or no color at all,
+            // keeps white and the main style's sprite.
+            if(lStyleColor != null && lStyleColor.Contains("(")) //RGBA Color
             {
                 lBalisageColor = Utils.Str2Color(lStyleColor);
             }
-            else //Style color
+            else if (lStyleColor != null) //Style color
             {
                 Style lColorStyle = Style.GetStyle(lStyleColor);
                 if (lColorStyle != null)
@@ -299,9 +299,9 @@ public class FicheCircuit : MonoBehaviour, IMenu
                 {
                     lText = lTypeStyle.GetString(lTextKey);
                 }
-                // Labels are keyed by display text, so two labels resolving to the same text make
-                // Dictionary.Add throw and abort the rest of Init.
-                lInfoList.Add(lText, lTypeStyle.GetSprite("icon", true));
+                // Labels are keyed by display text, so two labels resolving to the same text are
+                // shown once.
+                lInfoList[lText] = lTypeStyle.GetSprite("icon", true);
             }
         }
         lTagList.SetInfos(lInfoList);

@@ -98,6 +98,11 @@ public class SheetTests
         Kiosk.Wait(1);
         Assert.DoesNotContain("ImageAndTextPopup", Kiosk.Run("screen"));
         Assert.Contains("FicheCircuit(Clone)", Kiosk.Run("screen"));
+
+        // A balisage without colour and a label given twice: the whole sheet, the label once.
+        screen = Open("/ete/pratiquer_ete/circuits/circuit_bois");
+        Assert.Contains("CompleteText \"Balisage bleu\"", screen);
+        Assert.Single(Regex.Matches(screen, "Text \"Famille\""));
     }
 
     [Fact]
