@@ -362,8 +362,7 @@ public class FicheRando : MonoBehaviour, IMenu
         Dictionary<string, Sprite> texts = new Dictionary<string, Sprite>();
         JSONNode labels = CurrentData.ContentNode["labels"];
 
-        // Dictionary.Add throws when two labels resolve to the same text, so label texts must be
-        // unique.
+        // Labels are keyed by their text, so two labels resolving to the same text are shown once.
         for (int i=0;i<labels.Count;i++)
         {
             Style labelSt = Style.GetStyle((string)labels[i]);
@@ -378,7 +377,7 @@ public class FicheRando : MonoBehaviour, IMenu
                 {
                     text_label = labelSt.GetString(LngCode);
                 }
-                texts.Add(text_label, labelSt.GetSprite("icon", true));
+                texts[text_label] = labelSt.GetSprite("icon", true);
             }
         
         }

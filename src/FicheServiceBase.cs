@@ -115,9 +115,8 @@ public class FicheServiceBase : MonoBehaviour, IMenu
                 if (labelSt != null)
                 {
                     string text_label = labelSt.GetString("text_label");
-                    // Dictionary.Add throws when two labels share the same "text_label", so label
-                    // texts must be unique.
-                    texts.Add(text_label, labelSt.GetSprite("label_icon", true));
+                    // Labels are keyed by "text_label", so two labels sharing it are shown once.
+                    texts[text_label] = labelSt.GetSprite("label_icon", true);
                 }
             }
         }
