@@ -74,12 +74,10 @@ public class SquareMenuItem : MonoBehaviour, IMenu
 
         if(CurrentData.Behaviour.MenuItemStyle.InfoExist("height"))
         {
-            // The existence of "height" is checked in the item style, but the value is read from
-            // the main style.
-            RectTr.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, CurrentData.Behaviour.MainStyle.GetInteger("height"));
+            RectTr.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, CurrentData.Behaviour.MenuItemStyle.GetInteger("height"));
         }
 
-        if (CurrentData.Behaviour.MenuItemStyle.InfoExist("fullicon") && CurrentData.Behaviour.MainStyle.GetString("fullicon").ToLower() == "true")
+        if (CurrentData.Behaviour.MenuItemStyle.InfoExist("fullicon") && CurrentData.Behaviour.MenuItemStyle.GetString("fullicon").ToLower() == "true")
         {
             mBgImg.rectTransform.anchoredPosition = Vector3.zero;
             mBgImg.rectTransform.anchorMin = Vector3.zero;

@@ -66,6 +66,8 @@ public class MenuTests
         Click("Accueil/Demarrer");
         Assert.False(At("Accueil").gameObject.activeSelf);
         Assert.Contains("Randonnées|Circuits|À DÉCOUVRIR|Espaces protégés", Texts());
+        // À découvrir's height comes from its item style.
+        Assert.Equal(150, ((RectTransform)At("DynamicZone/ScrollView/SimpleListMenu(Clone)/SquareMenuItem(Clone)")).rect.height, 1);
         Click("DynamicZone/ScrollView/SimpleListMenu(Clone)/IconMenuItem(Clone)");
         Assert.Contains("Sentier de la cascade", Texts());
 
