@@ -14,6 +14,7 @@ public class VideoMenuItem : MonoBehaviour, IMenu
     public RectTransform RectTr { get; set; }
     private RawImage img;
     private VideoPlayer player;
+    private RenderTexture mTexture;
 
     public void Init(DataNode pData, Transform pParent) {
         CurrentData = pData;
@@ -25,12 +26,13 @@ public class VideoMenuItem : MonoBehaviour, IMenu
         // The content must hold "video"; MediaManager turns it into the player's address.
         player.url = MediaManager.GetInstance().GetVideo(CurrentData.ContentNode["video"].Value);
 
-        // A 500x282 render texture with a 24-bit depth buffer is created for each entry; no code
-        // here releases it.
-        RenderTexture lTexture = new RenderTexture(500,282,24); 
-        player.targetTexture = lTexture;
+        // A 500x282 render texture with a 24-bit depth buffer is created for each entry at its
+        // first Init, kept when a pooled entry is initialised again, and destroyed with the entry.
+        if (mTexture == null)
+            mTexture = new RenderTexture(500,282,24); 
+        player.targetTexture = mTexture;
 
-        img.texture = lTexture;
+        img.texture = mTexture;
 
         Url = pData.Url;
 
@@ -49,5 +51,10 @@ public class VideoMenuItem : MonoBehaviour, IMenu
 
     public IEnumerator OnClose() {
         yield return null;
+    }
+
+    void OnDestroy() {
+        if (mTexture != null)
+            Destroy(mTexture);
     }
 }

@@ -99,10 +99,14 @@ public class SheetTests
         Assert.DoesNotContain("ImageAndTextPopup", Kiosk.Run("screen"));
         Assert.Contains("FicheCircuit(Clone)", Kiosk.Run("screen"));
 
+        Texture video = Find<RawImage>("DynamicZone/ScrollView/FicheCircuit(Clone)/POIContent/VideoMenuItem(Clone)/Video").texture;
+
         // A balisage without colour and a label given twice: the whole sheet, the label once.
         screen = Open("/ete/pratiquer_ete/circuits/circuit_bois");
         Assert.Contains("CompleteText \"Balisage bleu\"", screen);
         Assert.Single(Regex.Matches(screen, "Text \"Famille\""));
+        // The closed sheet's video entry took its render texture with it.
+        Assert.True(video == null);
     }
 
     [Fact]
