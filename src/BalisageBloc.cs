@@ -2,8 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Create builds the BalisageBloc prefab but returns its ImageAndTextBloc component, not a
-/// BalisageBloc.
+/// Create builds the BalisageBloc prefab and returns its BalisageBloc component.
 /// </summary>
 public class BalisageBloc : MonoBehaviour
 {
@@ -13,9 +12,9 @@ public class BalisageBloc : MonoBehaviour
     private Text mBalisageText;
     private Text mComplete;
 
-    public static ImageAndTextBloc Create()
+    public static BalisageBloc Create()
     {
-        return Utils.CreateObjectWithComponent<ImageAndTextBloc>(cBalisagePrefab);
+        return Utils.CreateObjectWithComponent<BalisageBloc>(cBalisagePrefab);
     }
 
     private void FindAndLinkObjects()
