@@ -31,7 +31,7 @@ public class UIAnim_ChangeColor : UIAnimation {
 
         while (lTime < 1f)
         {
-            lTime = (Time.time - lStartTime) / this.Duration;
+            lTime = this.Duration > 0f ? (Time.time - lStartTime) / this.Duration : 1f;
 
             mImg.color = Color.Lerp(lStartColor, TargetColor, lTime);
 
