@@ -182,15 +182,16 @@ public class ContentStyle
     }
 
     /// <summary>
-    /// Each call adds another Shadow component. GetComponent then returns the first one, so
-    /// applying twice to the same object stacks shadows, and later settings go only to the first.
+    /// A Shadow component is added only when the object has none, so applying twice to the same
+    /// object sets its one shadow again.
     /// </summary>
     public static void ApplyOnPhoto(Style lStyle, ref Image img)
     {
         if (lStyle.InfoExist("shadow"))
         {
-            img.gameObject.AddComponent(typeof(Shadow));
             Shadow lShadow = img.gameObject.GetComponent<Shadow>();
+            if (lShadow == null)
+                lShadow = (Shadow)img.gameObject.AddComponent(typeof(Shadow));
             if (lStyle.InfoExist("shadow_color"))
             {
                 lShadow.effectColor = lStyle.GetColor("shadow_color", true);
