@@ -440,6 +440,9 @@ public class FicheRando : MonoBehaviour, IMenu
                     // Waiting one frame per entry spreads media loading across frames.
                     yield return null;
                 }
+                // The shared coroutine object outlives a sheet closed meanwhile.
+                if (lViewer == null)
+                    yield break;
                 lViewer.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 281);
                 lViewer.SetItems(lImages, lVideos);
             }
