@@ -152,10 +152,12 @@ public class FicheServiceBase : MonoBehaviour, IMenu
         // Notation
         Transform notationParent = transform.Find("TitleLine/typeLine/notation");
         // The rating row is cleared from the last child back to the first before the stars are
-        // added; the count check below runs in the same frame, before Destroy takes effect.
+        // added; each child is taken out of the row at once, as Destroy takes effect only at the
+        // end of the frame, so the count check below sees only the new stars.
         for (int i = notationParent.childCount - 1; i >= 0; i--)
         {
             Destroy(notationParent.GetChild(i).gameObject);
+            notationParent.GetChild(i).SetParent(null);
         }
 
         if (CurrentData.ContentNode[cNotationTag] != null)
