@@ -329,12 +329,12 @@ public class FicheCircuit : MonoBehaviour, IMenu
      **/
     protected IMenu CreateItem(DataNode pNode)
     {
-        // If the template is missing, the error is logged, but Instantiate is still called and
-        // will throw.
+        // If the template is missing, the error is logged and no item is made.
         GameObject lItemTemplate = Resources.Load<GameObject>(pNode.Behaviour.MenuItemTemplate);
         if (lItemTemplate == null)
         {
             Debug.LogError("No prefab for : " + pNode.Behaviour.MenuItemTemplate);
+            return null;
         }
         GameObject lGO = Instantiate(lItemTemplate) as GameObject;
         IMenu lItem = lGO.GetComponent<IMenu>();
