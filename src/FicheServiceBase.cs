@@ -107,7 +107,7 @@ public class FicheServiceBase : MonoBehaviour, IMenu
             {
                 // A label may be an object with a "ref" name or a plain style name; the "ref"
                 // lookup is tried first.
-                Style labelSt = Style.GetStyle((string)labels[i]["ref"]);
+                Style labelSt = labels[i]["ref"] != null ? Style.GetStyle((string)labels[i]["ref"]) : null;
                 if (labelSt == null)
                 {
                     labelSt = Style.GetStyle((string)labels[i]);

@@ -148,6 +148,9 @@ public class SheetTests
         {
             Assert.DoesNotContain(hidden, screen);
         }
+
+        // A label given by its plain style name, as on the hike sheets.
+        Assert.Contains("Text \"Qualité Tourisme\"", Open("/ete/sejourner_ete/services/office_tourisme", "Sejourner"));
     }
 
     [Fact]
