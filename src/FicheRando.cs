@@ -362,8 +362,7 @@ public class FicheRando : MonoBehaviour, IMenu
         Dictionary<string, Sprite> texts = new Dictionary<string, Sprite>();
         JSONNode labels = CurrentData.ContentNode["labels"];
 
-        // Dictionary.Add throws when two labels resolve to the same text, so label texts must be
-        // unique.
+        // Labels are keyed by their text, so two labels resolving to the same text are shown once.
         for (int i=0;i<labels.Count;i++)
         {
             Style labelSt = Style.GetStyle((string)labels[i]);
@@ -378,7 +377,7 @@ public class FicheRando : MonoBehaviour, IMenu
                 {
                     text_label = labelSt.GetString(LngCode);
                 }
-                texts.Add(text_label, labelSt.GetSprite("icon", true));
+                texts[text_label] = labelSt.GetSprite("icon", true);
             }
         
         }
@@ -441,6 +440,9 @@ public class FicheRando : MonoBehaviour, IMenu
                     // Waiting one frame per entry spreads media loading across frames.
                     yield return null;
                 }
+                // The shared coroutine object outlives a sheet closed meanwhile.
+                if (lViewer == null)
+                    yield break;
                 lViewer.GetComponent<RectTransform>().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 281);
                 lViewer.SetItems(lImages, lVideos);
             }

@@ -107,7 +107,7 @@ public class FicheServiceBase : MonoBehaviour, IMenu
             {
                 // A label may be an object with a "ref" name or a plain style name; the "ref"
                 // lookup is tried first.
-                Style labelSt = Style.GetStyle((string)labels[i]["ref"]);
+                Style labelSt = labels[i]["ref"] != null ? Style.GetStyle((string)labels[i]["ref"]) : null;
                 if (labelSt == null)
                 {
                     labelSt = Style.GetStyle((string)labels[i]);
@@ -115,9 +115,8 @@ public class FicheServiceBase : MonoBehaviour, IMenu
                 if (labelSt != null)
                 {
                     string text_label = labelSt.GetString("text_label");
-                    // Dictionary.Add throws when two labels share the same "text_label", so label
-                    // texts must be unique.
-                    texts.Add(text_label, labelSt.GetSprite("label_icon", true));
+                    // Labels are keyed by "text_label", so two labels sharing it are shown once.
+                    texts[text_label] = labelSt.GetSprite("label_icon", true);
                 }
             }
         }
@@ -153,10 +152,12 @@ public class FicheServiceBase : MonoBehaviour, IMenu
         // Notation
         Transform notationParent = transform.Find("TitleLine/typeLine/notation");
         // The rating row is cleared from the last child back to the first before the stars are
-        // added; the count check below runs in the same frame, before Destroy takes effect.
+        // added; each child is taken out of the row at once, as Destroy takes effect only at the
+        // end of the frame, so the count check below sees only the new stars.
         for (int i = notationParent.childCount - 1; i >= 0; i--)
         {
             Destroy(notationParent.GetChild(i).gameObject);
+            notationParent.GetChild(i).SetParent(null);
         }
 
         if (CurrentData.ContentNode[cNotationTag] != null)

@@ -98,6 +98,15 @@ public class SheetTests
         Kiosk.Wait(1);
         Assert.DoesNotContain("ImageAndTextPopup", Kiosk.Run("screen"));
         Assert.Contains("FicheCircuit(Clone)", Kiosk.Run("screen"));
+
+        Texture video = Find<RawImage>("DynamicZone/ScrollView/FicheCircuit(Clone)/POIContent/VideoMenuItem(Clone)/Video").texture;
+
+        // A balisage without colour and a label given twice: the whole sheet, the label once.
+        screen = Open("/ete/pratiquer_ete/circuits/circuit_bois");
+        Assert.Contains("CompleteText \"Balisage bleu\"", screen);
+        Assert.Single(Regex.Matches(screen, "Text \"Famille\""));
+        // The closed sheet's video entry took its render texture with it.
+        Assert.True(video == null);
     }
 
     [Fact]
@@ -139,6 +148,9 @@ public class SheetTests
         {
             Assert.DoesNotContain(hidden, screen);
         }
+
+        // A label given by its plain style name, as on the hike sheets.
+        Assert.Contains("Text \"Qualité Tourisme\"", Open("/ete/sejourner_ete/services/office_tourisme", "Sejourner"));
     }
 
     [Fact]
