@@ -11,9 +11,9 @@ public class Loader : MonoBehaviour {
     void Update() {
         if (Time.time - this.lastTurnTime > tempo) {
             this.lastTurnTime = Time.time;
-            Vector3 lNoob = transform.localEulerAngles;
-            lNoob.z -= 45.0f;
-            transform.localEulerAngles = lNoob;
+            Vector3 lAngles = transform.localEulerAngles;
+            lAngles.z -= 45.0f;
+            transform.localEulerAngles = lAngles;
         }
     }
 }
