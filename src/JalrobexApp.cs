@@ -193,11 +193,11 @@ public class JalrobexApp : BaseApplication
         lDLModuleObj.GetComponent<RectTransform>().offsetMax = Vector2.zero;
         lDLModuleObj.transform.localScale = Vector3.one * lCoeff;
 
-        DownloadModule lDLModuleObj2 = lDLModuleObj.GetComponent<DownloadModule>();
-        StartCoroutine(lDLModuleObj2.Setup(null));
+        DownloadModule lDLModule = lDLModuleObj.GetComponent<DownloadModule>();
+        StartCoroutine(lDLModule.Setup(null));
         // Starts hidden but registered, so it is included in mAllModules.
-        lDLModuleObj2.Deactivate();
-        mAllModules.Add(lDLModuleObj2);
+        lDLModule.Deactivate();
+        mAllModules.Add(lDLModule);
 
         yield return null;
     }
