@@ -27,9 +27,9 @@ public class LoadingManager : MonoBehaviour
 
     private static LoadingManager CreateLoadingMng()
     {
-        LoadingManager Go = Instantiate(Resources.Load<GameObject>("LoadingCanvas")).GetComponent<LoadingManager>();
+        LoadingManager lLoadingMng = Instantiate(Resources.Load<GameObject>("LoadingCanvas")).GetComponent<LoadingManager>();
         startTime = Time.time;
-        return Go;
+        return lLoadingMng;
     }
 
     /// <summary>
@@ -58,9 +58,9 @@ public class LoadingManager : MonoBehaviour
         mInstance.MainBar.gameObject.SetActive(active);
         mInstance.MainBarCompletion.fillAmount = percent;
     }
-    public static void SetSecondCompletion(float percent = 0f, bool pAdd = true)
+    public static void SetSecondCompletion(float percent = 0f, bool active = true)
     {
-        mInstance.SecondBar.gameObject.SetActive(pAdd);
+        mInstance.SecondBar.gameObject.SetActive(active);
         mInstance.SecondBarCompletion.fillAmount = percent;
     }
     public static void Close()
@@ -80,8 +80,8 @@ public class LoadingManager : MonoBehaviour
     {
         // Slides the first child vertically by 1100 units over 0.5 s, and destroys the screen only
         // after that finishes.
-        UIAnim_Slide test = new UIAnim_Slide(0.5f, transform.GetChild(0).GetComponent<RectTransform>(), AnimOrientation.Vertical, 1100.0f, InterpolationType.Lerp, 0f);
-        yield return StartCoroutine(test.DoAnimation());
+        UIAnim_Slide lSlide = new UIAnim_Slide(0.5f, transform.GetChild(0).GetComponent<RectTransform>(), AnimOrientation.Vertical, 1100.0f, InterpolationType.Lerp, 0f);
+        yield return StartCoroutine(lSlide.DoAnimation());
 
         // Once destroyed, Unity's null check makes mInstance compare equal to null, so the next
         // SetInfo builds a new screen.

@@ -54,7 +54,7 @@ public class TrackModule : AMapModule
 	public override IEnumerator Setup(List<DataNode> pNodes)
 	{
 		mAllTracks = new Dictionary<DataNode, GameObject>();
-		LoadingManager.SetSecondCompletion(0f, pAdd: true);
+		LoadingManager.SetSecondCompletion(0f, active: true);
 		for (int i = 0; i < pNodes.Count; i++)
 		{
 			if (! (pNodes[i].MapObject == null) && pNodes[i].MapObject is Track)
@@ -64,7 +64,7 @@ public class TrackModule : AMapModule
 				// Add throws if the same DataNode appears twice in pNodes.
 				mAllTracks.Add(pNodes[i], gameObject);
 				Unselect(pNodes[i]);
-				LoadingManager.SetSecondCompletion((float)i / (float)pNodes.Count, pAdd: true);
+				LoadingManager.SetSecondCompletion((float)i / (float)pNodes.Count, active: true);
 				yield return null;
 			}
 		}
