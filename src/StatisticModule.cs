@@ -66,14 +66,14 @@ public class StatisticModule : MonoBehaviour, IModule {
             lContentId = (string)lNode.ContentNode["id"];
         }
          
-        string mailLine = DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss") + ";" + lNodeId + ";" + lContentId + ";" + url + ";";
-        mailLine += actionTypeIdentifier;
-        mailLine += ";" + lName;
+        string lStatLine = DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss") + ";" + lNodeId + ";" + lContentId + ";" + url + ";";
+        lStatLine += actionTypeIdentifier;
+        lStatLine += ";" + lName;
 
         // The file is opened and closed for each line, so a crash loses at most the line being
         // written.
         using (StreamWriter lStream = new StreamWriter(GetFilePath(), true)) {
-            lStream.WriteLine(mailLine);
+            lStream.WriteLine(lStatLine);
         }
 
     }
