@@ -211,24 +211,24 @@ public class ConfigurationManager
     /// </summary>
     public static List<string> GetDataUrl(string language)
     {
-        List<string> copyright = new List<string>();
+        List<string> lUrls = new List<string>();
         var values = GetValue("data_urls_" + language);
         for (int i = 0; i < values.Count; i++)
         {
-            copyright.Add(values[i].Value);
+            lUrls.Add(values[i].Value);
         }
-        return copyright;
+        return lUrls;
     }
 
     public static List<string> GetOpenCloseUrl()
     {
-        List<string> copyright = new List<string>();
+        List<string> lUrls = new List<string>();
         var lJson = GetInstance().config["openclose_urls"];
         for (int i = 0; i < lJson.Count; i++)
         {
-            copyright.Add(lJson[i].Value);
+            lUrls.Add(lJson[i].Value);
         }
-        return copyright;
+        return lUrls;
     }
 
     /// <summary>
