@@ -342,9 +342,9 @@ public class DataManager
         // Urls are built from the parent url plus "/" and the id, e.g. "" and "ete" give "/ete".
         string lUrl = pUrl + "/" + Id;
 
-        // In template 0, nodes under winter paths get a "_hiver" suffix on id and url so they do
+        // In the Jalrobex template, nodes under winter paths get a "_hiver" suffix on id and url so they do
         // not merge with same-id summer nodes; the three listed roots keep their plain names.
-        if ((int)BaseApplication.GetInstance().currentTemplate == 0 &&
+        if (BaseApplication.GetInstance().currentTemplate == BaseApplication.Template.Jalrobex &&
            lUrl.Contains("hiver"))
         {
             if (lUrl == "/hiver" ||
@@ -425,14 +425,14 @@ public class DataManager
     /// </summary>
     /// <param name="pUrl"></param>
     /// <returns></returns>
-    public DataNode CreateData(string pUrl, string lId = null)
+    public DataNode CreateData(string pUrl, string pId = null)
     {
         // Generated ids count runtime nodes, e.g. the third created node is "created_2"; a node
         // added to the current language must have a unique id and url or Add throws.
         string lIdLocale = "created_" + mRuntimeNodes.Count;
 
-        if (lId != null)
-            lIdLocale = lId;
+        if (pId != null)
+            lIdLocale = pId;
 
         DataNode lNode = new DataNode(lIdLocale, pUrl, null, "");
         mRuntimeNodes.Add(lNode);
