@@ -44,7 +44,7 @@ public class Utils
     {
         // Resources.Load returns null for a missing prefab, so Instantiate throws rather than
         // returning default.
-        GameObject _prefabInstance = (GameObject) UnityEngine.Object.Instantiate (Resources.Load<GameObject>(pPrefab));
+        GameObject _prefabInstance = UnityEngine.Object.Instantiate (Resources.Load<GameObject>(pPrefab));
         T _compInst = _prefabInstance.GetComponent<T>();
         if (_compInst != null)
         {
@@ -63,7 +63,7 @@ public class Utils
     {
         if (ContentStyle.AllPrefabs.ContainsKey (pPrefab))
         {
-            go = (GameObject) UnityEngine.Object.Instantiate (ContentStyle.AllPrefabs[pPrefab]);
+            go = UnityEngine.Object.Instantiate (ContentStyle.AllPrefabs[pPrefab]);
             foreach (Component _c in go.GetComponents<Component>())
             {
                 if (pType.IsAssignableFrom (_c.GetType()))
@@ -75,11 +75,11 @@ public class Utils
             UnityEngine.Object.Destroy (go);
         }
 
-        GameObject _prefabInstance = Resources.Load<GameObject> (pPrefab);
+        GameObject _prefab = Resources.Load<GameObject> (pPrefab);
         go = null;
-        if (_prefabInstance != null)
+        if (_prefab != null)
         {
-            go = (GameObject) UnityEngine.Object.Instantiate (_prefabInstance);
+            go = UnityEngine.Object.Instantiate (_prefab);
             foreach (Component _c in go.GetComponents<Component>())
             {
                 if (pType.IsAssignableFrom (_c.GetType()))
