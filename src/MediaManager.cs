@@ -232,7 +232,7 @@ public class MediaManager
                     }
                 }
                 //********************************************
-                LoadingManager.SetInfo("Téléchargement des fichiers : " + ((float)i / (float)urls.Count).ToString("00 %") +  "\n(" + i + "/" + urls.Count + " fichiers)");
+                LoadingManager.SetInfo("Téléchargement des fichiers : " + ((float)i / urls.Count).ToString("00 %") +  "\n(" + i + "/" + urls.Count + " fichiers)");
                 // A frame is yielded only after a file is actually fetched, so files that already
                 // exist are skipped without a frame. At i = 3 of 12, the text reads 25 %.
                 yield return null;
