@@ -82,9 +82,9 @@ public class OpenCloseModule : MonoBehaviour, IModule
             // The JSON is split by hand: values containing ',' or ':' break the pairs. Only the
             // exact text "true" counts as open.
             string[] lOpenClose = DecodeEncodedNonAsciiCharacters(text).Replace("{","").Replace("}","").Split(',');
-            foreach(string cO in lOpenClose)
+            foreach(string lPair in lOpenClose)
             {
-                string[] lSplit = cO.Replace("\"","").Replace("\n","").Replace("\r","").Split(':');
+                string[] lSplit = lPair.Replace("\"","").Replace("\n","").Replace("\r","").Split(':');
                 if(lSplit.Length == 2)
                 {
                     if(mInfosDic.ContainsKey(lSplit[0]) == false)
