@@ -431,12 +431,12 @@ namespace Terrain_AutoDDS{
 			winterMat.SetTexture("_NoDataTex",noDataTex);
 			
 			
-			Nullable<TerrainBoundaries> rd = ReadTerrainBoundariesData(ConfigurationManager.boundariesFilePath);
+			Nullable<TerrainBoundaries> boundaries = ReadTerrainBoundariesData(ConfigurationManager.boundariesFilePath);
 			// Without a boundaries file, the offset and shader limits come from the configuration
 			// instead.
-			if(rd != null)
+			if(boundaries != null)
             {
-                Vector2 topLeft =new Vector2((float)((TerrainBoundaries)rd).xTopLeft , (float)((TerrainBoundaries)rd).yTopLeft );
+                Vector2 topLeft =new Vector2(((TerrainBoundaries)boundaries).xTopLeft , ((TerrainBoundaries)boundaries).yTopLeft );
 				// The world root spans -2500 to +2500 world units. Dividing its top-left corner by
 				// Scale (1/128) gives map units (-320000, 320000). Offset moves the file's
 				// top-left map coordinate onto that corner, so GPSCoordsToPosition maps it to
@@ -444,8 +444,8 @@ namespace Terrain_AutoDDS{
 				Vector2 correctedTopLeft = (new Vector2(-2500,2500))/Scale;
 				Offset = (topLeft - correctedTopLeft) * -1.0f;
 								
-				Vector3 leftBottomCorner =  GPSCoordsToPosition(  new Vector2( ((TerrainBoundaries)rd).xmin, ((TerrainBoundaries)rd).ymin));
-				Vector3 rightTopCorner =  GPSCoordsToPosition(  new Vector2( ((TerrainBoundaries)rd).xmax, ((TerrainBoundaries)rd).ymax));
+				Vector3 leftBottomCorner =  GPSCoordsToPosition(  new Vector2( ((TerrainBoundaries)boundaries).xmin, ((TerrainBoundaries)boundaries).ymin));
+				Vector3 rightTopCorner =  GPSCoordsToPosition(  new Vector2( ((TerrainBoundaries)boundaries).xmax, ((TerrainBoundaries)boundaries).ymax));
 				
 				Vector4 limits = new Vector4(leftBottomCorner.x, 
 					rightTopCorner.x, 
@@ -585,9 +585,9 @@ namespace Terrain_AutoDDS{
 					// The collider center sits halfway between the decoded min and max altitude,
 					// in world units (altitude/128). For example, 0 and 256 give a center at 1 and
 					// a height of 2.
-					tileCenter = tile.transform.InverseTransformPoint( tile.transform.position + new Vector3(0,((float)nsd.maxAltitude/128.0f + (float)nsd.minAltitude/128.0f)/2.0f,0));
+					tileCenter = tile.transform.InverseTransformPoint( tile.transform.position + new Vector3(0,(nsd.maxAltitude/128.0f + nsd.minAltitude/128.0f)/2.0f,0));
 
-					tileSize = new Vector3(tileSize.x,((float)nsd.maxAltitude/128.0f) - ((float)nsd.minAltitude/128.0f),tileSize.z);
+					tileSize = new Vector3(tileSize.x,(nsd.maxAltitude/128.0f) - (nsd.minAltitude/128.0f),tileSize.z);
 					if(tileSize.x<0 || tileSize.y<0 || tileSize.z<0)
 					{
 						tileSize=Vector3.zero;
@@ -689,7 +689,7 @@ namespace Terrain_AutoDDS{
 			// search de maxalt dans node
 			float maxAlt = -1000;
 			if(cache.nodeStaticDataDict.ContainsKey(node))
-				maxAlt = (float)cache.nodeStaticDataDict[node].maxAltitude/128f ;
+				maxAlt = cache.nodeStaticDataDict[node].maxAltitude/128f ;
 
 			// The viewer is lowered by the node's highest altitude, so distance is measured to the
 			// top of its relief. Unknown nodes use -1000, which raises the viewer instead.
@@ -934,14 +934,14 @@ namespace Terrain_AutoDDS{
 					index =(int)((64 - tileUV.y*64) +  1)  * 67 +  (int)(tileUV.x*64 + 1);
 					// Returns the height above the sampled ground, so a negative result means the
 					// position is below the terrain.
-					return  pos.y - ((float)(BitConverter.ToUInt16(elevData, index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f);
+					return  pos.y - ((BitConverter.ToUInt16(elevData, index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f);
 				}
 				else
 				{
 					// For 65-wide tiles there is no border and no /6 step: raw 1128 decodes to 128
 					// map units, which is 1 world unit.
 					index = (int)((64 - tileUV.y*64)) * 65 + (int)(tileUV.x*64 );
-					 return  pos.y - ( (float)(BitConverter.ToUInt16(elevData, index * 2 ) - 1000.0f) * 1.0f/128.0f);
+					 return  pos.y - ( (BitConverter.ToUInt16(elevData, index * 2 ) - 1000.0f) * 1.0f/128.0f);
 				}
 			}
 			
@@ -982,12 +982,12 @@ namespace Terrain_AutoDDS{
 				if(cache.mntSideSize == 67)
 				{
 					int index = (int)((64 - tileUV.y*64) + 1) *67 + (int)(tileUV.x*64 + 1);
-					result =   (float)(BitConverter.ToUInt16(elevData, index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f;
+					result =   (BitConverter.ToUInt16(elevData, index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f;
 				}
 				else
 				{
 					int index = (int)((64 - tileUV.y*64)) * 65 + (int)(tileUV.x*64);
-					result =   (float)(BitConverter.ToUInt16(elevData, index * 2 ) - 1000.0f) * 1.0f/128.0f;
+					result =   (BitConverter.ToUInt16(elevData, index * 2 ) - 1000.0f) * 1.0f/128.0f;
 				}
 				// Heights below zero are clamped to 0, the same rule
 				// VerticalProjectPositionsOnTerrain uses.
@@ -1038,11 +1038,11 @@ namespace Terrain_AutoDDS{
 				{
 					if(cache.mntSideSize == 67)
 					{
-						res[p] = new Vector3(pos[p].x, (float)(BitConverter.ToUInt16(dict[tilename], index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f , pos[p].z);
+						res[p] = new Vector3(pos[p].x, (BitConverter.ToUInt16(dict[tilename], index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f , pos[p].z);
 					}
 					else
 					{
-						res[p] = new Vector3(pos[p].x, (float)(BitConverter.ToUInt16(dict[tilename], index*2) - 1000.0f) * 1.0f/128.0f , pos[p].z);
+						res[p] = new Vector3(pos[p].x, (BitConverter.ToUInt16(dict[tilename], index*2) - 1000.0f) * 1.0f/128.0f , pos[p].z);
 					}
 					
 					if(res[p].y<0)
@@ -1059,11 +1059,11 @@ namespace Terrain_AutoDDS{
 						dict.Add(tilename, File.ReadAllBytes(offlineHeightPath));
 						if(cache.mntSideSize == 67)
 						{
-							res[p] = new Vector3(pos[p].x, (float)(BitConverter.ToUInt16(dict[tilename], index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f , pos[p].z);
+							res[p] = new Vector3(pos[p].x, (BitConverter.ToUInt16(dict[tilename], index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f , pos[p].z);
 						}
 						else
 						{
-							res[p] = new Vector3(pos[p].x, (float)(BitConverter.ToUInt16(dict[tilename], index * 2) - 1000.0f) * 1.0f/128.0f , pos[p].z);
+							res[p] = new Vector3(pos[p].x, (BitConverter.ToUInt16(dict[tilename], index * 2) - 1000.0f) * 1.0f/128.0f , pos[p].z);
 						}
 						
 						if(res[p].y<0)
@@ -1106,12 +1106,12 @@ namespace Terrain_AutoDDS{
 				{
 					// The whole height file is read from disk on every call. For many positions,
 					// use the array overload, which caches files per call.
-					res = new Vector3(pos.x, (float)(BitConverter.ToUInt16(File.ReadAllBytes(offlineHeightPath), index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f , pos.z);
+					res = new Vector3(pos.x, (BitConverter.ToUInt16(File.ReadAllBytes(offlineHeightPath), index * 2 ) / 6.0f - 1000.0f) * 1.0f/128.0f , pos.z);
 
 				}
 				else
 				{
-					res = new Vector3(pos.x, (float)(BitConverter.ToUInt16(File.ReadAllBytes(offlineHeightPath), index * 2) - 1000.0f) * 1.0f/128.0f , pos.z);
+					res = new Vector3(pos.x, (BitConverter.ToUInt16(File.ReadAllBytes(offlineHeightPath), index * 2) - 1000.0f) * 1.0f/128.0f , pos.z);
 
 				}
 
@@ -1177,9 +1177,9 @@ namespace Terrain_AutoDDS{
 		
 		public Vector3 GPSCoordsToPosition(Vector3 gps)
 		{
-			float x = (float)(gps.x + Offset.x);
-			float y = (float)(gps.y );
-			float z = (float)(gps.z + Offset.y);
+			float x = gps.x + Offset.x;
+			float y = gps.y;
+			float z = gps.z + Offset.y;
 			return(new Vector3(x, y, z) * Scale);
 		}
 		
@@ -1187,9 +1187,9 @@ namespace Terrain_AutoDDS{
 		{
 			// This is the inverse of GPSCoordsToPosition. It divides by Scale and then subtracts
 			// Offset.
-			float x = (float)(pos.x / Scale - Offset.x);
-			float y = (float)(pos.y / Scale);
-			float z = (float)(pos.z / Scale - Offset.y);
+			float x = pos.x / Scale - Offset.x;
+			float y = pos.y / Scale;
+			float z = pos.z / Scale - Offset.y;
 			
 			return(new Vector3(x, y, z));
 			
@@ -1321,8 +1321,6 @@ namespace Terrain_AutoDDS{
 
 		public bool RaycastOnTerrain(Ray ray, out Vector3 collisionPoint, out GameObject tile)
 		{
-			Vector3 start = ray.origin;
-			
 			int mask = LayerMask.GetMask("Terrain");	
 			RaycastHit[] hits = Physics.RaycastAll(ray,10000f,mask, QueryTriggerInteraction.Ignore);
 			RaycastHit[] hitsInTile;
