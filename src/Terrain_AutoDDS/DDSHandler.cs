@@ -8,7 +8,7 @@ namespace Terrain_AutoDDS
 {
     public static class DDSHandler
     {
-        private const int cHeaderSize = 128;
+        public const int cHeaderSize = 128;
 
         // Only the block-compressed formats DXT1 and DXT5 (FourCC) are known; a DX10 extended header is not.
         public static DDSInfoAndData ReadDDSInfoAndDataFromFile(string path)

@@ -175,7 +175,7 @@ namespace Terrain_AutoDDS {
 
             StringBuilder identStrBuilder = new StringBuilder();
             
-            uint lowMask = (uint)3;
+            uint lowMask = 3;
             
             int counter=0;
             if(File.Exists(minmaxfilepath)) {
@@ -235,7 +235,7 @@ namespace Terrain_AutoDDS {
                                 // Each quadrant digit becomes one directory level with a backslash
                                 // separator. For example, "213" maps to root\2\1\3.dds or
                                 // root\2\1\3.raw.
-                                pathBuilderCommon.Append("\\").Append((char)ident[i]);
+                                pathBuilderCommon.Append("\\").Append(ident[i]);
                             }
                             string nodePath = pathBuilderCommon.ToString();
                             nodeStatData.rgbPath = this.rgbRootPath + nodePath +".dds";
@@ -337,9 +337,9 @@ namespace Terrain_AutoDDS {
                 using(FileStream stream = new FileStream(rgbPath, FileMode.Open, FileAccess.Read)) {
                     // Skips the fixed 128-byte DDS header. The rest, including all mips, must
                     // match the layout of textureRGB exactly.
-                    stream.Position = 128; // Skip header
+                    stream.Position = DDSHandler.cHeaderSize; // Skip header
                     using(BinaryReader reader = new BinaryReader(stream)) {
-                        this.rgbRequestsSyncDict.Add(ident, reader.ReadBytes((int)stream.Length-128));
+                        this.rgbRequestsSyncDict.Add(ident, reader.ReadBytes((int)stream.Length-DDSHandler.cHeaderSize));
                     }
                 }
             }
