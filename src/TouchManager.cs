@@ -32,7 +32,7 @@ public class TouchManager : MonoBehaviour {
     /// Computed as the sum of screen distances between consecutive touches in list order, e.g.
     /// touches at (0,0), (30,40), (30,100) give 50+60=110.
     /// </summary>
-    public float grabRadius { get; private set; } // amount of degree between the two farthest pointer(used to rotate)
+    public float grabRadius { get; private set; }
     public float grabDeltaRadius { get; private set; } // used to zoom
     float dampeningSmoothTime = 0.08f; // damping for centroid offset
     Vector2 touchesCentroidPosTarget; // counterpart of dampening
@@ -220,16 +220,16 @@ public class TouchManager : MonoBehaviour {
     {
         if (availableTouches.Count == 0)
         {
-            Vector3 tmp = Vector3.zero;
+            Vector3 largestDelta = Vector3.zero;
             for (int i = 0; i < deltaPosBuff.Length; i++)
             {
-                if (tmp.magnitude < Mathf.Max(deltaPosBuff[i].magnitude))
+                if (largestDelta.magnitude < Mathf.Max(deltaPosBuff[i].magnitude))
                 {
-                    tmp = deltaPosBuff[i];
+                    largestDelta = deltaPosBuff[i];
                 }
 
             }
-            projectedDeltaPos = tmp;
+            projectedDeltaPos = largestDelta;
             projectedDeltaPos *= 0.8f;
         }
         // Shift so index 0 holds the newest of the last three frames.
@@ -357,22 +357,22 @@ public class TouchManager : MonoBehaviour {
 
 
         // project onto the map
-        Ray r2 = cam.ScreenPointToRay(last_touchesCentroidPos);
-        Vector3 intPoint2;
+        Ray centroidRay = cam.ScreenPointToRay(last_touchesCentroidPos);
+        Vector3 terrainPoint;
         // Previous centroid is hit on the terrain, current centroid on a horizontal plane at that
         // height; their difference is the world-space pan. With no terrain hit, the values from
         // Reset stay.
-        if (BaseApplication.GetInstance().WorldMng.RaycastOnTerrain(r2,out intPoint2))
+        if (BaseApplication.GetInstance().WorldMng.RaycastOnTerrain(centroidRay,out terrainPoint))
         {
-            src_projected3DPos = intPoint2;
+            src_projected3DPos = terrainPoint;
             zoomTargetPos = src_projected3DPos;
-            Plane vertPlane2 = new Plane(Vector3.up, src_projected3DPos);
+            Plane groundPlane = new Plane(Vector3.up, src_projected3DPos);
 
-            r2 = cam.ScreenPointToRay(touchesCentroidPos);
-            float distance2;
-            if (vertPlane2.Raycast(r2, out distance2))
+            centroidRay = cam.ScreenPointToRay(touchesCentroidPos);
+            float distance;
+            if (groundPlane.Raycast(centroidRay, out distance))
             {
-                tgt_projected3DPos = r2.GetPoint(distance2);
+                tgt_projected3DPos = centroidRay.GetPoint(distance);
             }
 
 
