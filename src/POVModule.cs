@@ -22,8 +22,8 @@ public class POVModule : MonoBehaviour, IModule
 
         // The pov folder sits beside the working directory, in its parent, so the saved file
         // depends on where the process was started.
-        DirectoryInfo parentFile = Directory.GetParent(Directory.GetCurrentDirectory());
-        filepath = Path.Combine(parentFile.FullName, "pov");
+        DirectoryInfo parentDir = Directory.GetParent(Directory.GetCurrentDirectory());
+        filepath = Path.Combine(parentDir.FullName, "pov");
 
         Directory.CreateDirectory(filepath);
 
@@ -141,8 +141,8 @@ public class POVModule : MonoBehaviour, IModule
     /// Sets new camera vector for URL.
     /// </summary>
     /// <param name="url"></param>
-    /// <param name="newGpsCoords"></param>
-    public void OverrideAndSavePosForURL(string url, Vector3 newGpsCoords)
+    /// <param name="newCamPos"></param>
+    public void OverrideAndSavePosForURL(string url, Vector3 newCamPos)
     {
         // A null or empty URL is stored under "/", so the root page and a missing URL share one
         // entry.
@@ -153,11 +153,11 @@ public class POVModule : MonoBehaviour, IModule
 
         if (camPositionsOverides.ContainsKey(url))
         {
-            camPositionsOverides[url] = newGpsCoords;
+            camPositionsOverides[url] = newCamPos;
         }
         else
         {
-            camPositionsOverides.Add(url, newGpsCoords);
+            camPositionsOverides.Add(url, newCamPos);
         }
 
         WriteCamPosOverrides();
