@@ -112,25 +112,25 @@ public class WorldManager_Test : MonoBehaviour, IWorldManager, ICoordinatesSyste
 	/// <summary>
 	/// Undoes GPSToWorld on x and z: world (1,0,1) gives (660329, 0, 6448994).
 	/// </summary>
-	public Vector3 WorldToGPS(Vector3 pGPSCoord)
+	public Vector3 WorldToGPS(Vector3 pWorldCoord)
 	{
-		pGPSCoord /= Scale;
-		pGPSCoord.x += Offset.x;
-		pGPSCoord.y = 0f;
-		pGPSCoord.z += Offset.y;
-		return pGPSCoord;
+		pWorldCoord /= Scale;
+		pWorldCoord.x += Offset.x;
+		pWorldCoord.y = 0f;
+		pWorldCoord.z += Offset.y;
+		return pWorldCoord;
 	}
 
-	public Vector3[] WorldToGPS(Vector3[] pGPSCoord)
+	public Vector3[] WorldToGPS(Vector3[] pWorldCoord)
 	{
-		Vector3[] world = new Vector3[pGPSCoord.Length];
+		Vector3[] gps = new Vector3[pWorldCoord.Length];
 
-		for (int i = 0; i < world.Length; i++)
+		for (int i = 0; i < gps.Length; i++)
 		{
-			world[i] = WorldToGPS(pGPSCoord[i]);
+			gps[i] = WorldToGPS(pWorldCoord[i]);
 		}
 
-		return world;
+		return gps;
 	}
 
 	public bool RaycastOnTerrain(Ray pRay, out Vector3 collisionPoint)
@@ -158,12 +158,11 @@ public class WorldManager_Test : MonoBehaviour, IWorldManager, ICoordinatesSyste
 	{
 		switch (pMode)
 		{
-			// The inline labels say hide for 0 yet 0 activates the plane; go by the SetActive
-			// calls. Unlisted modes are ignored. mPlane is null until Setup has run.
-			case 0://Cacher mnt
+			// Unlisted modes are ignored. mPlane is null until Setup has run.
+			case 0://Afficher mnt
 				mPlane.SetActive(true);
 				break;
-			case 1://Afficher mnt
+			case 1://Cacher mnt
 				mPlane.SetActive(false);
 				break;
 			case 2: //Couleur blanche
@@ -219,7 +218,7 @@ public class WorldManager_Test : MonoBehaviour, IWorldManager, ICoordinatesSyste
 		return new List<string>();
 	}
 
-	public void RefreshZoneBuffer(int[] pDataBuffer, float[] pHeadersBuffer)
+	public void RefreshZoneBuffer(int[] pHeaderBuffer, float[] pDataBuffer)
 	{
     }
 
