@@ -278,7 +278,6 @@ public class CameraManager : MonoBehaviour
         if (lAreaLimitsList.Count > 0 && lAreaLimitsList[0].Count > 4)
         {
             Vector3 lCamMapCenter = CamCenterOnMap();
-            Vector3 cameraDir = (transform.position - lCamMapCenter).normalized;
             {
                 if (!InsideShape(lCamMapCenter, lAreaLimitsList))
                 {
