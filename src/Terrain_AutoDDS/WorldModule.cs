@@ -104,14 +104,14 @@ namespace Terrain_AutoDDS{
 		{
 			TerrainBoundaries tb=new TerrainBoundaries();
 			
-			string line ;
+			string content ;
 			string[] tokens;
 			try
 			{
 				using(StreamReader sr = new StreamReader(fpath))
 				{
-					line = sr.ReadToEnd();
-					string[] lines = line.Split('\n');
+					content = sr.ReadToEnd();
+					string[] lines = content.Split('\n');
 					for(int i=0; i<lines.Length; i++)
 					{
 						// Each line is read as key=value. Unknown keys are ignored. A value that
