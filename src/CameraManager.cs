@@ -6,7 +6,7 @@ using UnityEngine;
 public class CameraManager : MonoBehaviour 
 {
     //props
-    private new Camera          cam;
+    private Camera              cam;
     public float                minAltitudeAboveTerrain = 10.0f;
     public float                maxAltitude = 100.0f;
 
