@@ -6,7 +6,7 @@ using UnityEngine;
 public class CameraManager : MonoBehaviour 
 {
     //props
-    private new Camera          cam;
+    private Camera              cam;
     public float                minAltitudeAboveTerrain = 10.0f;
     public float                maxAltitude = 100.0f;
 
@@ -278,7 +278,6 @@ public class CameraManager : MonoBehaviour
         if (lAreaLimitsList.Count > 0 && lAreaLimitsList[0].Count > 4)
         {
             Vector3 lCamMapCenter = CamCenterOnMap();
-            Vector3 cameraDir = (transform.position - lCamMapCenter).normalized;
             {
                 if (!InsideShape(lCamMapCenter, lAreaLimitsList))
                 {
