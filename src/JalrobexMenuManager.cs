@@ -135,26 +135,26 @@ public class JalrobexMenuManager : MenuManager
         lImg.sprite = lStyle.GetSprite("back-icon", true);
         lImg.color = lStyle.GetColor("back-color", true);
 
-        bool lIsChange = false;
-        bool lIsChange2 = false;
-        DataNode lNodePratEte = DataManager.GetInstance().GetNode("pratiquer_hiver");
-        DataNode lNodeSejoEte = DataManager.GetInstance().GetNode("sejourner_hiver");
+        bool lPratNameSet = false;
+        bool lSejNameSet = false;
+        DataNode lNodePratHiv = DataManager.GetInstance().GetNode("pratiquer_hiver");
+        DataNode lNodeSejoHiv = DataManager.GetInstance().GetNode("sejourner_hiver");
         TabControl lTabCtrl = tabs.GetComponent<TabControl>();
-        if (lNodePratEte != null)
+        if (lNodePratHiv != null)
         {
-            lTabCtrl.pratButton.GetComponentInChildren<Text>().text = lNodePratEte.Name;
-            lIsChange = true;
+            lTabCtrl.pratButton.GetComponentInChildren<Text>().text = lNodePratHiv.Name;
+            lPratNameSet = true;
         }
-        if (lNodeSejoEte != null)
+        if (lNodeSejoHiv != null)
         {
-            lTabCtrl.sejButton.GetComponentInChildren<Text>().text = lNodeSejoEte.Name;
-            lIsChange2 = true;
+            lTabCtrl.sejButton.GetComponentInChildren<Text>().text = lNodeSejoHiv.Name;
+            lSejNameSet = true;
         }
 
         //Suppression automatique des onglets si un seul choix pour la saison
-        if ((lNodePratEte != null && lNodePratEte.Children.Count == 0) || lNodePratEte == null)
+        if ((lNodePratHiv != null && lNodePratHiv.Children.Count == 0) || lNodePratHiv == null)
         {
-            if ((lNodeSejoEte != null && lNodeSejoEte.Children.Count == 0) || lNodeSejoEte == null)
+            if ((lNodeSejoHiv != null && lNodeSejoHiv.Children.Count == 0) || lNodeSejoHiv == null)
             {
                 Season.saison = SeasonEnum.SUMMER;
                 BaseApplication.GetInstance().WorldMng.SetMode(2);
@@ -162,26 +162,26 @@ public class JalrobexMenuManager : MenuManager
             }
         }
 
-        DataNode lNodePratHiv = DataManager.GetInstance().GetNode("pratiquer_ete");
-        DataNode lNodeSejoHiv = DataManager.GetInstance().GetNode("sejourner_ete");
-        if (lNodePratHiv != null && lNodePratHiv.Children.Count == 0 && lNodeSejoHiv != null && lNodeSejoHiv.Children.Count == 0)
+        DataNode lNodePratEte = DataManager.GetInstance().GetNode("pratiquer_ete");
+        DataNode lNodeSejoEte = DataManager.GetInstance().GetNode("sejourner_ete");
+        if (lNodePratEte != null && lNodePratEte.Children.Count == 0 && lNodeSejoEte != null && lNodeSejoEte.Children.Count == 0)
         {
             Season.saison = SeasonEnum.WINTER;
             BaseApplication.GetInstance().WorldMng.SetMode(3);
             Destroy(SeasonToggl.gameObject);
         }
-        else if ((lNodeSejoHiv != null && lNodeSejoHiv.Children.Count == 0) || lNodeSejoHiv == null)
+        else if ((lNodeSejoEte != null && lNodeSejoEte.Children.Count == 0) || lNodeSejoEte == null)
         {
             lTabCtrl.gameObject.SetActive(false);
         }
 
-        if (!lIsChange && lNodePratHiv != null)
+        if (!lPratNameSet && lNodePratEte != null)
         {
-            lTabCtrl.pratButton.GetComponentInChildren<Text>().text = lNodePratHiv.Name;
+            lTabCtrl.pratButton.GetComponentInChildren<Text>().text = lNodePratEte.Name;
         }
-        if (!lIsChange2 && lNodeSejoHiv != null)
+        if (!lSejNameSet && lNodeSejoEte != null)
         {
-            lTabCtrl.sejButton.GetComponentInChildren<Text>().text = lNodeSejoHiv.Name;
+            lTabCtrl.sejButton.GetComponentInChildren<Text>().text = lNodeSejoEte.Name;
         }
 
 
@@ -260,12 +260,12 @@ public class JalrobexMenuManager : MenuManager
         // The previous panel choice is kept so the sejourner menus are closed only on the
         // transition from the sejourner panel to the pratiquer panel, not on every pratiquer
         // navigation.
-        bool lsave = mIsSejournerLastSelected;
+        bool lWasSejournerSelected = mIsSejournerLastSelected;
 
         mIsSejournerLastSelected = url.StartsWith("/ete/sejourner") || url.StartsWith("/hiver/sejourner");
 
         //Clear sejourner breadcrumb when we exit to pratique UI
-        if (lsave != mIsSejournerLastSelected && !mIsSejournerLastSelected)
+        if (lWasSejournerSelected != mIsSejournerLastSelected && !mIsSejournerLastSelected)
         {
             for (int lj = 0; lj < currentsSejournerMenu.Count; lj++)
             {
@@ -337,14 +337,14 @@ public class JalrobexMenuManager : MenuManager
                         // Collects the nodes named by each url segment of both the target url and
                         // the url shown in the other panel; open menus whose data is not among
                         // them are closed, so menus along either path stay open.
-                        List<DataNode> lIsValid = new List<DataNode>();
+                        List<DataNode> lValidNodes = new List<DataNode>();
                         string[] lSplittedUrl = url.Split('/');
                         for (int i = 0; i < lSplittedUrl.Length; ++i)
                         {
                             DataNode lTempNode = DataManager.GetInstance().GetNode(lSplittedUrl[i]);
                             if (lNode != null)
                             {
-                                lIsValid.Add(lTempNode);
+                                lValidNodes.Add(lTempNode);
                             }
                         }
 
@@ -354,14 +354,14 @@ public class JalrobexMenuManager : MenuManager
                             DataNode lTempNode = DataManager.GetInstance().GetNode(lSplittedUrl[i]);
                             if (lNode != null)
                             {
-                                lIsValid.Add(lTempNode);
+                                lValidNodes.Add(lTempNode);
                             }
                         }
 
                         List<IMenu> lToClose = new List<IMenu>();
                         for (int lj = 0; lj < currentsSejournerMenu.Count; lj++)
                         {
-                            if (!lIsValid.Contains(currentsSejournerMenu[lj].CurrentData))
+                            if (!lValidNodes.Contains(currentsSejournerMenu[lj].CurrentData))
                             {
                                 lToClose.Add(currentsSejournerMenu[lj]);
                             }
@@ -378,12 +378,12 @@ public class JalrobexMenuManager : MenuManager
                         // freshly instantiated object is destroyed instead of opening a duplicate.
                         bool lAlreadyCreated = false;
                         IMenu lImenu = null;
-                        for (int i2 = 0; i2 < currentsSejournerMenu.Count; i2++)
+                        for (int i = 0; i < currentsSejournerMenu.Count; i++)
                         {
-                            if (currentsSejournerMenu[i2].CurrentData == lNode)
+                            if (currentsSejournerMenu[i].CurrentData == lNode)
                             {
                                 lAlreadyCreated = true;
-                                lImenu = currentsSejournerMenu[i2];
+                                lImenu = currentsSejournerMenu[i];
                             }
                         }
 
@@ -429,9 +429,9 @@ public class JalrobexMenuManager : MenuManager
                     if (lNodeParent != null)
                     {
                         bool lAlreadyCreated = false;
-                        for (int i2 = 0; i2 < currentsSejournerMenu.Count; i2++)
+                        for (int i = 0; i < currentsSejournerMenu.Count; i++)
                         {
-                            lAlreadyCreated |= currentsSejournerMenu[i2].CurrentData == lNodeParent;
+                            lAlreadyCreated |= currentsSejournerMenu[i].CurrentData == lNodeParent;
                         }
                         if (!lAlreadyCreated)
                         {
@@ -483,14 +483,14 @@ public class JalrobexMenuManager : MenuManager
                         CurrentUrl = url;
                         UdpateBreadcrumb(false);
 
-                        List<DataNode> lIsValid = new List<DataNode>();
+                        List<DataNode> lValidNodes = new List<DataNode>();
                         string[] lSplittedUrl = url.Split('/');
                         for (int i = 0; i < lSplittedUrl.Length; ++i)
                         {
                             DataNode lTempNode = DataManager.GetInstance().GetNode(lSplittedUrl[i]);
                             if (lNode != null)
                             {
-                                lIsValid.Add(lTempNode);
+                                lValidNodes.Add(lTempNode);
                             }
                         }
 
@@ -502,14 +502,14 @@ public class JalrobexMenuManager : MenuManager
                             DataNode lTempNode = DataManager.GetInstance().GetNode(lSplittedUrl[i]);
                             if (lNode != null)
                             {
-                                lIsValid.Add(lTempNode);
+                                lValidNodes.Add(lTempNode);
                             }
                         }
 
                         List<IMenu> lToClose = new List<IMenu>();
                         for (int i = 0; i < currentsMenu.Count; i++)
                         {
-                            if (!lIsValid.Contains(currentsMenu[i].CurrentData))
+                            if (!lValidNodes.Contains(currentsMenu[i].CurrentData))
                             {
                                 lToClose.Add(currentsMenu[i]);
                             }
@@ -573,9 +573,9 @@ public class JalrobexMenuManager : MenuManager
                     if (lNodeParent != null)
                     {
                         bool lAlreadyCreated = false;
-                        for (int i2 = 0; i2 < currentsMenu.Count; i2++)
+                        for (int i = 0; i < currentsMenu.Count; i++)
                         {
-                            lAlreadyCreated |= currentsMenu[i2].CurrentData == lNodeParent;
+                            lAlreadyCreated |= currentsMenu[i].CurrentData == lNodeParent;
                         }
                         if (!lAlreadyCreated)
                         {
@@ -706,20 +706,20 @@ public class JalrobexMenuManager : MenuManager
     /// </summary>
     private void UdpateBreadcrumb(bool isSejourner = false)
     {
-        string[] arr = CurrentUrl.Split('/');
+        string[] lSegments = CurrentUrl.Split('/');
         if (isSejourner)
         {
-            arr = SejournerURL.Split('/');
+            lSegments = SejournerURL.Split('/');
         }
 
-        // arr[0] is the empty text before the leading "/", so url starts as "/" and grows one
+        // lSegments[0] is the empty text before the leading "/", so url starts as "/" and grows one
         // segment at a time: "/ete/", "/ete/a/", ... Each prefix is looked up as a breadcrumb
         // node.
-        string url = arr[0] + '/';
+        string url = lSegments[0] + '/';
         List<DataNode> lBreadCrumbs = new List<DataNode>();
-        for (int i = 1; i < arr.Length; ++i)
+        for (int i = 1; i < lSegments.Length; ++i)
         {
-            url += arr[i] + '/';
+            url += lSegments[i] + '/';
             DataNode tmpNode = GetBreadcrumbNode(url);
             if (tmpNode != null)
                 lBreadCrumbs.Add(tmpNode);
@@ -921,23 +921,23 @@ public class JalrobexMenuManager : MenuManager
         // Builds the parent url by dropping the last segment. Example: "/ete/pratiquer_ete/a/"
         // becomes "/ete/pratiquer_ete/". A url that would leave only the season root ("/ete",
         // "/hiver"), one segment, or no trailing "/" leads home to "/".
-        string n = (string)url.Clone();
-        if (n.EndsWith("/") && n.Length > 1)
+        string lPath = (string)url.Clone();
+        if (lPath.EndsWith("/") && lPath.Length > 1)
         {
-            n = n.Remove(n.Length - 1);
+            lPath = lPath.Remove(lPath.Length - 1);
         }
         else
         {
             url = "";
         }
-        if (n.Length > 1)
+        if (lPath.Length > 1)
         {
-            string[] temp;
-            temp = n.Remove(0, 1).Split('/');
-            if (temp.Length > 1)
+            string[] lSegments;
+            lSegments = lPath.Remove(0, 1).Split('/');
+            if (lSegments.Length > 1)
             {
-                Array.Resize(ref temp, temp.Length - 1);
-                url = "/" + String.Join("/", temp);
+                Array.Resize(ref lSegments, lSegments.Length - 1);
+                url = "/" + String.Join("/", lSegments);
             }
             else
             {
@@ -983,8 +983,8 @@ public class JalrobexMenuManager : MenuManager
 
             CurrentUrl = url;
             SejournerURL = "";
-            TabPanelController[] tabs = GetComponentsInChildren<TabPanelController>();
-            foreach (TabPanelController tabPanel in tabs)
+            TabPanelController[] lTabPanels = GetComponentsInChildren<TabPanelController>();
+            foreach (TabPanelController tabPanel in lTabPanels)
             {
                 tabPanel.currentUrl = tabPanel.defaultUrl;
             }
@@ -998,7 +998,7 @@ public class JalrobexMenuManager : MenuManager
                 CameraManager lCamMng = BaseApplication.GetInstance().CameraMgr;
                 // The camera aims at an altitude halfway between the minimum above terrain and the
                 // maximum. Example: 100 and 500 give 100 + 400 / 2 = 300.
-                float lRotation = lCamMng.minAltitudeAboveTerrain + (lCamMng.maxAltitude - lCamMng.minAltitudeAboveTerrain) / 2;
+                float lAltitude = lCamMng.minAltitudeAboveTerrain + (lCamMng.maxAltitude - lCamMng.minAltitudeAboveTerrain) / 2;
                 POVModule lPOV;
                 BaseApplication.GetModule(out lPOV);
 
@@ -1012,7 +1012,7 @@ public class JalrobexMenuManager : MenuManager
                 }
                 else
                 {
-                    lPosition = lCamMng.CenteringCoordsOn(pOI.WorldCoordinates, lRotation);
+                    lPosition = lCamMng.CenteringCoordsOn(pOI.WorldCoordinates, lAltitude);
                 }
                 lCamMng.GoTo(lPosition, true);
             }
