@@ -12,7 +12,7 @@ using UnityEngine.UI;
 /// </remarks>
 public class SimpleListMenu : MonoBehaviour, IMenu
 {
-	protected const int itemHeight = 60;
+	protected const int cMinutesPerHour = 60;
     /// <summary>
     /// Group labels for "duree" packing, in ascending order; the bucket bounds in SortAndPack
     /// depend on this order.
@@ -41,7 +41,7 @@ public class SimpleListMenu : MonoBehaviour, IMenu
 
     public void Init(DataNode pDesc,Transform pParent)
     {
-        DataNode pOldNode;
+        DataNode lOldNode;
 
         // Re-init with the same node only refreshes the 3D display, without rebuilding the items.
         if(pDesc == CurrentData)
@@ -74,7 +74,7 @@ public class SimpleListMenu : MonoBehaviour, IMenu
 		}
 		else
 		{
-			pOldNode = CurrentData;
+			lOldNode = CurrentData;
 		}
 
         
@@ -112,7 +112,7 @@ public class SimpleListMenu : MonoBehaviour, IMenu
             else
             {
                 // The third argument is true when the shown node differs from the previous one.
-                BaseApplication.GetInstance().Disp3D.ShowData(pDesc,true,pOldNode != CurrentData);
+                BaseApplication.GetInstance().Disp3D.ShowData(pDesc,true,lOldNode != CurrentData);
             }
     }
 
@@ -230,18 +230,18 @@ public class SimpleListMenu : MonoBehaviour, IMenu
                     {
                         if ( lCpy[i].ContentNode[lKey] != null)
                         {
-                            bool lf = false;
+                            bool lFound = false;
                             foreach ( var lKvp in lEnumTypeDict)
                             {
                                 if ( lCpy[i].ContentNode[lKey].Value == lKvp.Value)
                                 {
-                                    lf = true;
+                                    lFound = true;
                                     lReturn[lKvp.Key].Add(lCpy[i]);
                                     break;
                                 }
                             }
 
-                            if ( !lf)
+                            if ( !lFound)
                             {
                                 lReturn["nopack"].Add(lCpy[i]);
                             }
@@ -337,7 +337,7 @@ public class SimpleListMenu : MonoBehaviour, IMenu
 
     /// <summary>
     /// Parses an integer, "XhY" text or a "N jour" count; anything else gives 0. Hours are
-    /// multiplied by itemHeight (60), e.g. "2h30" gives 150 and "3 jours" gives 4320.
+    /// multiplied by cMinutesPerHour (60), e.g. "2h30" gives 150 and "3 jours" gives 4320.
     /// </summary>
     int ConvertDurationInMinutes(string pValue)
     {
@@ -354,7 +354,7 @@ public class SimpleListMenu : MonoBehaviour, IMenu
                 {
                     if (int.TryParse(lH[0], out lCount))
                     {
-                        lReturn += lCount * itemHeight;
+                        lReturn += lCount * cMinutesPerHour;
                     }
                     if (int.TryParse(lH[1], out lCount))
                     {
@@ -366,7 +366,7 @@ public class SimpleListMenu : MonoBehaviour, IMenu
             {
                 if (int.TryParse(Regex.Match(pValue, @"\d+").Value,out lCount))
                 {
-                    lReturn += lCount * 24 * itemHeight;
+                    lReturn += lCount * 24 * cMinutesPerHour;
                 }
             }
         }
