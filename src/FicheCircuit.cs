@@ -83,10 +83,10 @@ public class FicheCircuit : MonoBehaviour, IMenu
         JSONNode balisageData = CurrentData.ContentNode["balisage"];
         if (balisageData != null && balisageData.Count != 0)
         {
-            string lTitle = (string)balisageData["title"];
-            Sprite lIcon = MediaManager.GetInstance().GetSprite((string)balisageData["icon"]);
+            string lTitle = balisageData["title"];
+            Sprite lIcon = MediaManager.GetInstance().GetSprite(balisageData["icon"]);
             Sprite lSprite = CurrentData.Behaviour.MainStyle.GetSprite("type_balisage", true);
-            string lStyleColor = (string)balisageData["color"];
+            string lStyleColor = balisageData["color"];
             Color lBalisageColor = Color.white;
             // A value containing "(" is read as a literal RGBA string. Any other value names a
             // style, which may also replace the sprite. An unknown style name, or no color at all,
@@ -123,7 +123,7 @@ public class FicheCircuit : MonoBehaviour, IMenu
             Sprite lSprite = CurrentData.Behaviour.MainStyle.GetSprite("notation_icon", true);
             Sprite lSpriteMask = CurrentData.Behaviour.MainStyle.GetSprite("notation_icon_off", true);
 
-            string lText = (string)difficultyData["text"];
+            string lText = difficultyData["text"];
             int lValue = difficultyData["value"].AsInt;
             // When max_value is absent, difficulty is shown on a scale of 4.
             int lMaxValue = 4;
@@ -169,7 +169,7 @@ public class FicheCircuit : MonoBehaviour, IMenu
             lDefaultTypo.gameObject.SetActive(false);
         }
 
-        ImageAndTextBloc customTypo1 = lFirstLine.Find("TypeCyclo_ImageAndTextEntry").GetComponent<ImageAndTextBloc>();
+        ImageAndTextBloc lTypeCyclo = lFirstLine.Find("TypeCyclo_ImageAndTextEntry").GetComponent<ImageAndTextBloc>();
         if (CurrentData.ContentNode["type_velo"] != null)
         {
             Sprite lSprite = null;
@@ -187,11 +187,11 @@ public class FicheCircuit : MonoBehaviour, IMenu
                     lSprite = defaultTypo.GetSprite("type_velo_cyclo", true);
                     break;
             }
-            customTypo1.SetInfos(lSprite, lText);
+            lTypeCyclo.SetInfos(lSprite, lText);
         }
         else
         {
-            customTypo1.gameObject.SetActive(false);
+            lTypeCyclo.gameObject.SetActive(false);
         }
 
         // A type_info style takes over the bike-type entry, reactivating it even if type_velo was
@@ -206,8 +206,8 @@ public class FicheCircuit : MonoBehaviour, IMenu
                 Color lColor = Color.white;
                 if (lStyle.InfoExist("icon-color"))
                     lColor = lStyle.GetColor("icon-color", true);
-                customTypo1.SetInfos(lSprite, lText, lColor);
-                customTypo1.gameObject.SetActive(true);
+                lTypeCyclo.SetInfos(lSprite, lText, lColor);
+                lTypeCyclo.gameObject.SetActive(true);
             }
         }
 
@@ -240,14 +240,14 @@ public class FicheCircuit : MonoBehaviour, IMenu
         }
         string lDistanceUnit = "km";
         string lDureeString = lData.ContentNode["duree_chaine"].Value;
-        string lDout = lData.ContentNode["denivele"].Value + "m";
+        string lDenivele = lData.ContentNode["denivele"].Value + "m";
         // Without a stored climb, it is taken from the track's altitude range. For example, max
         // 812.6 and min 301.2 give 511, so "511m" is shown.
         if (string.IsNullOrEmpty(lData.ContentNode["denivele"].Value) && pData.MapObject != null && pData.MapObject is Track)
         {
-            lDout = ((Mathf.RoundToInt(((pData.MapObject as Track).maxAltitude - (pData.MapObject as Track).minAltitude))).ToString()) + "m";
+            lDenivele = ((Mathf.RoundToInt(((pData.MapObject as Track).maxAltitude - (pData.MapObject as Track).minAltitude))).ToString()) + "m";
         }
-        lInfosBloc.SetInfos(lDistance, lDistanceUnit, lDureeString, lDout);
+        lInfosBloc.SetInfos(lDistance, lDistanceUnit, lDureeString, lDenivele);
 
         if(lData.Behaviour.MainStyle.InfoExist("bloc_color"))
         {
@@ -336,7 +336,7 @@ public class FicheCircuit : MonoBehaviour, IMenu
             Debug.LogError("No prefab for : " + pNode.Behaviour.MenuItemTemplate);
             return null;
         }
-        GameObject lGO = Instantiate(lItemTemplate) as GameObject;
+        GameObject lGO = Instantiate(lItemTemplate);
         IMenu lItem = lGO.GetComponent<IMenu>();
         if (lGO.GetComponent<Button>() != null)
             lGO.GetComponent<Button>().onClick.AddListener(() => { OnItemClick(lItem); });
