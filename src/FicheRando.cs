@@ -88,13 +88,13 @@ public class FicheRando : MonoBehaviour, IMenu
             string text = "";
             if (balisageInfos["title"] != null)
             {
-                text = (string)balisageInfos["title"];
+                text = balisageInfos["title"];
             }
 
             Sprite icon = null;
             if (balisageInfos["icon"] != null)
             {
-                icon = MediaManager.GetInstance().GetSprite((string)balisageInfos["icon"]);
+                icon = MediaManager.GetInstance().GetSprite(balisageInfos["icon"]);
             }
 
             Sprite rond = CurrentData.Behaviour.MainStyle.GetSprite("type_balisage", true);
@@ -102,7 +102,7 @@ public class FicheRando : MonoBehaviour, IMenu
 
             if (balisageInfos["color"] != null)
             {
-                string colStr = (string)balisageInfos["color"];
+                string colStr = balisageInfos["color"];
                 // A colour string containing "(" is parsed as a literal colour; anything else is
                 // taken as a style name, which can also replace the default disc sprite.
                 if (colStr.Contains("("))
@@ -147,7 +147,7 @@ public class FicheRando : MonoBehaviour, IMenu
         {
             Sprite notationIcon = CurrentData.Behaviour.MainStyle.GetSprite("notation_icon", true);
             Sprite notationOff = CurrentData.Behaviour.MainStyle.GetSprite("notation_icon_off", true);
-            string text = (string) difficultyInfos["text"];
+            string text = difficultyInfos["text"];
             int notation = difficultyInfos["value"].AsInt;
             // When "max_value" is absent, the difficulty scale has four steps.
             int maxNotation = 4;
@@ -365,7 +365,7 @@ public class FicheRando : MonoBehaviour, IMenu
         // Labels are keyed by their text, so two labels resolving to the same text are shown once.
         for (int i=0;i<labels.Count;i++)
         {
-            Style labelSt = Style.GetStyle((string)labels[i]);
+            Style labelSt = Style.GetStyle(labels[i]);
             
             if (labelSt != null && labelSt.InfoExist("icon") && labelSt.InfoExist("text"))
             {
