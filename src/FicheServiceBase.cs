@@ -107,10 +107,10 @@ public class FicheServiceBase : MonoBehaviour, IMenu
             {
                 // A label may be an object with a "ref" name or a plain style name; the "ref"
                 // lookup is tried first.
-                Style labelSt = labels[i]["ref"] != null ? Style.GetStyle((string)labels[i]["ref"]) : null;
+                Style labelSt = labels[i]["ref"] != null ? Style.GetStyle(labels[i]["ref"]) : null;
                 if (labelSt == null)
                 {
-                    labelSt = Style.GetStyle((string)labels[i]);
+                    labelSt = Style.GetStyle(labels[i]);
                 }
                 if (labelSt != null)
                 {
@@ -295,14 +295,14 @@ public class FicheServiceBase : MonoBehaviour, IMenu
 
     private void SetTitleAndTextBloc(string pJSonTag, string pObjPath, string pTitle)
     {
-        TitleAndTextBloc horaireBloc = transform.Find(pObjPath).GetComponent<TitleAndTextBloc>();
+        TitleAndTextBloc textBloc = transform.Find(pObjPath).GetComponent<TitleAndTextBloc>();
         if (CurrentData.ContentNode[pJSonTag] != null && !string.IsNullOrEmpty(CurrentData.ContentNode[pJSonTag].Value))
         {
-            horaireBloc.SetInfos(pTitle, CurrentData.ContentNode[pJSonTag].Value);
+            textBloc.SetInfos(pTitle, CurrentData.ContentNode[pJSonTag].Value);
         }
         else
         {
-            horaireBloc.gameObject.SetActive(false);
+            textBloc.gameObject.SetActive(false);
         }
     }
 
@@ -400,11 +400,11 @@ public class FicheServiceBase : MonoBehaviour, IMenu
         RectTr.offsetMin = Vector2.zero;
         RectTr.offsetMax = Vector2.zero;
 
-        // Once the slide-in ends, the map object is switched to mode 1, and it is reset to mode 0
+        // Once the slide-in ends, the map object is switched to SELECTED, and it is reset to NORMAL
         // when the sheet closes.
         if (CurrentData.MapObject != null)
         {
-            CurrentData.MapObject.SetMode(1);
+            CurrentData.MapObject.SetMode(MapObject.eMODE.SELECTED);
         }
     }
 
@@ -424,7 +424,7 @@ public class FicheServiceBase : MonoBehaviour, IMenu
 
         if (CurrentData.MapObject != null)
         {
-            CurrentData.MapObject.SetMode(0);
+            CurrentData.MapObject.SetMode(MapObject.eMODE.NORMAL);
         }
 
         if (gameObject != null)
