@@ -3,13 +3,13 @@ using UnityEngine.UI;
 
 public class DifficultyBloc : MonoBehaviour
 {
-    private const string cBalisagePrefab = "DifficultyBloc";
+    private const string cDifficultyBlocPrefab = "DifficultyBloc";
     private RectTransform mItemsParent;
     private Text mText;
 
     public static DifficultyBloc Create()
     {
-        return Utils.CreateObjectWithComponent<DifficultyBloc>(cBalisagePrefab);
+        return Utils.CreateObjectWithComponent<DifficultyBloc>(cDifficultyBlocPrefab);
     }
 
     private void FindAndLinkObjects()
