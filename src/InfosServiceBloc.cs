@@ -32,7 +32,7 @@ public struct ContactInfos
 
 public class InfosServiceBloc : MonoBehaviour
 {
-    private const string cRandoBlocPrefab = "InfosServiceBloc";
+    private const string cInfosServiceBlocPrefab = "InfosServiceBloc";
 
     private RectTransform mColonne1;
     private RectTransform mColonne2;
@@ -51,7 +51,7 @@ public class InfosServiceBloc : MonoBehaviour
 
     public static InfosServiceBloc CreateBloc()
     {
-        return Utils.CreateObjectWithComponent<InfosServiceBloc>(cRandoBlocPrefab);
+        return Utils.CreateObjectWithComponent<InfosServiceBloc>(cInfosServiceBlocPrefab);
     }
 
     private void FindAndLinkObjects()
