@@ -165,29 +165,29 @@ public class SuperPOIMenu : MonoBehaviour
         }
         mRadialDelta = mRadialDelta * Mathf.Deg2Rad;
         Vector2 translation = new Vector2(-97f, 0f);
-        int a = 0;
+        int slot = 0;
         mRadialButtons = new RectTransform[mDataByType.Count+1];
 
         foreach (KeyValuePair<string, List<DataNode>> kv in mDataByType)
         {
-            if (a >= 8)
+            if (slot >= 8)
             {
                 translation = new Vector2(-174f, 0f);
             }
 
-            // Angles run negative in 45 degree steps, so slot a sits at -45*a degrees plus the
+            // Angles run negative in 45 degree steps, so slot sits at -45*slot degrees plus the
             // centring offset.
-            float angle = firstAngle * a + mRadialDelta;
+            float angle = firstAngle * slot + mRadialDelta;
             // The icon is counter-rotated by the button angle so it stays upright while the button
             // itself is rotated.
-            RectTransform btnRT = CreateRadialButton(kv.Key, kv.Value[0].Behaviour.WorldStyle.GetTexture2D("poi",true), kv.Value[0].Behaviour.WorldStyle.GetColor("color", true), -angle * Mathf.Rad2Deg, a);
+            RectTransform btnRT = CreateRadialButton(kv.Key, kv.Value[0].Behaviour.WorldStyle.GetTexture2D("poi",true), kv.Value[0].Behaviour.WorldStyle.GetColor("color", true), -angle * Mathf.Rad2Deg, slot);
 
             // Rotates the offset vector (-97, 0) by the slot angle; e.g. at -90 degrees it becomes
             // (0, 97).
             float x2 = translation.x * Mathf.Cos(angle) - translation.y * Mathf.Sin(angle);
             float y2 = translation.x * Mathf.Sin(angle) + translation.y * Mathf.Cos(angle);
             btnRT.anchoredPosition3D = new Vector3(x2, y2, 0);
-            if (a < 8)
+            if (slot < 8)
             {
                 btnRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 82);
                 btnRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 104);
@@ -197,24 +197,24 @@ public class SuperPOIMenu : MonoBehaviour
                 btnRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 164);
             }
             btnRT.transform.eulerAngles = new Vector3(0, 0, angle * Mathf.Rad2Deg);
-            mRadialButtons[a] = btnRT;
-            a += 1;
+            mRadialButtons[slot] = btnRT;
+            slot += 1;
         }
         // The close button uses radius 177, not the 174 used for the category buttons on the outer
         // ring.
-        if (a >= 8)
+        if (slot >= 8)
         {
             translation = new Vector2(-177f, 0f);
         }
-        float closeAngle = firstAngle * a + mRadialDelta;
+        float closeAngle = firstAngle * slot + mRadialDelta;
         // The close button is named "Fermer"; since that is not a category key, its click takes
         // the closing branch in RadialButtonClicked.
-        RectTransform btnCloseRT = CreateRadialButton("Fermer", Resources.Load<Texture2D>("SuperPOI_Close"), Color.white, -closeAngle * Mathf.Rad2Deg, a, true);
+        RectTransform btnCloseRT = CreateRadialButton("Fermer", Resources.Load<Texture2D>("SuperPOI_Close"), Color.white, -closeAngle * Mathf.Rad2Deg, slot, true);
 
         float xClose = translation.x * Mathf.Cos(closeAngle) - translation.y * Mathf.Sin(closeAngle);
         float yClose = translation.x * Mathf.Sin(closeAngle) + translation.y * Mathf.Cos(closeAngle);
         btnCloseRT.anchoredPosition3D = new Vector3(xClose, yClose, 0);
-        if (a < 8)
+        if (slot < 8)
         {
             btnCloseRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, 82);
             btnCloseRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 104);
@@ -225,7 +225,7 @@ public class SuperPOIMenu : MonoBehaviour
             btnCloseRT.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 164);
         }
         btnCloseRT.transform.eulerAngles = new Vector3(0, 0, closeAngle * Mathf.Rad2Deg);
-        mRadialButtons[a] = btnCloseRT;
+        mRadialButtons[slot] = btnCloseRT;
     }
 
     /// <summary>
@@ -238,54 +238,54 @@ public class SuperPOIMenu : MonoBehaviour
         // Layer 5 is Unity's built-in UI layer.
         btnGo.layer = 5;
         btnGo.transform.parent = mRadialRT;
-        Button vButton = btnGo.AddComponent<Button>();
-        vButton.onClick.AddListener(() => RadialButtonClicked(pName));
-        Image icon = btnGo.AddComponent<Image>();
+        Button button = btnGo.AddComponent<Button>();
+        button.onClick.AddListener(() => RadialButtonClicked(pName));
+        Image background = btnGo.AddComponent<Image>();
         if (pIndex < 8)
         {
-            icon.sprite = Resources.Load<Sprite>("SuperPOI_Button_BgPOI");
+            background.sprite = Resources.Load<Sprite>("SuperPOI_Button_BgPOI");
         }
         else
         {
-            icon.sprite = Resources.Load<Sprite>("SuperPOI_Button_BgPOI_2");
+            background.sprite = Resources.Load<Sprite>("SuperPOI_Button_BgPOI_2");
         }
-        icon.color = pColor;
+        background.color = pColor;
 
-        GameObject go = new GameObject();
-        go.layer = 5;
-        go.transform.parent = btnGo.transform;
-        RawImage rawImg = go.AddComponent<RawImage>();
+        GameObject iconGo = new GameObject();
+        iconGo.layer = 5;
+        iconGo.transform.parent = btnGo.transform;
+        RawImage rawImg = iconGo.AddComponent<RawImage>();
         rawImg.texture = pTexture;
-        RectTransform rawOtherRT = rawImg.rectTransform;
+        RectTransform iconRT = rawImg.rectTransform;
         Vector2 pivot = new Vector2(0.5f, 0.5f);
-        rawOtherRT.pivot = pivot;
-        rawOtherRT.anchorMin = Vector2.zero;
-        rawOtherRT.anchorMax = Vector2.one;
+        iconRT.pivot = pivot;
+        iconRT.anchorMin = Vector2.zero;
+        iconRT.anchorMax = Vector2.one;
 
         if (pIndex < 8)
         {
-            rawOtherRT.offsetMin = new Vector2(11, 17);
-            rawOtherRT.offsetMax = new Vector2(-21, -27);
+            iconRT.offsetMin = new Vector2(11, 17);
+            iconRT.offsetMax = new Vector2(-21, -27);
             if (pClose)
             {
-                rawOtherRT.offsetMin = new Vector2(16+7.5f, 23 + 16.5f);
-                rawOtherRT.offsetMax = new Vector2(-26-7.5f, -23 - 16.5f);
+                iconRT.offsetMin = new Vector2(16+7.5f, 23 + 16.5f);
+                iconRT.offsetMax = new Vector2(-26-7.5f, -23 - 16.5f);
             }
         }
         else
         {
-            rawOtherRT.offsetMin = new Vector2(13, 57);
-            rawOtherRT.offsetMax = new Vector2(-23, -57);
+            iconRT.offsetMin = new Vector2(13, 57);
+            iconRT.offsetMax = new Vector2(-23, -57);
             if (pClose)
             {
-                rawOtherRT.offsetMin = new Vector2(17+8.5f, 46 + 22.5f);
-                rawOtherRT.offsetMax = new Vector2(-27-8.5f, -47 - 22.5f);
+                iconRT.offsetMin = new Vector2(17+8.5f, 46 + 22.5f);
+                iconRT.offsetMax = new Vector2(-27-8.5f, -47 - 22.5f);
             }
         }
         // Nudges the icon 5 units to the left inside its button background.
-        rawOtherRT.anchoredPosition3D = new Vector3(-5, 0, 0);
-        rawOtherRT.localEulerAngles = new Vector3(0, 0, pAngle);
-        return icon.rectTransform;
+        iconRT.anchoredPosition3D = new Vector3(-5, 0, 0);
+        iconRT.localEulerAngles = new Vector3(0, 0, pAngle);
+        return background.rectTransform;
     }
 
 
