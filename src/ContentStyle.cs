@@ -5,7 +5,7 @@ using System;
 using System.IO;
 
 /// <summary>
-/// Applies keys from a Styles.Style onto Unity UI elements, materials and the menu prefabs loaded
+/// Applies keys from a Style onto Unity UI elements, materials and the menu prefabs loaded
 /// from Resources. Each key is applied only when the style defines it, except where noted.
 /// </summary>
 public class ContentStyle
