@@ -153,9 +153,9 @@ public class InfosServiceBloc : MonoBehaviour
     {
         foreach (string payment in pPayments)
         {
-            GameObject obj = new GameObject("payment");
-            obj.transform.SetParent(mPaymentsEntries);
-            Text paymentText = obj.AddComponent<Text>();
+            GameObject line = new GameObject("payment");
+            line.transform.SetParent(mPaymentsEntries);
+            Text paymentText = line.AddComponent<Text>();
             paymentText.text = "● " + payment;
             paymentText.fontSize = 14;
             // Font is loaded from Resources on each entry; the path must exist under a Resources

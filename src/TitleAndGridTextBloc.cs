@@ -38,9 +38,9 @@ public class TitleAndGridTextBloc : MonoBehaviour
     /// </summary>
     public void CreateText(string pText)
     {
-        GameObject obj = new GameObject("Text");
-        obj.transform.SetParent(mGrid);
-        Text txt = obj.AddComponent<Text>();
+        GameObject line = new GameObject("Text");
+        line.transform.SetParent(mGrid);
+        Text txt = line.AddComponent<Text>();
         txt.text = "● " + pText;
         txt.fontSize = 14;
         txt.color = new Color(100f / 255f, 107f / 255f, 116f / 255f);
