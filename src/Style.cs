@@ -55,9 +55,9 @@ public class Style
     {
         List<string> lRes = new List<string>();
 
-        foreach(var lInfos in mInfos.Keys)
+        foreach(var lKey in mInfos.Keys)
         {
-            lRes.Add(lInfos);
+            lRes.Add(lKey);
         }
         return lRes;
     }
