@@ -377,13 +377,13 @@ public class JalrobexMenuManager : MenuManager
                         // If a menu for this node is already open, it is re-initialised and the
                         // freshly instantiated object is destroyed instead of opening a duplicate.
                         bool lAlreadyCreated = false;
-                        IMenu lImenu = null;
+                        IMenu lExistingMenu = null;
                         for (int i = 0; i < currentsSejournerMenu.Count; i++)
                         {
                             if (currentsSejournerMenu[i].CurrentData == lNode)
                             {
                                 lAlreadyCreated = true;
-                                lImenu = currentsSejournerMenu[i];
+                                lExistingMenu = currentsSejournerMenu[i];
                             }
                         }
 
@@ -396,9 +396,9 @@ public class JalrobexMenuManager : MenuManager
                         }
                         else
                         {
-                            lImenu.Init(lNode, scrollDynamicPart_Sejourner.transform);
+                            lExistingMenu.Init(lNode, scrollDynamicPart_Sejourner.transform);
                             Destroy(lGo);
-                            scrollDynamicPart_Sejourner.content = lImenu.RectTr;
+                            scrollDynamicPart_Sejourner.content = lExistingMenu.RectTr;
                         }
                     }
                     else
@@ -521,13 +521,13 @@ public class JalrobexMenuManager : MenuManager
                         }
 
                         bool lAlreadyCreated = false;
-                        IMenu lImenu = null;
+                        IMenu lExistingMenu = null;
                         for (int i = 0; i < currentsMenu.Count; i++)
                         {
                             if (currentsMenu[i].CurrentData == lNode)
                             {
                                 lAlreadyCreated = true;
-                                lImenu = currentsMenu[i];
+                                lExistingMenu = currentsMenu[i];
                             }
                         }
 
@@ -540,9 +540,9 @@ public class JalrobexMenuManager : MenuManager
                         }
                         else
                         {
-                            lImenu.Init(lNode, scrollDynamicPart.transform);
+                            lExistingMenu.Init(lNode, scrollDynamicPart.transform);
                             Destroy(lGo);
-                            scrollDynamicPart.content = lImenu.RectTr;
+                            scrollDynamicPart.content = lExistingMenu.RectTr;
                         }
                     }
                     else
@@ -720,9 +720,9 @@ public class JalrobexMenuManager : MenuManager
         for (int i = 1; i < lSegments.Length; ++i)
         {
             url += lSegments[i] + '/';
-            DataNode tmpNode = GetBreadcrumbNode(url);
-            if (tmpNode != null)
-                lBreadCrumbs.Add(tmpNode);
+            DataNode lCrumbNode = GetBreadcrumbNode(url);
+            if (lCrumbNode != null)
+                lBreadCrumbs.Add(lCrumbNode);
         }
 
         // Crumbs to close are gathered first and removed from the dictionary after the loop,
@@ -751,9 +751,9 @@ public class JalrobexMenuManager : MenuManager
 
             for (int i = 0; i < lBreadCrumbs.Count; ++i)
             {
-                IMenu tmp = CreateBreadcrumb(lBreadCrumbs[i], isSejourner);
-                if (tmp != null)
-                    mBreadcrumbs.Add(lBreadCrumbs[i], tmp);
+                IMenu lCrumb = CreateBreadcrumb(lBreadCrumbs[i], isSejourner);
+                if (lCrumb != null)
+                    mBreadcrumbs.Add(lBreadCrumbs[i], lCrumb);
             }
         }
         else
@@ -778,9 +778,9 @@ public class JalrobexMenuManager : MenuManager
 
             for (int i = 0; i < lBreadCrumbs.Count; ++i)
             {
-                IMenu tmp = CreateBreadcrumb(lBreadCrumbs[i], isSejourner);
-                if (tmp != null)
-                    mBreadcrumbs_Sejourner.Add(lBreadCrumbs[i], tmp);
+                IMenu lCrumb = CreateBreadcrumb(lBreadCrumbs[i], isSejourner);
+                if (lCrumb != null)
+                    mBreadcrumbs_Sejourner.Add(lBreadCrumbs[i], lCrumb);
             }
         }
     }
@@ -990,8 +990,8 @@ public class JalrobexMenuManager : MenuManager
             }
 
             BaseApplication.GetInstance().Disp3D.HideAll();
-            YouAreHerePOI pOI;
-            if (BaseApplication.GetModule(out pOI))
+            YouAreHerePOI lYouAreHere;
+            if (BaseApplication.GetModule(out lYouAreHere))
             {
 
                 Vector3 lPosition;
@@ -1012,7 +1012,7 @@ public class JalrobexMenuManager : MenuManager
                 }
                 else
                 {
-                    lPosition = lCamMng.CenteringCoordsOn(pOI.WorldCoordinates, lAltitude);
+                    lPosition = lCamMng.CenteringCoordsOn(lYouAreHere.WorldCoordinates, lAltitude);
                 }
                 lCamMng.GoTo(lPosition, true);
             }
@@ -1091,19 +1091,19 @@ public class JalrobexMenuManager : MenuManager
         bool lUsed = false;
         for (int i = 0; i < lHits.Length; ++i)
         {
-            PritetroSelectable click = lHits[i].collider.gameObject.GetComponentInChildren<PritetroSelectable>();
-            if (click != null)
+            PritetroSelectable lSelectable = lHits[i].collider.gameObject.GetComponentInChildren<PritetroSelectable>();
+            if (lSelectable != null)
             {
                 // A selectable with its own click handler consumes the click; the rest are
                 // candidates for navigation.
-                if (click.OnSelectableClicked != null)
+                if (lSelectable.OnSelectableClicked != null)
                 {
-                    click.OnSelectableClicked(click.mapObj);
+                    lSelectable.OnSelectableClicked(lSelectable.mapObj);
                     lUsed = true;
                 }
                 else
                 {
-                    lHittedObjects.Add(click.mapObj);
+                    lHittedObjects.Add(lSelectable.mapObj);
                 }
             }
         }
