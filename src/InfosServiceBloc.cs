@@ -32,7 +32,7 @@ public struct ContactInfos
 
 public class InfosServiceBloc : MonoBehaviour
 {
-    private const string cRandoBlocPrefab = "InfosServiceBloc";
+    private const string cInfosServiceBlocPrefab = "InfosServiceBloc";
 
     private RectTransform mColonne1;
     private RectTransform mColonne2;
@@ -51,7 +51,7 @@ public class InfosServiceBloc : MonoBehaviour
 
     public static InfosServiceBloc CreateBloc()
     {
-        return Utils.CreateObjectWithComponent<InfosServiceBloc>(cRandoBlocPrefab);
+        return Utils.CreateObjectWithComponent<InfosServiceBloc>(cInfosServiceBlocPrefab);
     }
 
     private void FindAndLinkObjects()
@@ -153,9 +153,9 @@ public class InfosServiceBloc : MonoBehaviour
     {
         foreach (string payment in pPayments)
         {
-            GameObject obj = new GameObject("payment");
-            obj.transform.SetParent(mPaymentsEntries);
-            Text paymentText = obj.AddComponent<Text>();
+            GameObject line = new GameObject("payment");
+            line.transform.SetParent(mPaymentsEntries);
+            Text paymentText = line.AddComponent<Text>();
             paymentText.text = "● " + payment;
             paymentText.fontSize = 14;
             // Font is loaded from Resources on each entry; the path must exist under a Resources
