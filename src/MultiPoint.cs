@@ -48,7 +48,7 @@ public class MultiPoint : Point
             mGO = new GameObject ("MultiPoint_" + Data.Id);
             for(int i = 0 ; i < MutliGPSCoord.Length ; ++i)
             {
-                mPOIGOs[i] = (GameObject) Object.Instantiate (Resources.Load<GameObject> ("billPOI"));
+                mPOIGOs[i] = Object.Instantiate (Resources.Load<GameObject> ("billPOI"));
                 mPOIGOs[i].GetComponentInChildren<PritetroSelectable>().mapObj = this;
                 mPOIGOs[i].name = Data.Name;
                 if (Data.Behaviour.WorldStyle.InfoExist ("poi_color"))
@@ -61,7 +61,7 @@ public class MultiPoint : Point
                 mPOIGOs[i].transform.position = MultiWorldCoordinates[i];
                 mPOIGOs[i].transform.parent = mGO.transform;
             }
-            SetMode (0);
+            SetMode (eMODE.NORMAL);
         }
         return mGO;
     }
@@ -113,7 +113,7 @@ public class MultiPoint : Point
         // is left as it is.
         switch (mode)
         {
-            case 1:
+            case eMODE.SELECTED:
                 for(int i = 0 ; i < mPOIGOs.Length ; ++i)
                 {
                     mPOIGOs[i].GetComponentInChildren<MeshRenderer>().material.mainTexture = mStyle.GetTexture2D(cImgSelectedTag, true);

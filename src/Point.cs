@@ -58,7 +58,7 @@ public class Point : MapObject
             mGO.GetComponentInChildren<PritetroSelectable>().mapObj = this;
             mGO.name = Data.Name;
 			
-            SetMode(0);
+            SetMode(eMODE.NORMAL);
         }
 
         return mGO;
@@ -114,7 +114,7 @@ public class Point : MapObject
 
         switch (mode)
         {
-            case 1 :            
+            case eMODE.SELECTED :            
                 // On applique l'image sélectionnée
                 mGO.GetComponentInChildren<MeshRenderer>().material.mainTexture
                     = mStyle.GetTexture2D(Point.cImgSelectedTag);

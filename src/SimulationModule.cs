@@ -59,7 +59,7 @@ public class SimulationModule : MonoBehaviour, IModule {
 	public void UnsetTrack(DataNode pNode) {
 		if (mCurrentData == pNode) {
 			Stop();
-            mCurrentData.MapObject.SetMode(0);
+            mCurrentData.MapObject.SetMode(MapObject.eMODE.NORMAL);
 			Deactivate();
 		}
 	}
@@ -101,7 +101,7 @@ public class SimulationModule : MonoBehaviour, IModule {
 			mProfil.SetProfile (track);
 			mProfil.Show();
 
-            mCurrentData.MapObject.SetMode(1);
+            mCurrentData.MapObject.SetMode(MapObject.eMODE.SELECTED);
 			Activate();
 			
 			// Resets the speed to x1, which also resets the camera distances for a new track.
@@ -210,7 +210,7 @@ public class SimulationModule : MonoBehaviour, IModule {
 		if (walker == null)
 			return;
 		isPlaying = false;
-        mCurrentData.MapObject.SetMode(1);
+        mCurrentData.MapObject.SetMode(MapObject.eMODE.SELECTED);
         animationFrac = 0f;
 
 		walker.position = track[0];

@@ -175,7 +175,7 @@ public class Track : MapObject
 	{
 		switch (mode)
 		{
-			case 1: // Select
+			case eMODE.SELECTED: // Select
 				if (selector == null)
 				{
 					// The selector is created only once per selection. Selecting again keeps the

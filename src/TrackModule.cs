@@ -14,7 +14,7 @@ public class TrackModule : AMapModule
 	{
 		if (pNode.MapObject is Track)
 		{
-			pNode.MapObject.SetMode(1);
+			pNode.MapObject.SetMode(MapObject.eMODE.SELECTED);
 		}
 		return true;
 	}
@@ -38,7 +38,7 @@ public class TrackModule : AMapModule
 	{
 		// Mode 0 is unselected and Select uses 1; here it is called without checking that the
 		// MapObject is a Track.
-		pNode.MapObject.SetMode(0);
+		pNode.MapObject.SetMode(MapObject.eMODE.NORMAL);
 		return true;
 	}
 

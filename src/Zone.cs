@@ -54,7 +54,7 @@ public class Zone : MapObject
         ZoneModule lModule = RefModule as ZoneModule;
         if (lModule == null)
             return;
-        if (mode == 1)
+        if (mode == eMODE.SELECTED)
             lModule.AddZoneSelected(Data);
         else
             lModule.RemoveZoneSelected(Data);
