@@ -59,12 +59,12 @@ public class TrackModule : AMapModule
 		{
 			if (! (pNodes[i].MapObject == null) && pNodes[i].MapObject is Track)
 			{
-				GameObject gameObject = (pNodes[i].MapObject as Track).CreateGameObject(this);
-				gameObject.transform.SetParent(base.transform);
+				GameObject trackObject = (pNodes[i].MapObject as Track).CreateGameObject(this);
+				trackObject.transform.SetParent(base.transform);
 				// Add throws if the same DataNode appears twice in pNodes.
-				mAllTracks.Add(pNodes[i], gameObject);
+				mAllTracks.Add(pNodes[i], trackObject);
 				Unselect(pNodes[i]);
-				LoadingManager.SetSecondCompletion((float)i / (float)pNodes.Count, pAdd: true);
+				LoadingManager.SetSecondCompletion(i / (float)pNodes.Count, pAdd: true);
 				yield return null;
 			}
 		}
@@ -98,12 +98,12 @@ public class TrackModule : AMapModule
 
 	public override bool HideAll(List<DataNode> pAllNode = null)
 	{
-		IEnumerable<DataNode> enumerable = pAllNode;
+		IEnumerable<DataNode> nodeList = pAllNode;
 		if (pAllNode == null)
 		{
-			enumerable = mAllTracks.Keys;
+			nodeList = mAllTracks.Keys;
 		}
-		foreach (DataNode item in enumerable)
+		foreach (DataNode item in nodeList)
 		{
 			Hide(item);
 		}
@@ -112,12 +112,12 @@ public class TrackModule : AMapModule
 
 	public override bool ShowAll(List<DataNode> pAllNode = null)
 	{
-		IEnumerable<DataNode> enumerable = pAllNode;
+		IEnumerable<DataNode> nodeList = pAllNode;
 		if (pAllNode == null)
 		{
-			enumerable = mAllTracks.Keys;
+			nodeList = mAllTracks.Keys;
 		}
-		foreach (DataNode item in enumerable)
+		foreach (DataNode item in nodeList)
 		{
 			Show(item);
 		}
