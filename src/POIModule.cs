@@ -195,22 +195,22 @@ public class POIModule : AMapModule
 		{
 			Transform poiTransform = poiData[i].MapObject.gameObject.transform;
 
-			Vector3 vector3 = poiTransform.position + vectorToScreen;
+			Vector3 lookTarget = poiTransform.position + vectorToScreen;
 			// Looking at position + camera forward makes the quad parallel to the camera plane
 			// instead of turned toward the camera.
-			poiTransform.LookAt(new Vector3(vector3.x, vector3.y, vector3.z));
+			poiTransform.LookAt(new Vector3(lookTarget.x, lookTarget.y, lookTarget.z));
 			// Reset every frame so the divisions and multiplications below do not compound.
 			poiTransform.localScale = new Vector3(1f, 1f, 1f);
-			Vector3 vector32 = cam.WorldToScreenPoint(poiTransform.position);
-			Vector3 v = cam.WorldToScreenPoint(poiTransform.position + vectorToScreenHorizontal);
-			float magnitude = (v - vector32).magnitude;
+			Vector3 screenPos = cam.WorldToScreenPoint(poiTransform.position);
+			Vector3 screenPosRight = cam.WorldToScreenPoint(poiTransform.position + vectorToScreenHorizontal);
+			float magnitude = (screenPosRight - screenPos).magnitude;
 
 			// Caps the on-screen width of a 44-unit horizontal offset at 11 px. Example: if it
 			// spans 33 px, the scale becomes 1/3.
 			if (magnitude > 11f)
 			{
-				float num = Mathf.Max(magnitude / 11f, 1f);
-				poiTransform.localScale /= num;
+				float shrinkFactor = Mathf.Max(magnitude / 11f, 1f);
+				poiTransform.localScale /= shrinkFactor;
 			}
 			
 			if (poiData[i].MapObject.Show3D)
@@ -236,17 +236,17 @@ public class POIModule : AMapModule
             {
                 Transform multiPointTransform = go.transform.GetChild(childMulti);
                 
-                Vector3 vector3 = multiPointTransform.position + vectorToScreen;
-                multiPointTransform.LookAt(new Vector3(vector3.x, vector3.y, vector3.z));
+                Vector3 lookTarget = multiPointTransform.position + vectorToScreen;
+                multiPointTransform.LookAt(new Vector3(lookTarget.x, lookTarget.y, lookTarget.z));
                 multiPointTransform.localScale = new Vector3(1f, 1f, 1f);
-                Vector3 vector32 = cam.WorldToScreenPoint(multiPointTransform.position);
-                Vector3 v = cam.WorldToScreenPoint(multiPointTransform.position + vectorToScreenHorizontal);
-                float magnitude = (v - vector32).magnitude;
+                Vector3 screenPos = cam.WorldToScreenPoint(multiPointTransform.position);
+                Vector3 screenPosRight = cam.WorldToScreenPoint(multiPointTransform.position + vectorToScreenHorizontal);
+                float magnitude = (screenPosRight - screenPos).magnitude;
 
                 if (magnitude > 11f)
                 {
-                    float num = Mathf.Max(magnitude / 11f, 1f);
-                    multiPointTransform.localScale /= num;
+                    float shrinkFactor = Mathf.Max(magnitude / 11f, 1f);
+                    multiPointTransform.localScale /= shrinkFactor;
                 }
             }
         }
