@@ -287,7 +287,7 @@ public class SimulationModule : MonoBehaviour, IModule {
 			lPath = mCurrentData.Behaviour.MainStyle.GetString ("simulationObject");
 		}
 		
-		walker = ((GameObject)Instantiate(Resources.Load<GameObject>(lPath))).transform;
+		walker = Instantiate(Resources.Load<GameObject>(lPath)).transform;
 		walker.localScale = Vector3.one * 1;
 		walker.SetParent(transform);
 		walker.SetAsFirstSibling();
