@@ -23,15 +23,15 @@ public class YouAreHerePOI : MonoBehaviour, IModule {
 	public IEnumerator Setup(System.Collections.Generic.List<DataNode> pNode = null) {
 		cam = BaseApplication.GetInstance().CameraMgr.GetCamera();
 		
-		GameObject mMark = null;
-		mMark = (GameObject) Instantiate(Resources.Load<GameObject>("Here"));
-		mMark.transform.SetParent(transform);
-		mMark.transform.position = new Vector3(0, 352, 0);
+		GameObject lMark = null;
+		lMark = Instantiate(Resources.Load<GameObject>("Here"));
+		lMark.transform.SetParent(transform);
+		lMark.transform.position = new Vector3(0, 352, 0);
 		// Scaled by the screen width relative to a 1920-pixel-wide display.
-		mMark.transform.localScale = new Vector3(260, 705, 260) * (Screen.width / 1920f);
+		lMark.transform.localScale = new Vector3(260, 705, 260) * (Screen.width / 1920f);
 		
 		
-        Material lMat = mMark.transform.GetComponent<MeshRenderer>().material;
+        Material lMat = lMark.transform.GetComponent<MeshRenderer>().material;
 		ContentStyle.ApplyOnMat (Style.GetStyle ("YouAreHere"), ref lMat);
         
 		// The module object is placed on the kiosk's configured GPS location and the mark is
