@@ -410,7 +410,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
                     headersBuffer[headeroffsetInHeadersBuffer] = windowedZone.identNumber;
                     // The data offset is written in the second pass and only for zones of active
                     // tiles. Zones of inactive tiles keep 0 here.
-                    headersBuffer[headeroffsetInHeadersBuffer + 1] = (int)0; // this will be updated to next value
+                    headersBuffer[headeroffsetInHeadersBuffer + 1] = 0; // this will be updated to next value
                     headersBuffer[headeroffsetInHeadersBuffer + 2] = zoneSegCount;
 
                     // State 3 is the single selectedZone, 1 a zone in mZoneSelected, 2 any other
@@ -433,7 +433,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
                     // Packs the colour and selection state into one int: colour index in the high
                     // bits, state in the low 2 bits. Example: colorIndex 5 with state 1 gives (5
                     // << 2) | 1 = 21.
-                    headersBuffer[headeroffsetInHeadersBuffer + 3] = (int)((windowedZone.colorIndex << 2) | ((int)selectioncolorshift));
+                    headersBuffer[headeroffsetInHeadersBuffer + 3] = (windowedZone.colorIndex << 2) | selectioncolorshift;
 
                     headeroffsetInHeadersBuffer += 4;
                     nbOfZonesToReadForCurrentTileInHeadersBuffer++;
@@ -482,7 +482,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
                         {
                             selectioncolorshift = 2;
                         }
-                        this.headersBuffer[baseHeaderIndex * 4 + localCurrentZoneOffset * 4 + 3] = (int)((windowedZone.colorIndex << 2) | ((int)selectioncolorshift));
+                        this.headersBuffer[baseHeaderIndex * 4 + localCurrentZoneOffset * 4 + 3] = (windowedZone.colorIndex << 2) | selectioncolorshift;
                         listOfSegList = windowedZone.listOfSegList;
                         /** Parcours des segments des parties de la zone nommées loop **/
                         for (int loopIndex = 0; loopIndex < listOfSegList.Count; loopIndex++)
@@ -550,7 +550,7 @@ public class ZoneModule : AMapModule, INodeUpdateListener
         return result;
     }
 
-    // This function uses the ray casting technique itberation_through all the line segments 
+    // This function uses the ray casting technique, iterating through all the line segments
     public static bool InsideShape(Vector3 p, ZoneDataAndMinMax zone, bool debug = false)
     {
         List<List<Vector3>> pointsList = zone.listOfListOfPoints;
@@ -1003,15 +1003,15 @@ public class ZoneModule : AMapModule, INodeUpdateListener
 
     }
 
-    public void hop(bool draw = false)
+    public void DebugDrawTileSegments(bool draw = false)
     {
 
         if (draw)
         {
-            int offsetHeaderInFloatBuffer = perTileHeaderAddress["0032321"][0];
+            int firstZoneInHeader = perTileHeaderAddress["0032321"][0];
             int nbOfZones = perTileHeaderAddress["0032321"][1];
             // Header entries are 4 ints, hence the ×4 stepping.
-            for (int i = offsetHeaderInFloatBuffer * 4; i < offsetHeaderInFloatBuffer * 4 + (nbOfZones * 4); i += 4)
+            for (int i = firstZoneInHeader * 4; i < firstZoneInHeader * 4 + (nbOfZones * 4); i += 4)
             {
                 int zoneIdent = headersBuffer[i];
                 int zoneSegDataOffset = headersBuffer[i + 1];
@@ -1023,9 +1023,9 @@ public class ZoneModule : AMapModule, INodeUpdateListener
                 {
 
                     Vector3 pos = new Vector3(this.dataBuffer[j], 40, this.dataBuffer[j + 1]);
-                    GameObject test = GameObject.CreatePrimitive(PrimitiveType.Cube);
-                    test.transform.position = pos;
-                    test.transform.localScale = Vector3.one * 0.1f;
+                    GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                    cube.transform.position = pos;
+                    cube.transform.localScale = Vector3.one * 0.1f;
                 }
             }
 
