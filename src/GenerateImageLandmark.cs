@@ -27,7 +27,7 @@ public class GenerateImageLandmark : MonoBehaviour {
 	private const string cNameTag = "nom";
 
 	/// <summary>
-	/// Not used in the code shown.
+	/// Not used by this tool.
 	/// </summary>
 	private const int cNeighboursDistance = 15000;
 
@@ -86,7 +86,7 @@ public class GenerateImageLandmark : MonoBehaviour {
                 // Logs progress and yields every 200 entries so the editor keeps responding during
                 // a long load.
                 if (i % 200 == 0) {
-                    Debug.Log(((float)i / (float)lMain.Count).ToString("0.0%"));
+                    Debug.Log((i / (float)lMain.Count).ToString("0.0%"));
                     yield return null;
                 }
             }
@@ -126,7 +126,7 @@ public class GenerateImageLandmark : MonoBehaviour {
             // commune_x_y_width_height.
             using StreamWriter lSW = new StreamWriter(lFolder + item.Key + "_tex.txt");
             lSW.WriteLine(lWidthTexture);
-            Texture2D lNi = new Texture2D(lWidthTexture, lWidthTexture, TextureFormat.RGBA32, false);
+            Texture2D lAtlas = new Texture2D(lWidthTexture, lWidthTexture, TextureFormat.RGBA32, false);
             int lPosX = 0;
             int lPosY = 0;
             
@@ -143,7 +143,7 @@ public class GenerateImageLandmark : MonoBehaviour {
                 lSW.WriteLine(lInfo.commune + "_" + lPosX + "_" + lPosY + "_" + lTex.width + "_" + lTex.height);
                 for (int j = 0; j < lTex.height; j++) {
                     for (int i = 0; i < lTex.width; i++) {
-                        lNi.SetPixel(lPosX + i, lPosY + j, lTex.GetPixel(i, j));
+                        lAtlas.SetPixel(lPosX + i, lPosY + j, lTex.GetPixel(i, j));
                     }
                 }
 
@@ -151,9 +151,9 @@ public class GenerateImageLandmark : MonoBehaviour {
             }
             lSW.Close();
             // Apply pushes the SetPixel writes to the texture before it is encoded.
-            lNi.Apply();
-            File.WriteAllBytes(lFolder + "landmarkNames_" + item.Key + ".png", lNi.EncodeToPNG());
-            Destroy(lNi);
+            lAtlas.Apply();
+            File.WriteAllBytes(lFolder + "landmarkNames_" + item.Key + ".png", lAtlas.EncodeToPNG());
+            Destroy(lAtlas);
             yield return null;
         }
         
