@@ -277,9 +277,9 @@ public class LandmarkModule : MonoBehaviour, IModule
         mGrpByDpt = new Dictionary<string, LandmarksGroup>();
         foreach (var kv in mLandmarksByDpt)
         {
-            LandmarksGroup mGroup = LandmarksGroup.CreateLandmarksGroup(kv.Key, kv.Value);
-            mGroup.transform.parent = transform;
-            mGrpByDpt.Add(kv.Key, mGroup);
+            LandmarksGroup lGroup = LandmarksGroup.CreateLandmarksGroup(kv.Key, kv.Value);
+            lGroup.transform.parent = transform;
+            mGrpByDpt.Add(kv.Key, lGroup);
             yield return null;
         }
     }
@@ -297,7 +297,7 @@ public class LandmarkModule : MonoBehaviour, IModule
         Landmark lLandmark = new Landmark();
         lLandmark.population = pNode[cPopTag].AsInt;
         lLandmark.important = (pNode[cImportantTag].AsInt == 1);
-        lLandmark.landmarkName = (string)pNode[cNameTag];
+        lLandmark.landmarkName = pNode[cNameTag];
         lLandmark.worldPos = lCoord;
         lLandmark.id = pNode[cCommuneIdTag].Value;
         lLandmark.region = pNode[cRegionTag].Value;
@@ -341,9 +341,9 @@ public class LandmarkModule : MonoBehaviour, IModule
             // Each line has the form "id:link,link,...". A line without ':' makes lSplit[1] throw
             // and aborts the coroutine.
             string[] lAllLines = System.IO.File.ReadAllLines(MediaManager.GetInstance().GetFile( Path.Combine( lFolder, "landmark_"+lDpt+".txt" ) ));
-            foreach (string lLines in lAllLines)
+            foreach (string lLine in lAllLines)
             {
-                string[] lSplit = lLines.Split(':');
+                string[] lSplit = lLine.Split(':');
                 string lID = lSplit[0];
                 string[] lAllLinks = lSplit[1].Split(',');
                 if( lLandmarkByDpt.ContainsKey(lDpt) == false)
