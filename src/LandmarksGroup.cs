@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class LandmarksGroup : MonoBehaviour
 {
-    private Texture2D               lColorsInfo;
+    private Texture2D               mColorsInfo;
     private Renderer                mNamesRdr;
     private Renderer                mLinksRdr;
     private Landmark[]              mLandmarks;
@@ -37,14 +37,14 @@ public class LandmarksGroup : MonoBehaviour
         GenerateName(pLandmarks);
 
         // 32x32 gives 1024 texels, so landmarks past index 1023 never get their alpha updated.
-        lColorsInfo = new Texture2D(32, 32, TextureFormat.RGBA32, false);
-        mColors = lColorsInfo.GetPixels();
+        mColorsInfo = new Texture2D(32, 32, TextureFormat.RGBA32, false);
+        mColors = mColorsInfo.GetPixels();
         for (int index = 0; index < mColors.Length; index++)
         {
             mColors[index] = Color.red;
         }
-        lColorsInfo.SetPixels(mColors);
-        lColorsInfo.Apply();
+        mColorsInfo.SetPixels(mColors);
+        mColorsInfo.Apply();
         UpdateLandmarks(pLandmarks);
     }
 
@@ -58,10 +58,10 @@ public class LandmarksGroup : MonoBehaviour
             }
         }
 
-        lColorsInfo.SetPixels(mColors);
-        lColorsInfo.Apply();
-        mNamesRdr.material.SetTexture("_Infos", lColorsInfo);
-        mLinksRdr.material.SetTexture("_Infos", lColorsInfo);
+        mColorsInfo.SetPixels(mColors);
+        mColorsInfo.Apply();
+        mNamesRdr.material.SetTexture("_Infos", mColorsInfo);
+        mLinksRdr.material.SetTexture("_Infos", mColorsInfo);
     }
 
     private void GenerateObjectOnGround(Vector3[] pPositions)
