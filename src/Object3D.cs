@@ -25,8 +25,8 @@ public class Object3D : MapObject
         if (mGO == null)
         {
             mGO = new GameObject(Data.Name);
-            MeshFilter mesh = mGO.AddComponent<MeshFilter>();
-            mesh.mesh = Data.Behaviour.WorldStyle.GetMesh("obj");
+            MeshFilter meshFilter = mGO.AddComponent<MeshFilter>();
+            meshFilter.mesh = Data.Behaviour.WorldStyle.GetMesh("obj");
             MeshRenderer meshRenderer = mGO.AddComponent<MeshRenderer>();
 
 			Material material = new Material(Shader.Find("Unlit/Texture"));
