@@ -18,11 +18,11 @@ public class ProfilElevationScript : MonoBehaviour
 
     private float[] mAltitudes;
 
-    public float GetAltitude(int mIndex)
+    public float GetAltitude(int pIndex)
     {
         // An out-of-range index returns the first or last altitude instead of throwing.
-        mIndex = Mathf.Clamp(mIndex, 0, mAltitudes.Length-1);
-        return mAltitudes[mIndex];
+        pIndex = Mathf.Clamp(pIndex, 0, mAltitudes.Length-1);
+        return mAltitudes[pIndex];
     }
 
     public void Hide()
