@@ -7,7 +7,7 @@ public class MultiPoint : Point
     public Vector3[] MultiWorldCoordinates { get; set; }
     const string cImgTag = "poi";
     const string cImgSelectedTag = "poi_selected";
-    public Vector3[] MutliGPSCoord { get; set; }
+    public Vector3[] MultiGPSCoord { get; set; }
     GameObject[] mPOIGOs;
     Color baseColor = Color.white;
     
@@ -29,12 +29,12 @@ public class MultiPoint : Point
     { 
         // Each coordinate is [x, z]; the y component is left at 0 before conversion to world
         // space.
-        MutliGPSCoord = new Vector3[lRoot[cCoordinatesTag].Count];
-        for(int i = 0 ; i < MutliGPSCoord.Length ; ++i)
+        MultiGPSCoord = new Vector3[lRoot[cCoordinatesTag].Count];
+        for(int i = 0 ; i < MultiGPSCoord.Length ; ++i)
         {
-            MutliGPSCoord[i] = new Vector3 (lRoot[cCoordinatesTag][i][0].AsFloat, 0, lRoot[cCoordinatesTag][i][1].AsFloat);
+            MultiGPSCoord[i] = new Vector3 (lRoot[cCoordinatesTag][i][0].AsFloat, 0, lRoot[cCoordinatesTag][i][1].AsFloat);
         }
-        MultiWorldCoordinates = BaseApplication.GetInstance().CoordSystem.GPSToWorld(MutliGPSCoord); 
+        MultiWorldCoordinates = BaseApplication.GetInstance().CoordSystem.GPSToWorld(MultiGPSCoord); 
     }
 
     public override GameObject CreateGameObject(AMapModule pModule)
@@ -43,10 +43,10 @@ public class MultiPoint : Point
         {
             // One billboard per coordinate, all parented under a single root object, so the GPS
             // and world arrays must have the same length.
-            mPOIGOs = new GameObject[MutliGPSCoord.Length];
+            mPOIGOs = new GameObject[MultiGPSCoord.Length];
             RefModule = pModule;
             mGO = new GameObject ("MultiPoint_" + Data.Id);
-            for(int i = 0 ; i < MutliGPSCoord.Length ; ++i)
+            for(int i = 0 ; i < MultiGPSCoord.Length ; ++i)
             {
                 mPOIGOs[i] = Object.Instantiate (Resources.Load<GameObject> ("billPOI"));
                 mPOIGOs[i].GetComponentInChildren<PritetroSelectable>().mapObj = this;
