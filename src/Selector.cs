@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 public class Selector : MonoBehaviour
 {
-	private List<float> dummySegLengths = new List<float>();
+	private List<float> cumulativeLengths = new List<float>();
 	private Vector3[] track;
 	private bool move = true;
 	private float animationFrac;
@@ -31,7 +31,7 @@ public class Selector : MonoBehaviour
 		cam = BaseApplication.GetInstance().CameraMgr.transform;
 		animationFrac = pStartPercent;
 		track = pTrack.Points;
-		dummySegLengths.Clear ();
+		cumulativeLengths.Clear ();
 
 		try
 		{
@@ -52,15 +52,15 @@ public class Selector : MonoBehaviour
 		// This calculation is in the class just itself to avoid calculation duplication.
 		float currLength = 0.0f; // Dummy one, for length calc
 
-		// dummySegLengths[i] is the cumulative length up to point i+1. The track needs at least 2
+		// cumulativeLengths[i] is the cumulative length up to point i+1. The track needs at least 2
 		// points, otherwise totalLength indexes an empty list.
 		for (int i = 1; i < track.Length; i++)
 		{
 			currLength += (track [i] - track [i-1]).magnitude;
-			dummySegLengths.Add (currLength);
+			cumulativeLengths.Add (currLength);
 		}
 
-		totalLength = dummySegLengths [dummySegLengths.Count-1];
+		totalLength = cumulativeLengths [cumulativeLengths.Count-1];
 
 		lTrail = GetComponentInChildren<TrailRenderer>();
 		AnimationCurve lCurve = new AnimationCurve ();
@@ -126,14 +126,14 @@ public class Selector : MonoBehaviour
 		float tDist = perc*totalLength;
 		if (segment > 0)
 		{
-			tDist -= dummySegLengths[segment-1];
+			tDist -= cumulativeLengths[segment-1];
 			// Converts the distance into a 0..1 fraction within the segment. A zero-length segment
 			// would divide by zero.
-			tDist /= (dummySegLengths[segment] - dummySegLengths[segment-1]);
+			tDist /= (cumulativeLengths[segment] - cumulativeLengths[segment-1]);
 		}
 		else
 		{
-			tDist /= dummySegLengths[0];
+			tDist /= cumulativeLengths[0];
 		}
 		Vector3 p1 = track[segment];
 		// GetSeg never returns more than Count-1, so segment+1 stays within the points.
@@ -149,16 +149,16 @@ public class Selector : MonoBehaviour
 	/// <param name="t">T.</param>
 	private int GetSeg(float t)
 	{
-		if (dummySegLengths != null && dummySegLengths.Count > 0)
+		if (cumulativeLengths != null && cumulativeLengths.Count > 0)
 		{
 			t = Mathf.Clamp (t, 0.0f, 1.0f);
-			float segDist = dummySegLengths [dummySegLengths.Count - 1];
+			float segDist = cumulativeLengths [cumulativeLengths.Count - 1];
 			float tDist = t * segDist;
 			int curSeg = 0;
 
 			// Finds the first cumulative length at or above tDist. Clamping t stops the loop from
 			// running past the end.
-			while (tDist > dummySegLengths[curSeg])
+			while (tDist > cumulativeLengths[curSeg])
 			{
 				curSeg++;
 			}

@@ -37,7 +37,7 @@ public class SimulationModule : MonoBehaviour, IModule {
 	/// Cumulative lengths: entry i is the distance from track[0] to track[i+1], so the last entry
 	/// is the total length in world units.
 	/// </summary>
-	private List <float> dummySegLengths = new List <float>();
+	private List <float> cumulativeLengths = new List <float>();
 	
 	private DataNode mCurrentData = null;
 
@@ -86,17 +86,17 @@ public class SimulationModule : MonoBehaviour, IModule {
 			animationFrac = 0;
 			track = (data.MapObject as Track).Points;
 			
-			dummySegLengths.Clear();
+			cumulativeLengths.Clear();
 			float lTotalLength = 0;
 			// A track with fewer than two points leaves the list empty, and the next line then
 			// throws on index -1.
 			for (int i = 1; i < track.Length; ++i) {
 				lTotalLength += (track[i] - track[i-1]).magnitude;
-				dummySegLengths.Add(lTotalLength);
+				cumulativeLengths.Add(lTotalLength);
 			}
-			// Example: points 0, 3 and 7 units apart give dummySegLengths [3, 10] and totalLength
+			// Example: points 0, 3 and 7 units apart give cumulativeLengths [3, 10] and totalLength
 			// 10.
-			totalLength = dummySegLengths[dummySegLengths.Count - 1];
+			totalLength = cumulativeLengths[cumulativeLengths.Count - 1];
 			
 			mProfil.SetProfile (track);
 			mProfil.Show();
@@ -132,12 +132,12 @@ public class SimulationModule : MonoBehaviour, IModule {
 	/// clamped so the loop cannot run past the last entry.
 	/// </summary>
 	private int GetSeg (float t) {
-		if (dummySegLengths != null && dummySegLengths.Count > 0) {
+		if (cumulativeLengths != null && cumulativeLengths.Count > 0) {
 			t = Mathf.Clamp (t, 0, 1);
-			float totalLength = dummySegLengths[dummySegLengths.Count - 1];
+			float totalLength = cumulativeLengths[cumulativeLengths.Count - 1];
 			float distFromBegin = t * totalLength;
 			int seg = 0;
-			while (distFromBegin > dummySegLengths[seg]) {
+			while (distFromBegin > cumulativeLengths[seg]) {
 				++seg;
 			}
 			return seg;
@@ -313,7 +313,7 @@ public class SimulationModule : MonoBehaviour, IModule {
 	}
 
     public void UpdateModule() {
-		if (mCurrentData == null || dummySegLengths == null) {
+		if (mCurrentData == null || cumulativeLengths == null) {
 			return;
 		}
 		
@@ -459,11 +459,11 @@ public class SimulationModule : MonoBehaviour, IModule {
 		// segDist becomes the fraction 0..1 within the segment, used as the Lerp factor.
 		float segDist = perc * totalLength;
 		if (seg > 0) {
-			segDist -= dummySegLengths[seg - 1];
-			segDist /= dummySegLengths[seg] - dummySegLengths[seg - 1];
+			segDist -= cumulativeLengths[seg - 1];
+			segDist /= cumulativeLengths[seg] - cumulativeLengths[seg - 1];
 		}
 		else {
-			segDist /= dummySegLengths[0];
+			segDist /= cumulativeLengths[0];
 		}
 		
 		Vector3 a = track[seg];
