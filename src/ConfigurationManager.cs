@@ -366,12 +366,12 @@ public class ConfigurationManager
 
     public static string GetOfficeMail()
     {
-        return (string)GetValue("office_mail");
+        return GetValue("office_mail");
     }
 
     public static string GetSmtpServer()
     {
-        return (string)GetValue("smtp_server");
+        return GetValue("smtp_server");
     }
 
     public static string[] GetDptLandmarks()
@@ -414,7 +414,7 @@ public class ConfigurationManager
 
     public static string GetTerrainFormat()
     {
-        return (string)GetValue("terrain_format");
+        return GetValue("terrain_format");
     }
 
     public static bool ContainsKey(string key)

@@ -338,7 +338,7 @@ public class DataManager
     /// <returns></returns>
     DataNode LoadData(JSONNode pData, string pUrl, string pLanguage)
     {
-        string Id = (string)pData[cIdMenuTag];
+        string Id = pData[cIdMenuTag];
         // Urls are built from the parent url plus "/" and the id, e.g. "" and "ete" give "/ete".
         string lUrl = pUrl + "/" + Id;
 
@@ -361,7 +361,7 @@ public class DataManager
         // appear in several menus while holding its first url and data.
         if (!mAllNodesById[pLanguage].ContainsKey(Id))
         {
-            DataNode lNode = new DataNode(Id, lUrl, pData, (string)pData["name"]);
+            DataNode lNode = new DataNode(Id, lUrl, pData, pData["name"]);
             lNode.MapObject = MapObject.CreateMapObject(lNode.Behaviour.WorldNode, lNode, lNode.Behaviour.WorldStyle);
 
             var lSousMenu = pData[cMenuTag];

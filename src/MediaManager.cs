@@ -399,7 +399,7 @@ public class MediaManager
         if (pNode[cIdKey] != null && pNode[cUrlKey] != null)
         {
             // Dictionary.Add throws if the id is already mapped.
-            mLocalUrlById.Add((string)pNode[cIdKey], (string)pNode[cUrlKey]);
+            mLocalUrlById.Add(pNode[cIdKey], pNode[cUrlKey]);
         }
         else
             return;

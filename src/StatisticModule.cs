@@ -63,7 +63,7 @@ public class StatisticModule : MonoBehaviour, IModule {
             lName = lNode.Name;
             lNodeId = lNode.Id;
             // Assumes every known node has a ContentNode with an "id" entry.
-            lContentId = (string)lNode.ContentNode["id"];
+            lContentId = lNode.ContentNode["id"];
         }
          
         string lStatLine = DateTime.Now.ToString("yyyy/MM/dd-HH:mm:ss") + ";" + lNodeId + ";" + lContentId + ";" + url + ";";
