@@ -57,10 +57,10 @@ public class TrackModule : AMapModule
 		LoadingManager.SetSecondCompletion(0f, active: true);
 		for (int i = 0; i < pNodes.Count; i++)
 		{
-			if (! (pNodes[i].MapObject == null) && pNodes[i].MapObject is Track)
+			if (pNodes[i].MapObject != null && pNodes[i].MapObject is Track)
 			{
 				GameObject trackObject = (pNodes[i].MapObject as Track).CreateGameObject(this);
-				trackObject.transform.SetParent(base.transform);
+				trackObject.transform.SetParent(transform);
 				// Add throws if the same DataNode appears twice in pNodes.
 				mAllTracks.Add(pNodes[i], trackObject);
 				Unselect(pNodes[i]);
